@@ -1,0 +1,16 @@
+using System;
+using dalbeVia.Core;
+
+namespace dalbeVia.Graphics.Platform.User32
+{
+	/// <summary>
+	/// Typed wrapper over a raw pointer so handle kinds are not mixed.
+	/// </summary>
+	public class HDC : CoreHandle
+	{
+		public HDC(IntPtr InHandle)
+			: base(InHandle)
+		{
+		}
+	}
+}

@@ -1,0 +1,42 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace dalbeVia.Graphics;
+
+////////////////
+
+/// <summary>
+/// SynchronizationContext implementation that can be used with the native message loop.
+/// </summary>
+/// <remarks>
+/// You can set this via the SetSynchronizationContext() method.
+/// </remarks>
+public sealed class WindowSynchronizationContext : SynchronizationContext {
+  private Queue _MessageQueue;
+
+  public WindowSynchronizationContext() : base() {
+    _MessageQueue = new Queue();
+  }
+  
+  /// <summary>
+  /// Post only enqueues under the lock; the callback runs later when ProcessQueue is called on the
+  /// loop thread.
+  /// </summary>
+  public override void Post(SendOrPostCallback InCallback, object InState) {
+    lock (_MessageQueue) {
+      _MessageQueue.Enqueue(new KeyValuePair<SendOrPostCallback, object>(InCallback, InState));
+    }
+  }
+
+  public void ProcessQueue() {
+    lock (_MessageQueue) {
+      // Callbacks run while the lock is held, so a callback that posts again is drained in this
+      // same pass; one that throws leaves the rest queued.
+      while (_MessageQueue.Count > 0) {
+        var kvp = (KeyValuePair<SendOrPostCallback, object>)_MessageQueue.Dequeue();
+        kvp.Key(kvp.Value);
+      }
+    }
+  }
+}

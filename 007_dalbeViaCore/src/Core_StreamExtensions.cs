@@ -1,0 +1,25 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+
+namespace dalbeVia.Core
+{
+    public static class Core_StreamExtensions
+    {
+        /// <summary>
+        /// Reads from the current position to the end into a pinned array. The stream must support
+        /// Length, and the caller must Free the handle, or the array stays pinned.
+        /// </summary>
+        public static GCHandle ReadToHandle(this Stream InStream)
+        {
+            if (InStream == null)
+            {
+                throw new ArgumentNullException(nameof(InStream));
+            }
+
+            byte[] Data = new byte[InStream.Length - InStream.Position];
+            InStream.Read(Data, 0, Data.Length);
+            return GCHandle.Alloc(Data, GCHandleType.Pinned);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace dalbeVia.Net.Transfer {
+	/// <summary>
+	/// Packets used in a file transfer exchange.
+	/// </summary>
+	enum ETransferPacketType
+	{
+		Request,
+		Response,
+		Fin,
+	}
+}

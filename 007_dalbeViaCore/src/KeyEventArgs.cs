@@ -14,7 +14,7 @@ public class KeyEventArgs : EventArgs {
   public bool Control => Modifiers.HasFlag(EKeyModifiers.Control);
   public bool Shift => Modifiers.HasFlag(EKeyModifiers.Shift);
   public bool Alt => Modifiers.HasFlag(EKeyModifiers.Alt);
-  public bool Meta => Modifiers.HasFlag(EKeyModifiers.Meta);
+  public bool Meta => Modifiers.HasFlag(EKeyModifiers.Windows);
   /// <summary>
   /// Handled and SuppressKeyPress are the only values a handler can change.
   /// </summary>

@@ -1,0 +1,9 @@
+namespace dalbeVia.Core
+{
+    public enum ECloseReason
+    {
+        None = 0,
+        Form,
+        Application,
+    }
+}

@@ -1,0 +1,11 @@
+namespace dalbeVia.Core
+{
+    public enum ELogType
+    {
+        Info,
+        Warning,
+        Error,
+        Critical,
+        Fatal,
+    }
+}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using dalbeVia.Core;
 using dalbeVia.Graphics.Platform.User32;
 
@@ -330,6 +331,41 @@ namespace dalbeVia.Graphics
                 _RegisteredCursors.Clear();
                 _CustomRegisteredCursors.Clear();
             }
+        }
+
+        /// <summary>
+        /// CreateCursor takes monochrome AND and XOR planes with rows padded to 16 bits, so the
+        /// RGBA pixels are reduced: alpha below half is transparent, any other pixel is white or
+        /// black by its brightness. The hotspot is at 0,0.
+        /// </summary>
+        protected override CursorType PlatformRegisterType(IntPtr InDataPtr, Size InSize)
+        {
+            int Stride = (InSize.Width + 15) / 16 * 2;
+            byte[] Pixels = new byte[InSize.Width * InSize.Height * 4];
+            byte[] ANDPlane = new byte[Stride * InSize.Height];
+            byte[] XORPlane = new byte[Stride * InSize.Height];
+
+            Marshal.Copy(InDataPtr, Pixels, 0, Pixels.Length);
+
+            for (int Y = 0; Y < InSize.Height; Y++)
+            {
+                for (int X = 0; X < InSize.Width; X++)
+                {
+                    int Pixel = (Y * InSize.Width + X) * 4;
+                    int Index = Y * Stride + X / 8;
+                    byte Bit = (byte)(0x80 >> (X & 7));
+
+                    if (Pixels[Pixel + 3] < 128)
+                        ANDPlane[Index] |= Bit;
+                    else if (Pixels[Pixel] + Pixels[Pixel + 1] + Pixels[Pixel + 2] >= 3 * 128)
+                        XORPlane[Index] |= Bit;
+                }
+            }
+
+            HCURSOR tCursor = User32.CreateCursor(new HINSTANCE(IntPtr.Zero), 0, 0, InSize.Width, InSize.Height, ANDPlane, XORPlane);
+
+            _CustomRegisteredCursors.Add(tCursor);
+            return new CursorType((nint)(CoreHandle)tCursor);
         }
 
         private CursorType RegisterHiddenCursor()

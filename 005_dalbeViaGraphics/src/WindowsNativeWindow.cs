@@ -173,12 +173,12 @@ namespace dalbeVia.Graphics
 
 			RAWINPUTDEVICE[] RawDevices = new RAWINPUTDEVICE[2];
 
-			RawDevices[0].UsagePage = (uint)EHIDUsagePage.Generic;
-			RawDevices[0].Usage = (uint)EHIDUsageDesktop.Mouse;
+			RawDevices[0].UsagePage = (ushort)EHIDUsagePage.Generic;
+			RawDevices[0].Usage = (ushort)EHIDUsageDesktop.Mouse;
 			RawDevices[0].Flags = 0;
 			RawDevices[0].WindowTarget = Window;
-			RawDevices[1].UsagePage = (uint)EHIDUsagePage.Generic;
-			RawDevices[1].Usage = (uint)EHIDUsageDesktop.Keyboard;
+			RawDevices[1].UsagePage = (ushort)EHIDUsagePage.Generic;
+			RawDevices[1].Usage = (ushort)EHIDUsageDesktop.Keyboard;
 			RawDevices[1].Flags = 0;
 			RawDevices[1].WindowTarget = Window;
 
@@ -256,7 +256,7 @@ namespace dalbeVia.Graphics
 		}
 		protected override void PlatformClose()
 		{
-			User32.PostMessage(_Window, EWindowMessage.Close, IntPtr.Zero, IntPtr.Zero);
+			User32.PostMessage(_Window, EWindowMessage.Close, new WPARAM(IntPtr.Zero), new LPARAM(IntPtr.Zero));
 		}
 		protected override void PlatformSetBorderStyle()
 		{
@@ -276,7 +276,7 @@ namespace dalbeVia.Graphics
 
 			ESetWindowPosFlags WindowBounds = BORDER_STYLE_FLAGS;
 
-			User32.SetWindowPos(_Window, IntPtr.Zero, InWindowedBounds.X, InWindowedBounds.Y, InWindowedBounds.Width, InWindowedBounds.Height, WindowBounds);
+			User32.SetWindowPos(_Window, new DALBEVIA(IntPtr.Zero), InWindowedBounds.X, InWindowedBounds.Y, InWindowedBounds.Width, InWindowedBounds.Height, WindowBounds);
 
 			if (IsShown)
 			{
@@ -292,7 +292,7 @@ namespace dalbeVia.Graphics
 			Rectangle WindowMonitor = GetWindowMonitor().MonitorRect;
 			ESetWindowPosFlags WindowBounds = BORDER_STYLE_FLAGS;
 
-			User32.SetWindowPos(_Window, IntPtr.Zero, WindowMonitor.X, WindowMonitor.Y, WindowMonitor.Width, WindowMonitor.Height, WindowBounds);
+			User32.SetWindowPos(_Window, new DALBEVIA(IntPtr.Zero), WindowMonitor.X, WindowMonitor.Y, WindowMonitor.Width, WindowMonitor.Height, WindowBounds);
 
 			if (IsShown)
 			{
@@ -388,7 +388,7 @@ namespace dalbeVia.Graphics
 			}
 			else if (InMessage == EWindowMessage.SetCursor && User32.LoWord(InLParam) == HT_CLIENT)
 			{
-				User32.SetCursor(ShowCursor ? CursorType : Cursor.Instance.Hidden);
+				User32.SetCursor(new HCURSOR(ShowCursor ? CursorType : Cursor.Instance.Hidden));
 				// Returning nonzero tells Windows the cursor was set. Otherwise default processing
 				// would restore the class arrow cursor and undo the hidden cursor.
 				return new IntPtr(1);
@@ -401,7 +401,7 @@ namespace dalbeVia.Graphics
 			else
 			{
 				// Return default message
-				return User32.DefWindowProc(InWindow, InMessage, InWParam, InLParam);
+				return User32.DefWindowProc(new DALBEVIA(InWindow), InMessage, new WPARAM(InWParam), new LPARAM(InLParam));
 			}
 
 			return IntPtr.Zero;
@@ -560,9 +560,9 @@ namespace dalbeVia.Graphics
 			// here keeps it from being reported as Left Control.
 			if ((InKeyboard.Flags & (ushort)ERawKeyboard.RI_KEY_E1) != 0)
 			{
-				if (InKeyboard.MakeCode == (uint)EWindowsScanCode.LeftControl)
+				if (InKeyboard.MakeCode == (uint)EWindowsScanCode.KeyLControl)
 				{
-					InKeyboard.MakeCode = (uint)EWindowsScanCode.PauseBreak;
+					InKeyboard.MakeCode = (ushort)EWindowsScanCode.KeyPause;
 				}
 			}
 

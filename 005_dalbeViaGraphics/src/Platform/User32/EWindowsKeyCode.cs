@@ -1,0 +1,61 @@
+namespace dalbeVia.Graphics.Platform.User32
+{
+	/// <summary>
+	/// Virtual-key codes (VK_*), named after the EInput values they map to. Used only when raw
+	/// input gives no scan code.
+	/// </summary>
+	public enum EWindowsKeyCode : int
+	{
+		KeyBack = 0x08,
+		KeyTab = 0x09,
+		KeyReturn = 0x0D,
+		KeyPause = 0x13,
+		KeyCapsLock = 0x14,
+		KeyEscape = 0x1B,
+		KeySpace = 0x20,
+		KeyPageUp = 0x21,
+		KeyPageDown = 0x22,
+		KeyEnd = 0x23,
+		KeyHome = 0x24,
+		KeyLeft = 0x25,
+		KeyUp = 0x26,
+		KeyRight = 0x27,
+		KeyDown = 0x28,
+		KeyPrintScreen = 0x2C,
+		KeyInsert = 0x2D,
+		KeyDelete = 0x2E,
+		Key0 = 0x30, Key1, Key2, Key3, Key4, Key5, Key6, Key7, Key8, Key9,
+		KeyA = 0x41, KeyB, KeyC, KeyD, KeyE, KeyF, KeyG, KeyH, KeyI, KeyJ, KeyK, KeyL, KeyM,
+		KeyN, KeyO, KeyP, KeyQ, KeyR, KeyS, KeyT, KeyU, KeyV, KeyW, KeyX, KeyY, KeyZ,
+		KeyLWindows = 0x5B,
+		KeyRWindows = 0x5C,
+		KeyApps = 0x5D,
+		KeyNumPad0 = 0x60, KeyNumPad1, KeyNumPad2, KeyNumPad3, KeyNumPad4, KeyNumPad5, KeyNumPad6,
+		KeyNumPad7, KeyNumPad8, KeyNumPad9,
+		KeyNumPadMultiply = 0x6A,
+		KeyNumPadAdd = 0x6B,
+		KeyNumPadSubtract = 0x6D,
+		KeyNumPadDecimal = 0x6E,
+		KeyNumPadDivide = 0x6F,
+		KeyF1 = 0x70, KeyF2, KeyF3, KeyF4, KeyF5, KeyF6, KeyF7, KeyF8, KeyF9, KeyF10, KeyF11, KeyF12,
+		KeyNumLock = 0x90,
+		KeyScrollLock = 0x91,
+		KeyLShift = 0xA0,
+		KeyRShift = 0xA1,
+		KeyLControl = 0xA2,
+		KeyRControl = 0xA3,
+		KeyLAlt = 0xA4,
+		KeyRAlt = 0xA5,
+		KeySemicolon = 0xBA,
+		KeyEquals = 0xBB,
+		KeyComma = 0xBC,
+		KeyMinus = 0xBD,
+		KeyPeriod = 0xBE,
+		KeySlash = 0xBF,
+		KeyTilde = 0xC0,
+		KeyLBracket = 0xDB,
+		KeyBackslash = 0xDC,
+		KeyRBracket = 0xDD,
+		KeyApostrophe = 0xDE
+	}
+}

@@ -164,10 +164,13 @@ public sealed class AudioManager : CoreDisposable
 
     public Music? LoadMusic(string InFileName, EMusicLoadFlags InFlags)
     {
-        var h = BASS.BASS.MusicLoad(InFileName, 0, 0, InFlags);
+        var h = BASS.BASS.MusicLoad(InFileName, 0, 0, InFlags, 0);
         // BASS returns handle zero on failure, so null is returned and nothing is tracked.
         if (h == 0)
+        {
+            Log.Default.WriteLine("Loading music " + InFileName + " failed! (" + BASS.BASS.Methods.BASS_ErrorGetCode?.Invoke() + ")", ELogType.Warning);
             return null;
+        }
 
         var result = new Music(this, h);
         _MusicObjects.Add(result);
@@ -181,7 +184,7 @@ public sealed class AudioManager : CoreDisposable
         // Position 200 give len 800.
         var len = (uint)(InStream.Length - InStream.Position);
         var h = InStream.ReadToHandle();
-        var h2 = BASS.BASS.MusicLoad(h.AddrOfPinnedObject(), 0, len, InFlags);
+        var h2 = BASS.BASS.MusicLoad(h.AddrOfPinnedObject(), 0, len, InFlags, 0);
         // The pinned buffer is released right after MusicLoad, so this relies on BASS having taken
         // what it needs during the call.
         h.Free();
@@ -199,7 +202,10 @@ public sealed class AudioManager : CoreDisposable
     {
         var h = BASS.BASS.SampleLoad(InFileName, 0, 0, InMaxChannels, InFlags);
         if (h == 0)
+        {
+            Log.Default.WriteLine("Loading sound " + InFileName + " failed! (" + BASS.BASS.Methods.BASS_ErrorGetCode?.Invoke() + ")", ELogType.Warning);
             return null;
+        }
 
         var result = new Sound(this, h, InMaxChannels, InIsMusic);
         // The list chosen here must match Sound.IsMusic, because Sound.Dispose removes itself from

@@ -11,7 +11,7 @@ public sealed class Music : DisposableAudioObject
 
     public Music(AudioManager InManager, uint InHandle) : base(InManager, InHandle)
     {
-        Channel = new Channel(Manager, this, Handle, true);
+        Channel = new Channel(Manager, this, Handle, 1.0f, true);
     }
 
     protected override void Dispose(bool InDisposing)

@@ -41,7 +41,7 @@ public sealed class Sound : DisposableAudioObject
         var i = BASS.BASS.SampleGetChannels(Handle, h);
         // A zero or negative count means no channels or an error, and both give null rather than
         // an empty array.
-        if (i <= 0)
+        if ((int)i <= 0)
             return null;
 
         var chans = new Channel[i];

@@ -175,7 +175,7 @@ static int Parse(const unsigned char *d, QWORD n, DWORD InFlags, DWORD InFreq, O
 	return 1;
 }
 
-/* Loads a file (by name) or memory block into InObj's format; the bytes are not kept. */
+/* Loads a file (by name) or memory block into the format of o; the bytes are not kept. */
 static int Load(BOOL InMem, const void *InFile, QWORD InOffset, DWORD InLength, DWORD InFlags, DWORD InFreq, Obj *o)
 {
 	if (InMem)

@@ -16,6 +16,7 @@ namespace dalbeVia.Audio
         Device_Speakers = 2048,
         Device_NoSpeaker = 4096,
         Device_DMix = 8192,
-        Device_Freq = 16384
+        Device_Freq = 16384,
+        StereoPan = 32768
     }
 }

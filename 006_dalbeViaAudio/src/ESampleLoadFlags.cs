@@ -18,6 +18,7 @@ namespace dalbeVia.Audio
         Sample_MuteMax =   32, // mute at max distance (3D only)
         Sample_VAM =   64, // DX7 voice allocation & management
         Sample_Float = 0x100, // 32-bit floating-point
+        Force16Bit = 0x200,
         Sample_Over_Vol = 0x10000, // override lowest volume
         Sample_Over_Pos = 0x20000, // override longest playing
         /// <summary>
@@ -25,6 +26,7 @@ namespace dalbeVia.Audio
         /// compared as a whole, not tested bit by bit.
         /// </summary>
         Sample_Over_Dist = 0x30000, // override furthest from listener (3D only)
+        Stream = 0x40000,
 
         Unicode = 0x80000000
     }

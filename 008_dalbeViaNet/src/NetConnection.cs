@@ -571,7 +571,7 @@ namespace dalbeVia.Net
 
         protected virtual void TryParsePacket(NetPacket InPacket)
         {
-            if (InPacket == null || InPacket.SendType == ENetSendType.Default || InPacket.PacketType == EPacketType.Default)
+            if (InPacket == null || InPacket.SendType == ENetSendType.Unknown || InPacket.PacketType == EPacketType.Unknown)
             {
                 return;
             }

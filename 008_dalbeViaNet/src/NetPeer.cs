@@ -360,7 +360,7 @@ namespace dalbeVia.Net
 		/// </summary>
 		protected virtual void SendTo(NetPacket InPacket, params NetConnection[] InConnections)
 		{
-			if (Socket == null || InPacket.SendType == ENetSendType.None || InPacket.PacketType == EPacketType.None)
+			if (Socket == null || InPacket.SendType == ENetSendType.Unknown || InPacket.PacketType == EPacketType.Unknown)
 				return;
 			if (InPacket.PacketType == EPacketType.Data)
 			{

@@ -468,7 +468,7 @@ namespace dalbeVia.Net.Replication
 			Replicator rep = null;
 			try
 			{
-				rep = ObjectManager.CreateInstance(InRepType.Type, ECreateInstanceFlags.CallConstructor, InParameters) as Replicator;
+				rep = ObjectManager.CreateInstance(InRepType.Type, ECreateInstanceFlags.NoConstructorCall, InParameters) as Replicator;
 			}
 			catch (MemberAccessException e)
 			{
@@ -642,7 +642,7 @@ namespace dalbeVia.Net.Replication
 				{
 					OnConnectionApproval(new ConnectionApprovalEventArgs(msg.Sender, msg.Buffer));
 				}
-				else if (msg.Type == ENetMessageType.Status)
+				else if (msg.Type == ENetMessageType.StatusChanged)
 				{
 					OnStatusChanged(new StatusChangedEventArgs(msg.Sender, msg.Buffer));
 				}

@@ -167,8 +167,8 @@ namespace dalbeVia.Net
         protected internal virtual bool Send(NetPacket InPacket, bool InIsResend = false)
         {
             if (Status == ENetStatus.Disconnected ||
-                (Status == ENetStatus.Disconnecting && (InPacket.PacketType != EPacketType.Disconnect)) ||
-                (Status != ENetStatus.Connected && InPacket.PacketType > EPacketType.ConnectAccept))
+                (Status == ENetStatus.Disconnecting && InPacket.PacketType != EPacketType.Disconnect && InPacket.PacketType != EPacketType.Acknowledge) ||
+                (Status == ENetStatus.Connecting && InPacket.PacketType > EPacketType.ConnectAccept))
             {
                 return false;
             }

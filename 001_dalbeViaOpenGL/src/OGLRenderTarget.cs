@@ -57,12 +57,12 @@ namespace dalbeVia.OpenGL
 		/// <returns>Newly created object.</returns>
 		public override Texture2D AttachTexture(bool InMipMap)
 		{
-			ETextureMinFilter minFilter = (InMipMap ? ETextureMinFilter.LinearMipMapLinear : ETextureMinFilter.Linear);
+			ETextureMinFilter minFilter = (InMipMap ? ETextureMinFilter.LinearMipmapLinear : ETextureMinFilter.Linear);
 			ETextureMagFilter magFilter = ETextureMagFilter.Linear;
-			OGLTexture2D editTexture = new OGLTexture2D(Graphics, ESurfaceFormat.None, Width, Height, InMipMap);
+			OGLTexture2D editTexture = new OGLTexture2D(Graphics, ESurfaceFormat.Color, Width, Height, InMipMap);
 			// A zero pointer allocates texture storage without uploading any pixels.
 			editTexture.SetData(IntPtr.Zero, 0);
-			editTexture.SetDefaultParameters(minFilter, magFilter);
+			editTexture.SetDefaultParameters(minFilter, magFilter, ETextureWrapMode.Clamp, ETextureWrapMode.Clamp);
 			if (InMipMap) { editTexture.GenerateMipMap(); }
 
 			RenderTarget oldRenderTarget = Graphics.State.RenderTarget;

@@ -99,8 +99,8 @@ namespace dalbeVia.OpenGL
 
 		private void GetOGLFormat( out EOGLPixelFormat OutFormat, out EOGLPixelFormat OutInternalFormat, out EOGLPixelType OutPixelType )
 		{
-			// Only the __NONE format is mapped, to 8-bit RGBA; any other format throws.
-			if( Format == ESurfaceFormat.__NONE )
+			// Only the Color format is mapped, to 8-bit RGBA; any other format throws.
+			if( Format == ESurfaceFormat.Color )
 			{
 				OutFormat = EOGLPixelFormat.Rgba;
 				OutInternalFormat = EOGLPixelFormat.Rgba;

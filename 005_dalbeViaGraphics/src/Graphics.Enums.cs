@@ -35,6 +35,10 @@ namespace dalbeVia.Graphics
 		Static,
 		Dynamic,
 		Stream,
+		/// <summary>
+		/// A buffer that keeps its size; GraphicsBuffer.Resize refuses it.
+		/// </summary>
+		Immutable,
 	}
 
 	/// <summary>
@@ -197,5 +201,66 @@ namespace dalbeVia.Graphics
 		None,
 		Semi,
 		AlphaTest,
+	}
+
+	/// <summary>
+	/// Same bits as the Win32 DrawText flags. Default, Left and Top are zero, so they only read as
+	/// the absence of the other alignments.
+	/// </summary>
+	[Flags]
+	public enum ETextFormatFlags
+	{
+		Default = 0,
+		Left = 0,
+		Top = 0,
+		HorizontalCenter = 0x1,
+		Right = 0x2,
+		VerticalCenter = 0x4,
+		Bottom = 0x8,
+		WordBreak = 0x10,
+		SingleLine = 0x20,
+		PathEllipsis = 0x4000,
+	}
+
+	/// <summary>
+	/// The value is passed straight to the context as the swap interval.
+	/// </summary>
+	public enum EVSyncType
+	{
+		Off = 0,
+		On = 1,
+	}
+
+	/// <summary>
+	/// Component types of vertex elements; the names match the OpenGL element types they map to.
+	/// </summary>
+	public enum EVertexElementType
+	{
+		UnsignedByte,
+		Short,
+		Float,
+	}
+
+	public enum EWindowBorderStyle
+	{
+		None,
+		FixedSingle,
+		Fixed3D,
+		Sizable,
+	}
+
+	public enum EWindowStartPosition
+	{
+		Manual,
+		CenterScreen,
+	}
+
+	public enum EWindowState
+	{
+		Normal,
+		Minimized,
+		Maximized,
+		Fullscreen,
+		BorderlessFullscreen,
 	}
 }

@@ -27,7 +27,7 @@ namespace dalbeVia.Graphics
 		// Public //
 		public static readonly GraphicsDeviceOptions Default = new GraphicsDeviceOptions()
 		{
-			VSync = EVSyncType.Disabled, ClientWidth = 640, ClientHeight = 480, ColorBits = 32, DepthBits = 24, StencilBits = 8
+			VSync = EVSyncType.Off, ClientWidth = 640, ClientHeight = 480, ColorBits = 32, DepthBits = 24, StencilBits = 8
 		};
 		/* ----- END Predefined ----- */
 	};

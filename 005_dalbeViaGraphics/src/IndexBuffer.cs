@@ -28,7 +28,7 @@ namespace dalbeVia.Graphics
 		{
 			// Type must be set before GetElementSize, which reads it.
 			Type = InType;
-			// Int16 gives 2 bytes per index; every other type gives 4.
+			// Short gives 2 bytes per index; every other type gives 4.
 			ElementSize = GetElementSize();
 		}
 
@@ -38,8 +38,8 @@ namespace dalbeVia.Graphics
 		/// <returns>The element size.</returns>
 		protected override int GetElementSize()
 		{
-			// Any type other than Int16 is treated as 4-byte indices.
-			return ( Type == EIndexElementType.Int16 ? sizeof( short ) : sizeof( int ) );
+			// Any type other than Short is treated as 4-byte indices.
+			return ( Type == EIndexElementType.Short ? sizeof( short ) : sizeof( int ) );
 		}
 
 		/// <summary>

@@ -28,9 +28,9 @@ internal class TextureLoader : ContentLoader<TextureOptions>
         }
 
         // The minification filter depends on both flags: mipmap with filtered gives
-        // LinearMipMapLinear, mipmap alone gives NearestMipMapNearest, otherwise Linear or
+        // LinearMipmapLinear, mipmap alone gives NearestMipmapNearest, otherwise Linear or
         // Nearest.
-        var le_texture_min_filter = actual_options.Flags.HasFlag(ETextureFlags.MipMap) ? actual_options.Flags.HasFlag(ETextureFlags.Filtered) ? ETextureMinFilter.LinearMipMapLinear : ETextureMinFilter.NearestMipMapNearest : actual_options.Flags.HasFlag(ETextureFlags.Filtered) ? ETextureMinFilter.Linear : ETextureMinFilter.Nearest;
+        var le_texture_min_filter = actual_options.Flags.HasFlag(ETextureFlags.MipMap) ? actual_options.Flags.HasFlag(ETextureFlags.Filtered) ? ETextureMinFilter.LinearMipmapLinear : ETextureMinFilter.NearestMipmapNearest : actual_options.Flags.HasFlag(ETextureFlags.Filtered) ? ETextureMinFilter.Linear : ETextureMinFilter.Nearest;
         var le_texture_mag_filter = actual_options.Flags.HasFlag(ETextureFlags.Filtered) ? ETextureMagFilter.Linear : ETextureMagFilter.Nearest;
         // The same wrap mode is used for both texture axes.
         var le_texture_wrap_mode  = actual_options.Flags.HasFlag(ETextureFlags.Clamp) ? ETextureWrapMode.Clamp : ETextureWrapMode.Repeat;
@@ -38,7 +38,7 @@ internal class TextureLoader : ContentLoader<TextureOptions>
         var data = image.LockBits();
         // Pixels are uploaded before mipmaps are generated, since mipmaps are built from the
         // uploaded level.
-        texture.SetData(data);
+        texture.SetData(data, 0);
         texture.SetDefaultParameters(le_texture_min_filter, le_texture_mag_filter, le_texture_wrap_mode, le_texture_wrap_mode);
         if (actual_options.Flags.HasFlag(ETextureFlags.MipMap))
         {

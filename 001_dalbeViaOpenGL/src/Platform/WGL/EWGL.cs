@@ -4,9 +4,9 @@ namespace dalbeVia.OpenGL.Platform.WGL
 	/// These are the keys for the CreateContextAttribsARB attribute list and share the values of
 	/// the GLX ARB keys.
 	/// </summary>
-	internal enum EWGL
+	internal enum WGLAttribute
 	{
-		CONTEXT_MAJOR_VERSION_ARB = 0x2091,
-		CONTEXT_MINOR_VERSION_ARB = 0x2092
+		ContextMajorVersion = 0x2091,
+		ContextMinorVersion = 0x2092
 	}
 }

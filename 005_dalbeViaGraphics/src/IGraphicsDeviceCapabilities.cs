@@ -1,0 +1,9 @@
+namespace dalbeVia.Graphics
+{
+	/// <summary>
+	/// What a graphics device supports.
+	/// </summary>
+	public interface IGraphicsDeviceCapabilities
+	{
+	}
+}

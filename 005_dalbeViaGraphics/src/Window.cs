@@ -1004,6 +1004,10 @@ namespace dalbeVia.Graphics
 			OnTickInput(DeltaTime);
 			OnTick(DeltaTime);
 
+			// A tick handler may have closed the window, which disposed the device
+			if (IsDisposed)
+				return;
+
 			if (ShouldRender)
 			{
 				// We no longer need an invalidation resend

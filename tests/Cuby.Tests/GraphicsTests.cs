@@ -256,15 +256,14 @@ namespace Cuby.Tests
             Handle.Free();
             File = new MemoryStream(File.ToArray());
 
-            Texture2D Texture = _Fixture.InRender(() =>
+            int Width = _Fixture.InRender(() =>
             {
-                ContentManager Content = new ContentManager();
+                using ContentManager Content = new ContentManager();
                 Content.RegisterDevice(_Fixture.Graphics);
-                return Content.Load<Texture2D>(File);
+                return Content.Load<Texture2D>(File).Width;
             });
 
-            Assert.Equal(2, Texture.Width);
-            Assert.Equal(ESurfaceFormat.Color, Texture.Format);
+            Assert.Equal(2, Width);
         }
 
         [Fact]

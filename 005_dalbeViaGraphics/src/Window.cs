@@ -849,8 +849,9 @@ namespace dalbeVia.Graphics
 			// Make sure this thread's queue is set correctly
 			SynchronizationContext.SetSynchronizationContext(_SyncContext);
 
-			// Setup graphics
+			// Setup graphics; the device was made before the client bounds were known
 			Graphics = InGraphics;
+			Graphics.State.ViewportRectangle = new Rectangle(0, 0, _ClientBounds.Width, _ClientBounds.Height);
 
 			// Set update and render intervals
 			ActiveTargetFPS = DEFAULT_ACTIVE_TARGET_FPS;
@@ -1003,6 +1004,10 @@ namespace dalbeVia.Graphics
 
 			OnTickInput(DeltaTime);
 			OnTick(DeltaTime);
+
+			// A tick handler may have closed the window, which disposed the device
+			if (IsDisposed)
+				return;
 
 			if (ShouldRender)
 			{

@@ -89,7 +89,7 @@ namespace dalbeVia.Forms
     {
       base.SetupControl();
 
-      this._ClickButtons = EInput.MouseLeft;
+      this._ClickButtons = EInput.MouseLButton;
 
       this.PressInitTime = 0.4f;
       this.PressClickTime = 0.05f;
@@ -164,7 +164,7 @@ namespace dalbeVia.Forms
     {
       if (this.Form != null && this.Focused && (!InArgs.Alt))
       {
-        if (InArgs.Key == EInput.Space || InArgs.Key == EInput.Enter)
+        if (InArgs.Key == EInput.KeySpace || InArgs.Key == EInput.KeyReturn)
         {
           PerformClick();
         }

@@ -93,7 +93,7 @@ namespace dalbeVia.Forms
     {
       base.SetupControl();
 
-      this._ClickButtons = EInput.MouseLeft;
+      this._ClickButtons = EInput.MouseLButton;
       this.TabStop = true;
       this._AllowDoubleClick = false;
     }
@@ -133,7 +133,7 @@ namespace dalbeVia.Forms
     {
       if (this.Form != null && this.Focused && (!InArgs.Alt))
       {
-        if (InArgs.Key == EInput.Enter)
+        if (InArgs.Key == EInput.KeyReturn)
         {
           PerformClick();
         }

@@ -285,7 +285,7 @@ namespace dalbeVia.Forms
             _ArrowImage = new PictureBox();
             base.SetupControl();
             // Only the left mouse button counts as a click.
-            _ClickButtons = EInput.MouseLeft;
+            _ClickButtons = EInput.MouseLButton;
             // The field is set directly because the SelectedIndex setter rejects minus one.
             _SelectedIndex = -1;
             // This must precede the MaxDropDownItems assignment, whose setter reads ItemHeight to

@@ -423,7 +423,7 @@ namespace dalbeVia.Forms
 			this.SpriteRenderer.Begin(dalbeVia.Graphics.BlendState.AlphaBlend);
 
 			// Blit desktop over target
-			this.SpriteRenderer.Draw(this._DesktopTarget.Textures[0], System.Numerics.Vector2.Zero, this.Graphics.Size.ToVector2(), System.Numerics.Vector4.One, System.Numerics.Vector2.Zero, dalbeVia.Graphics.ESpriteEffectFlags.FlipY, 0.0f);
+			this.SpriteRenderer.Draw(this._DesktopTarget.Textures[0], System.Numerics.Vector2.Zero, this.Graphics.Size.ToVector2(), System.Numerics.Vector4.One, System.Numerics.Vector2.Zero, dalbeVia.Graphics.ESpriteEffectFlags.FlipVertically, 0.0f);
 
 			// End
 			this.SpriteRenderer.End();

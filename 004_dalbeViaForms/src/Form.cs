@@ -347,15 +347,15 @@ namespace dalbeVia.Forms
 				InArgs.Handled = true;
 
 				// A control with LockFocus keeps Tab for itself. Shift+Tab moves backwards.
-				if (InArgs.Key == EInput.Keyboard_Tab && CanTab && (ActiveControl == null || !ActiveControl.LockFocus))
+				if (InArgs.Key == EInput.KeyTab && CanTab && (ActiveControl == null || !ActiveControl.LockFocus))
 				{
 					SelectNextControl(ActiveControl, !InArgs.Shift, true, true);
 				}
-				else if (InArgs.Key == EInput.Keyboard_Return && AcceptButton != null && AcceptButton.Enabled)
+				else if (InArgs.Key == EInput.KeyReturn && AcceptButton != null && AcceptButton.Enabled)
 				{
 					AcceptButton.PerformClick();
 				}
-				else if (InArgs.Key == EInput.Keyboard_Escape && CancelButton != null && CancelButton.Enabled)
+				else if (InArgs.Key == EInput.KeyEscape && CancelButton != null && CancelButton.Enabled)
 				{
 					CancelButton.PerformClick();
 				}
@@ -493,7 +493,7 @@ namespace dalbeVia.Forms
 			TextVisible = _TabStop = _Visible = false;
 			MaximizeBox = true;
 			CanBeActive = true;
-			_ClickButtons = EInput.Mouse_Left;
+			_ClickButtons = EInput.MouseLButton;
 			_CanFocus = false;
 			_IsFirstShow = true;
 		}

@@ -220,7 +220,7 @@ namespace dalbeVia.Forms
                           GetFinalColor(_ImageColorVector),
                           _ImageSizeVector * 0.5f,
                           ESpriteEffectFlags.None,
-                          ImageRotation);
+                          ImageRotation, 0.0f);
         }
         else
         {

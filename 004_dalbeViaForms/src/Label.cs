@@ -1,5 +1,4 @@
 using dalbeVia.Core;
-using dalbeVia.Core.GraphicsStates;
 
 namespace dalbeVia.Forms
 {
@@ -13,7 +12,7 @@ namespace dalbeVia.Forms
 		protected override void SetupControl()
 		{
 			base.SetupControl();
-			_ClickButtons = EInput.Mouse_Left;
+			_ClickButtons = EInput.MouseLButton;
 		}
 
 		protected override void SetupStyle()

@@ -185,7 +185,7 @@ namespace dalbeVia.Forms
                 Control _Control = InSender as Control;
                 // A press counts as a row click only when it did not start a header or column
                 // resize.
-                if (_Control != null && _Control.State == EControlState.Press && _Control.ResizeState == EControlResizeState.None)
+                if (_Control != null && _Control.State == EControlState.Press && _Control.ResizeState == EResizeState.None)
                 {
                     Owner.OnItemClick();
                 }
@@ -295,7 +295,7 @@ namespace dalbeVia.Forms
                 base.SetupControl();
                 _List = new BindingList<Control>();
                 _List.ListChanged += List_ListChanged;
-                _ClickButtons = EInput.Any_Left;
+                _ClickButtons = EInput.MouseLButton;
             }
 
             protected override void UpdateContent()
@@ -861,7 +861,7 @@ namespace dalbeVia.Forms
                 }
                 var _Window = Desktop.Graphics.Window;
                 // Ctrl is read at press time and kept for the whole drag.
-                _Control = _Window.IsKeyDown(EInput.ControlLeft) || _Window.IsKeyDown(EInput.ControlRight);
+                _Control = _Window.IsKeyDown(EInput.KeyLControl) || _Window.IsKeyDown(EInput.KeyRControl);
                 _SelectionRectangle = Rectangle.Empty;
                 _InitSelect = true;
             }
@@ -1096,7 +1096,7 @@ namespace dalbeVia.Forms
         {
             base.SetupControl();
             // Both left and right buttons count as clicks on the list.
-            _ClickButtons = EInput.Any_Left | EInput.Any_Right;
+            _ClickButtons = EInput.MouseLButton | EInput.MouseRButton;
             TabStop = true;
             _Columns = new BindingList<Column>();
             _Items = new BindingList<Item>();
@@ -1142,17 +1142,17 @@ namespace dalbeVia.Forms
             // range and appends.
             if (_SelectorIndex != -1)
             {
-                if (InArgs.Key == EInput.Up)
+                if (InArgs.Key == EInput.KeyUp)
                 {
                     OnItemSelect(Math.Max(_SelectorIndex - 1, 0), InArgs.Shift, InArgs.Control, InArgs.Shift);
                 }
-                else if (InArgs.Key == EInput.Down)
+                else if (InArgs.Key == EInput.KeyDown)
                 {
                     // With an empty list this gives -1; OnItemSelect then stops before selecting
                     // or scrolling.
                     OnItemSelect(Math.Min(_SelectorIndex + 1, _Items.Count - 1), InArgs.Shift, InArgs.Control, InArgs.Shift);
                 }
-                else if (InArgs.Key == EInput.Tab)
+                else if (InArgs.Key == EInput.KeyTab)
                 {
                     // Tab toggles the selector's row with Ctrl held and adds it without.
                     OnItemSelect(_SelectorIndex, false, InArgs.Control, true);
@@ -1566,8 +1566,8 @@ namespace dalbeVia.Forms
             }
             
             var _Window = Desktop.Graphics.Window;
-            bool _Shift = _Window.IsKeyDown(EInput.ShiftLeft) || _Window.IsKeyDown(EInput.ShiftRight);
-            bool _Control = _Window.IsKeyDown(EInput.ControlLeft) || _Window.IsKeyDown(EInput.ControlRight);
+            bool _Shift = _Window.IsKeyDown(EInput.KeyLShift) || _Window.IsKeyDown(EInput.KeyRShift);
+            bool _Control = _Window.IsKeyDown(EInput.KeyLControl) || _Window.IsKeyDown(EInput.KeyRControl);
             // The row comes from the pointer's current Y, not from which label was pressed.
             int _Index = GetIndexFromPosition(Desktop.CurrentMouseArgs.Y);
 

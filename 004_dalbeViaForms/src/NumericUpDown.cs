@@ -166,7 +166,7 @@ namespace dalbeVia.Forms
 		{
 			base.Graphics_PreviewKeyDown(InArgs);
 
-			if (InArgs.Key == EInput.Enter) UpdateValue();
+			if (InArgs.Key == EInput.KeyReturn) UpdateValue();
 		}
 
 		protected override void Graphics_KeyPress(KeyPressEventArgs InArgs)

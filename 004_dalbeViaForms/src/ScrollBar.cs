@@ -219,13 +219,13 @@ namespace dalbeVia.Forms
 			{
 				// Up and Left step toward Minimum, Down and Right toward Maximum, just like the
 				// arrow buttons.
-				if (Args.Key == EInput.Up) Arrow_Click(_ArrowMinus, EventArgs.Empty);
-				else if (Args.Key == EInput.Down) Arrow_Click(_ArrowPlus, EventArgs.Empty);
+				if (Args.Key == EInput.KeyUp) Arrow_Click(_ArrowMinus, EventArgs.Empty);
+				else if (Args.Key == EInput.KeyDown) Arrow_Click(_ArrowPlus, EventArgs.Empty);
 			}
 			else if (Orientation == EOrientation.Horizontal)
 			{
-				if (Args.Key == EInput.Left) Arrow_Click(_ArrowMinus, EventArgs.Empty);
-				else if (Args.Key == EInput.Right) Arrow_Click(_ArrowPlus, EventArgs.Empty);
+				if (Args.Key == EInput.KeyLeft) Arrow_Click(_ArrowMinus, EventArgs.Empty);
+				else if (Args.Key == EInput.KeyRight) Arrow_Click(_ArrowPlus, EventArgs.Empty);
 			}
 
 			base.Graphics_PreviewKeyDown(Args);

@@ -1,4 +1,5 @@
 #region Using directives
+using dalbeVia.Core;
 
 #endregion
 

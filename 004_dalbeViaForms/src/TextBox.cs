@@ -569,7 +569,7 @@ namespace dalbeVia.Forms
         {
             base.SetupControl();
 
-            _ClickButtons = EInput.MouseLeft;
+            _ClickButtons = EInput.MouseLButton;
             MaxLength = short.MaxValue;
             CursorType = Cursor.Instance.IBeam;
             ShortcutsEnabled = true;
@@ -669,7 +669,7 @@ namespace dalbeVia.Forms
         {
             base.Graphics_MouseMove(InArgs);
 
-            if (State == EControlState.None)
+            if (State == EControlState.Normal)
                 return;
 
             bool IsWithin = ClippedBounds.Contains(InArgs.Location);
@@ -1641,7 +1641,7 @@ namespace dalbeVia.Forms
 
         protected virtual void OnHandleShortcuts(PreviewKeyDownEventArgs InArgs)
         {
-            if (InArgs.Modifiers == EKeyModifiers.Ctrl)
+            if (InArgs.Modifiers == EKeyModifiers.Control)
             {
                 if (InArgs.Key == EInput.KeyA)
                     SelectAll();

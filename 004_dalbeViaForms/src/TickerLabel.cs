@@ -1,7 +1,6 @@
 using System;
 using dalbeVia.Graphics;
 using dalbeVia.Core;
-using dalbeVia.Core.GraphicsStates;
 
 namespace dalbeVia.Forms
 {

@@ -75,7 +75,7 @@ namespace dalbeVia.Forms
 		protected override void SetupControl()
 		{
 			base.SetupControl();
-			_ClickButtons = EInput.Mouse_Left;
+			_ClickButtons = EInput.MouseLButton;
 
 			Draggable = true;
 			CanFocus = false;

@@ -1,0 +1,14 @@
+namespace dalbeVia.Forms
+{
+    public enum EFormBorderStyle
+    {
+        None,
+        FixedNone,
+        Fixed,
+        FixedSingle,
+        FixedDialog,
+        FormBorder,
+        Sizable,
+        SizableNoBar,
+    }
+}

@@ -1,0 +1,9 @@
+namespace dalbeVia.Forms
+{
+    public enum EFormStartPosition
+    {
+        Manual,
+        CenterScreen,
+        CenterParent,
+    }
+}

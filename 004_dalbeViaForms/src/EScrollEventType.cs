@@ -1,0 +1,7 @@
+namespace dalbeVia.Forms
+{
+    public enum EScrollEventType
+    {
+        First,
+    }
+}

@@ -78,7 +78,7 @@ namespace dalbeVia.Forms
 			if (Pool.Count == 0)
 			{
 				// Create a new render target
-				return InGraphics.CreateRenderTarget(ESurfaceFormat.ARGB, EDepthFormat.None, InWidth, InHeight, false);
+				return InGraphics.CreateRenderTarget(ESurfaceFormat.Color, EDepthFormat.None, InWidth, InHeight, false);
 			}
 
 			// Dequeue

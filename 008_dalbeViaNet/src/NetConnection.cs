@@ -318,7 +318,8 @@ namespace dalbeVia.Net
 
         protected virtual bool IsValidChannelPacket(NetChannel InChannel, NetPacket InPacket)
         {
-            return InChannel != null && (InChannel.IsSeqInit || (InChannel == _ConnectionChannel && InPacket.PacketType <= EPacketType.ConnectAccept));
+            // A Disconnect passes before the handshake ends too: a peer refused before its accept learns the reason.
+            return InChannel != null && (InChannel.IsSeqInit || (InChannel == _ConnectionChannel && (InPacket.PacketType <= EPacketType.ConnectAccept || InPacket.PacketType == EPacketType.Disconnect)));
         }
 
         protected virtual bool HandleChannelCreation(NetPacket InPacket, NetChannelHandle InHandle, ref NetChannel OutChannel)

@@ -143,6 +143,42 @@ namespace Cuby.Tests
         }
 
         [Fact]
+        public void ClientRefusedBeforeAcceptGetsTheReason()
+        {
+            ushort Port = FreePort();
+            using (var Server = new NetServer(new NetPeerConfiguration()))
+            {
+                Server.Start(Port);
+                var Client = new NetClient(new NetPeerConfiguration());
+                Client.Connect(HOST, Port, new NetBuffer(new byte[] { 0 }));
+
+                // As the master refusing a login: one reason byte, and no Accept.
+                StatusChangedEventArgs Refused = null;
+                Action Step = () =>
+                {
+                    Server.Tick(0.005f);
+                    Client.Tick(0.005f);
+                    NetMessage Msg;
+                    while ((Msg = Server.ReadMessage()) != null)
+                        if (Msg.Type == ENetMessageType.Approval)
+                            Msg.Sender.Disconnect(new NetBuffer(new byte[] { 9 }));
+                    while ((Msg = Client.ReadMessage()) != null)
+                        if (Msg.Type == ENetMessageType.StatusChanged && Refused == null)
+                        {
+                            var Args = new StatusChangedEventArgs(Msg.Sender, Msg.Buffer);
+                            if (Args.NewStatus >= ENetStatus.Disconnecting)
+                                Refused = Args;
+                        }
+                };
+
+                Pump(Step, () => Refused != null);
+                Assert.Equal(ENetStatus.Connecting, Refused.LastStatus);
+                Assert.Equal(ENetStatus.Disconnecting, Refused.NewStatus);
+                Assert.Equal(9, Refused.Data.ReadByte());
+            }
+        }
+
+        [Fact]
         public void SpawnedNetObjectReplicatesValuesChangesAndCalls()
         {
             ushort Port = FreePort();

@@ -244,8 +244,9 @@ internal abstract class DefaultModelLoader : ContentLoader<ModelOptions>
 				VertexPos3Nor3Tan3Tex2 vertex3 = vertex3List[indexPair3.ValueIndex];
 
 				// The cross product is left unnormalized, so larger triangles weigh more once the
-				// sums are averaged.
-				Vector3 normal = Vector3.Cross(vertex2.Position - vertex1.Position, vertex3.Position - vertex1.Position);
+				// sums are averaged. The face parser makes clockwise (front) triangles, so edge 1-3
+				// comes first for the normal to point outwards.
+				Vector3 normal = Vector3.Cross(vertex3.Position - vertex1.Position, vertex2.Position - vertex1.Position);
 				vertex1.Normal += normal;
 				vertex2.Normal += normal;
 				vertex3.Normal += normal;

@@ -4,9 +4,9 @@ using System.IO.Compression;
 namespace dalbeVia.Core
 {
     /// <summary>
-    /// Deflate compression from the current position of the source to the destination. With
-    /// InZlibFraming the data has a zlib header and Adler-32 trailer, else it is raw deflate.
-    /// Both streams stay open.
+    /// Deflate compression of the whole source (callers hand over a stream they have just written)
+    /// to the destination; decompression reads from the current position. With InZlibFraming the
+    /// data has a zlib header and Adler-32 trailer, else it is raw deflate. Both streams stay open.
     /// </summary>
     public static class Zip
     {
@@ -16,6 +16,7 @@ namespace dalbeVia.Core
                 ? new ZLibStream(InDestination, CompressionLevel.Optimal, true)
                 : new DeflateStream(InDestination, CompressionLevel.Optimal, true))
             {
+                InSource.Position = 0;
                 InSource.CopyTo(Deflater);
             }
         }

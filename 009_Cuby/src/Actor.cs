@@ -245,7 +245,7 @@ namespace Cuby
 			}
 		}
 		private static Dictionary<string, Sound> _Sounds;
-		[NetVariable(SendType = ENetSendType.Replicated, RepNotify = "OnRootComponentRep")]
+		[NetVariable(SendType = ENetSendType.ReliableSequenced, RepNotify = "OnRootComponentRep")]
 		public SceneComponent RootComponent { get; private set; }
 		public virtual bool CanUseTeleporter
 		{

@@ -170,7 +170,7 @@ namespace Cuby {
       }
       // The first byte picks the format; any other type value gives an empty result.
       var Type = (EBuildSelectionType)InSelectionBuffer.ReadByte();
-      if(Type == EBuildSelectionType.None) {
+      if(Type == EBuildSelectionType.List) {
         this.AddBlockList(RetVal, InSelectionBuffer);
       } else if(Type == EBuildSelectionType.RangeList) {
         this.AddBlockRangeList(RetVal, InSelectionBuffer);

@@ -33,9 +33,9 @@ namespace Cuby
 		bool _ServerUseDistanceSelect;
 
 		//Properties
-		[NetVariable(SendType = ENetSendType.ReliableOrdered, RepNotify = "OnServerBlockTypeRep")]
+		[NetVariable(SendType = ENetSendType.ReliableSequenced, RepNotify = "OnServerBlockTypeRep")]
 		public ushort ServerBlockType { get; private set; } = 0;
-		[NetVariable(SendType = ENetSendType.ReliableOrdered)]
+		[NetVariable(SendType = ENetSendType.ReliableSequenced)]
 		public byte ServerBuildType { get; private set; } = 0;
 		/// <summary>
 		/// Settings is set only on the client. On the server these fall back to the values received
@@ -429,7 +429,7 @@ namespace Cuby
 				return base.NextWeapon();
 
 			//Check mod
-			if (GameCore.Instance != null && GameCore.Instance.Window.KeyModifiers.HasFlag(EKeyModifiers.SHIFT))
+			if (GameCore.Instance != null && GameCore.Instance.Window.KeyModifiers.HasFlag(EKeyModifiers.Shift))
 			{
 				// With Shift held, the wheel changes the distance instead of the slot. Next moves
 				// closer by 32, and SetSelectDistance clamps the result to the range 128 to 768.
@@ -448,7 +448,7 @@ namespace Cuby
 				return base.PrevWeapon();
 
 			//Check mod
-			if (GameCore.Instance != null && GameCore.Instance.Window.KeyModifiers.HasFlag(EKeyModifiers.SHIFT))
+			if (GameCore.Instance != null && GameCore.Instance.Window.KeyModifiers.HasFlag(EKeyModifiers.Shift))
 			{
 				SetSelectDistance(Settings.SelectDistance + SELECT_DISTANCE_CHANGE);
 				return true;
@@ -564,7 +564,7 @@ namespace Cuby
 				base.ServerStartFire(InMode, InClientYaw, InClientPitch);
 		}
 
-		[NetMethod(SendType = ENetSendType.ReliableOrdered, Target = ENetMode.Client)]
+		[NetMethod(SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Client)]
 		public void ClientBuildBlock()
 		{
 			//Must be client
@@ -583,7 +583,7 @@ namespace Cuby
 			//Build block
 			BuildBlock();
 		}
-		[NetMethod(SendType = ENetSendType.ReliableOrdered, Target = ENetMode.Client)]
+		[NetMethod(SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Client)]
 		public void ClientDestroyBlock()
 		{
 			//Must be client
@@ -602,7 +602,7 @@ namespace Cuby
 			//Destroy block
 			DestroyBlock();
 		}
-		[NetMethod(SendType = ENetSendType.ReliableOrdered, Target = ENetMode.Server)]
+		[NetMethod(SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Server)]
 		void ServerChangeBuildMode(byte InBuildModeIndex)
 		{
 			//Must be server
@@ -621,7 +621,7 @@ namespace Cuby
 			//Set buildmode
 			SetBuildMode(Math.Min(InBuildModeIndex, (byte)(BuildModeList.Count - 1)));
 		}
-		[NetMethod(SendType = ENetSendType.ReliableOrdered, Target = ENetMode.Server)]
+		[NetMethod(SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Server)]
 		void ServerChangeBlockType(ushort InBlockTypeId)
 		{ 
 			//Must be server
@@ -640,7 +640,7 @@ namespace Cuby
 			//Set blocktype
 			ServerBlockType = Math.Min(InBlockTypeId, (ushort)(SharedCore.World.BlockTypeList.Count - 1));
 		}
-		[NetMethod(SendType = ENetSendType.ReliableOrdered, Target = ENetMode.Server)]
+		[NetMethod(SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Server)]
 		void ServerSetSelectDistance(int InSelectDistance)
 		{
 			//Must be server
@@ -658,7 +658,7 @@ namespace Cuby
 
 			SetSelectDistance(InSelectDistance);
 		}
-		[NetMethod(SendType = ENetSendType.ReliableOrdered, Target = ENetMode.Server)]
+		[NetMethod(SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Server)]
 		void ServerSetUseDistanceSelect(bool InUseDistanceSelect)
 		{
 			//Must be server
@@ -676,7 +676,7 @@ namespace Cuby
 
 			_ServerUseDistanceSelect = InUseDistanceSelect;
 		}
-		[NetMethod(SendType = ENetSendType.ReliableOrdered, Target = ENetMode.Server)]
+		[NetMethod(SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Server)]
 		void ServerBuildAction(int InActionIndex, NetBuffer InSelectionBuffer)
 		{
 			//Must be server
@@ -706,7 +706,7 @@ namespace Cuby
 			if (BuildMode.Actions.Contains(Action))
 				Action.Action(InSelectionBuffer);
 		}
-		[NetMethod(SendType = ENetSendType.ReliableOrdered, Target = ENetMode.Server)]
+		[NetMethod(SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Server)]
 		void ServerEditBlocks(ushort InTypeId, NetBuffer InSelectionBuffer, NetBuffer InDataBuffer)
 		{
 			//Must be server

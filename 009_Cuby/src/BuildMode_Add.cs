@@ -33,7 +33,7 @@ public class BuildMode_Add : BuildMode_Trace
 		var netBuffer = new NetBuffer();
 		// Message layout: an action byte, then the position index of the empty cell next to the
 		// aimed face.
-		netBuffer.AppendByte((byte)EBuildAction.Default);
+		netBuffer.AppendByte((byte)EBuildSelectionType.List);
 		netBuffer.AppendUInt32(BuildingBlock.Position);
 
 		// The block type travels with the buffer as a separate argument to the task.

@@ -35,7 +35,7 @@ public class BuildMode_ListSelect : BuildMode_Select
 		// An empty selection gives an empty buffer with no action byte.
 		if (_SelectedPositionIndexList.Count > 0)
 		{
-			netBuffer.AppendByte((byte)EBuildAction.Default);
+			netBuffer.AppendByte((byte)EBuildSelectionType.List);
 			foreach (uint index in _SelectedPositionIndexList)
 			{
 				netBuffer.AppendUInt32(index);

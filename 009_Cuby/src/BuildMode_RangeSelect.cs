@@ -37,7 +37,7 @@ public class BuildMode_RangeSelect : BuildMode_Select
 		{
 			if (Target.HasValue)
 			{
-				netBuffer.AppendByte((byte)EBuildAction.Range);
+				netBuffer.AppendByte((byte)EBuildSelectionType.RangeList);
 				netBuffer.AppendUInt32(Anchor.Value);
 				netBuffer.AppendUInt32(Target.Value);
 			}

@@ -31,7 +31,7 @@ public class BuildMode_Replace : BuildMode_Trace
 		}
 
 		var netBuffer = new NetBuffer();
-		netBuffer.AppendByte((byte)EBuildAction.Default);
+		netBuffer.AppendByte((byte)EBuildSelectionType.List);
 		// Unlike Add, this targets the aimed block itself, not the cell in front of it.
 		netBuffer.AppendUInt32(SelectedBlock.Position);
 

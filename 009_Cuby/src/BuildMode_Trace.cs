@@ -72,7 +72,7 @@ public abstract class BuildMode_Trace : BuildMode
 		}
 
 		var netBuffer = new dalbeVia.Net.NetBuffer();
-		netBuffer.AppendByte((byte)EBuildAction.Default);
+		netBuffer.AppendByte((byte)EBuildSelectionType.List);
 		netBuffer.AppendUInt32(SelectedBlock.Position);
 
 		// Destroy needs no block type, so 0 fills the type argument.

@@ -5,20 +5,18 @@ using dalbeVia.Config;
 using dalbeVia.Core;
 using dalbeVia.Forms;
 using dalbeVia.Graphics;
-using dalbeVia.Graphics.Model;
 using dalbeVia.Net;
 using dalbeVia.Net.Replication;
-using dalbeVia.Net.Steam;
 
 namespace Cuby
 {
 	public abstract class BuildTask : NetObject
 	{
-		[NetVariable(SendType = ENetSendType.MulticastReceivers, OnlyInitial = true)]
+		[NetVariable(SendType = ENetSendType.ReliableSequenced, OnlyInitial = true)]
 		protected NetBuffer SelectionBuffer;
-		[NetVariable(SendType = ENetSendType.MulticastReceivers, OnlyInitial = true)]
+		[NetVariable(SendType = ENetSendType.ReliableSequenced, OnlyInitial = true)]
 		protected NetBuffer RejectBuffer;
-		[NetVariable(SendType = ENetSendType.MulticastReceivers, OnlyInitial = true)]
+		[NetVariable(SendType = ENetSendType.ReliableSequenced, OnlyInitial = true)]
 		protected ushort TypeId;
 
 		protected abstract void ExecuteAt(uint InPositionIndex);
@@ -54,7 +52,7 @@ namespace Cuby
 
 			var selectionType = (EBuildSelectionType)SelectionBuffer.ReadByte();
 
-			if(selectionType == EBuildSelectionType.PositionIndexList)
+			if(selectionType == EBuildSelectionType.List)
 				ExecuteList(GetPositionIndexList(SelectionBuffer));
 			else if(selectionType == EBuildSelectionType.RangeList)
 				ExecuteRangeList(GetRangeList(SelectionBuffer));

@@ -8,7 +8,7 @@ namespace Cuby
 {
 	public class BuildTask_Edit : BuildTask
 	{
-		[NetVariable(SendType = ENetSendType.MulticastReceivers, OnlyInitial = true)]
+		[NetVariable(SendType = ENetSendType.ReliableSequenced, OnlyInitial = true)]
 		protected NetBuffer DataBuffer;
 
 		private MemoryStream _DataStream;

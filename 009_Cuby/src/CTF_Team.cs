@@ -12,10 +12,10 @@ namespace Cuby
         /// <summary>
         /// Mesh file name, without folder or extension, used for this team's flag.
         /// </summary>
-        [NetVariable(SendType = ENetSendType.BroadcastAndClient)]
+        [NetVariable(SendType = ENetSendType.ReliableSequenced)]
         public string FlagMeshName { get; set; }
 
-        [NetVariable(SendType = ENetSendType.BroadcastAndClient)]
+        [NetVariable(SendType = ENetSendType.ReliableSequenced)]
         public bool IsFlagTaken { get; set; }
 
         public CTF_Team()

@@ -76,8 +76,8 @@ namespace Cuby
       {
         foreach(Chat Chat in InChat)
         {
-          // Only non-Normal chat types are shown in this history window.
-          if(Chat.Type == ETextType.Normal)
+          // System lines (ChatType.Server) are not shown in this history window.
+          if(Chat.Type == ChatType.Server)
             continue;
 
           ChatBuilder.Append('\n');

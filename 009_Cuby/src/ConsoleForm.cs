@@ -132,15 +132,15 @@ namespace Cuby
                     // reset to unhandled so the text box still receives it.
                     InArgs.Handled = true;
 
-                    if (InArgs.Key == EInput.Enter)
+                    if (InArgs.Key == EInput.KeyReturn)
                     {
                         PerformCommand();
                     }
-                    else if (InArgs.Key == EInput.Up)
+                    else if (InArgs.Key == EInput.KeyUp)
                     {
                         SetPreviousCommand();
                     }
-                    else if (InArgs.Key == EInput.Down)
+                    else if (InArgs.Key == EInput.KeyDown)
                     {
                         SetNextCommand();
                     }

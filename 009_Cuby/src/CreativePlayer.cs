@@ -103,7 +103,7 @@ namespace Cuby
                 IsSpawnSet = true;
                 SpawnPosition = Pawn.Position;
                 SpawnRotation = Pawn.Rotation;
-                ClientLocalizedMessage(typeof(GameMessage), (int)EGameMessageName.SpawnSet);
+                ClientLocalizedMessage(typeof(GameMessage), (int)GameMessage.ID.SpawnSet);
             }
         }
 
@@ -117,7 +117,7 @@ namespace Cuby
                 // Cleared to zero and identity so stale values never remain.
                 SpawnPosition = Vector3.Zero;
                 SpawnRotation = Quaternion.Identity;
-                ClientLocalizedMessage(typeof(GameMessage), (int)EGameMessageName.SpawnDeleted);
+                ClientLocalizedMessage(typeof(GameMessage), (int)GameMessage.ID.SpawnDeleted);
             }
         }
     }

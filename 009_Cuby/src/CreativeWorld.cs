@@ -1,7 +1,6 @@
 using dalbeVia;
 using dalbeVia.Graphics;
 using dalbeVia.Net;
-using dalbeVia.Net.Steam;
 using System.Numerics;
 
 namespace Cuby

@@ -52,9 +52,9 @@ namespace Cuby
         private BlockPosition _SelectionMax;
         private bool _HasSelection;
 
-        [NetVariable(SendType = ENetSendType.OnlyInitial, OnlyInitial = true)]
+        [NetVariable(SendType = ENetSendType.ReliableSequenced, OnlyInitial = true)]
         public String Name { get; private set; }
-        [NetVariable(SendType = ENetSendType.OnlyInitial, OnlyInitial = true)]
+        [NetVariable(SendType = ENetSendType.ReliableSequenced, OnlyInitial = true)]
         public String HashText { get; private set; }
         public String Author => Settings?.Author;
         public Single FogStart => Settings == null ? 0f : Settings.FogStart;
@@ -874,7 +874,7 @@ namespace Cuby
             options.IsSaveData = true;
             var nameBuffer = new NetBuffer(Array.Empty<Byte>());
             nameBuffer.AppendString(options.Name);
-            GameCore.Player?.ClientLocalizedMessage(typeof(GameMessage), (Int32)EGameMessage.MapSave_Started, null, null, null, nameBuffer);
+            GameCore.Player?.ClientLocalizedMessage(typeof(GameMessage), (Int32)GameMessage.ID.SavingWorld, null, null, null, nameBuffer);
             Directory.CreateDirectory(SharedCore.Config.MapDirectory);
             using (var mem = await GetStreamAsync(options))
             {
@@ -885,7 +885,7 @@ namespace Cuby
                     await mem.CopyToAsync(fileStream);
                 }
             }
-            GameCore.Player?.ClientLocalizedMessage(typeof(GameMessage), (Int32)EGameMessage.MapSave_Completed, null, null, null, null);
+            GameCore.Player?.ClientLocalizedMessage(typeof(GameMessage), (Int32)GameMessage.ID.SavedWorld, null, null, null, null);
         }
         protected virtual Boolean InsertBlock(Block InBlock)
         {

@@ -13,7 +13,7 @@
 		/// Health is sent only to the owning connection and to spectators, as decided by
 		/// IsValidPawnInfoReceiver.
 		/// </summary>
-		[NetVariable(SendType = ENetSendType.TcpReliable, ConditionMethod = nameof(IsValidPawnInfoReceiver))]
+		[NetVariable(SendType = ENetSendType.ReliableSequenced, ConditionMethod = nameof(IsValidPawnInfoReceiver))]
 		public int Health
 		{
 			get;

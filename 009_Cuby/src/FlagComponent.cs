@@ -10,7 +10,7 @@ namespace Cuby
     /// </summary>
     public class FlagComponent : MeshComponent
     {
-        [NetVariable(SendType = ENetSendType.BroadcastAndClient)]
+        [NetVariable(SendType = ENetSendType.ReliableSequenced)]
         public byte TeamIndex { get; private set; }
 
         public Flag OwnerBlock { get; private set; }

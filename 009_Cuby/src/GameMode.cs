@@ -1,4 +1,3 @@
-using Cuby.Administration;
 using dalbeVia;
 using dalbeVia.Config;
 using dalbeVia.Core;

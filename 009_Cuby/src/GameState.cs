@@ -17,13 +17,13 @@ namespace Cuby
 		/// <summary>
 		/// Name of game displayed in game browser and elsewhere.
 		/// </summary>
-		[NetVariable(SendType = ENetSendType.ReliableServer)]
+		[NetVariable(SendType = ENetSendType.Reliable)]
 		public string GameName { get; set; }
 
 		/// <summary>
 		/// How many seconds are remaining on the game timer.
 		/// </summary>
-		[NetVariable(SendType = ENetSendType.ReliableServer, RepNotify = nameof(OnRemainingSecondsRep))]
+		[NetVariable(SendType = ENetSendType.Reliable, RepNotify = nameof(OnRemainingSecondsRep))]
 		public int RemainingSeconds { get; set; }
 		#endregion
 

@@ -404,23 +404,23 @@ namespace Cuby
 
 			// Command keys are taken over while the box is open with no modifier, or at any time
 			// with Ctrl held. Unmatched keys are released again so base handling still sees them.
-			if( ( this._CommandBox.Visible && InArgs.Modifiers == EKeyModifiers.None ) || InArgs.Modifiers == EKeyModifiers.Ctrl )
+			if( ( this._CommandBox.Visible && InArgs.Modifiers == EKeyModifiers.None ) || InArgs.Modifiers == EKeyModifiers.Control )
 			{
 				InArgs.Handled = true;
 
-				if( InArgs.Key == EInput.KEY_ESCAPE )
+				if( InArgs.Key == EInput.KeyEscape )
 				{
 					this.HideCommandBox();
 				}
-				else if( InArgs.Key == EInput.KEY_RETURN )
+				else if( InArgs.Key == EInput.KeyReturn )
 				{
 					this.PerformCommand();
 				}
-				else if( InArgs.Key == EInput.KEY_UP )
+				else if( InArgs.Key == EInput.KeyUp )
 				{
 					this.SetPreviousCommand();
 				}
-				else if( InArgs.Key == EInput.KEY_DOWN )
+				else if( InArgs.Key == EInput.KeyDown )
 				{
 					this.SetNextCommand();
 				}

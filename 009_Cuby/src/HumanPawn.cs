@@ -407,7 +407,7 @@
 		protected virtual void Jump()
 			=> Movement?.AddMoveFlags( 0x01 );
 		
-		[NetMethod( SendType = ENetSendType.TcpReliable, Target = ENetMode.Client )]
+		[NetMethod( SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Client )]
 		public void ClientTeleport(Vector3 InPosition, Quaternion InRotation)
 		{
 			if ( RootComponent != null )

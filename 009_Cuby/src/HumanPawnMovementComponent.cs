@@ -339,7 +339,7 @@ public class HumanPawnMovementComponent : MovementComponent
 
     #region client-server communication methods
 
-    [NetMethod(SendType = ENetSendType.TCP, Target = ENetMode.Client)]
+    [NetMethod(SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Client)]
     private void ClientCorrectPosition(Vector3 InServerPosition, Vector3 InServerVelocity, byte InModeIndex)
     {
         if (base.RepManager.NetMode != ENetMode.Client)
@@ -359,7 +359,7 @@ public class HumanPawnMovementComponent : MovementComponent
         ServerCorrectionResponse();
     }
 
-    [NetMethod(SendType = ENetSendType.TCP, Target = ENetMode.Client)]
+    [NetMethod(SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Client)]
     private void ClientCorrectMode(byte InModeIndex)
     {
         if (base.RepManager.NetMode != ENetMode.Client)
@@ -371,7 +371,7 @@ public class HumanPawnMovementComponent : MovementComponent
         SetModeIndex(InModeIndex);
     }
 
-    [NetMethod(SendType = ENetSendType.TCP, Target = ENetMode.Server)]
+    [NetMethod(SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Server)]
     private void ServerMove(byte InMoveFlags, float InClientYaw, float InClientPitch, Vector3 InClientPos, Vector3 InAccelDir)
     {
         if (base.RepManager.NetMode != ENetMode.Server)
@@ -406,7 +406,7 @@ public class HumanPawnMovementComponent : MovementComponent
             CorrectClient(_CorrectionPosition, _CorrectionVelocity, _CorrectionModeIndex, true);
     }
 
-    [NetMethod(SendType = ENetSendType.TCP, Target = ENetMode.Server)]
+    [NetMethod(SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Server)]
     private void ServerCorrectionResponse()
     {
         if (base.RepManager.NetMode != ENetMode.Server)

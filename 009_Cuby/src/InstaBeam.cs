@@ -66,12 +66,12 @@ namespace Cuby
         // Replicated fields
         //
 
-        [NetVariable(SendType = ENetSendType.OnChange, OnlyInitial = true)] private Vector3 Start;
+        [NetVariable(SendType = ENetSendType.ReliableSequenced, OnlyInitial = true)] private Vector3 Start;
         /// <summary>
         /// Start and End are sent only with the initial state, because the beam never moves after
         /// it spawns.
         /// </summary>
-        [NetVariable(SendType = ENetSendType.OnChange, OnlyInitial = true)] private Vector3 End;
+        [NetVariable(SendType = ENetSendType.ReliableSequenced, OnlyInitial = true)] private Vector3 End;
 
         //
         // Properties

@@ -1,6 +1,5 @@
 using dalbeVia;
 using dalbeVia.Config;
-using dalbeVia.Crypt;
 
 namespace Cuby
 {

@@ -1,5 +1,4 @@
 using System;
-using Cuby.Graphics;
 using dalbeVia.Config;
 using dalbeVia.Core;
 using dalbeVia.Net;

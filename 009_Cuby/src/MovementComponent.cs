@@ -137,7 +137,7 @@
 
 		#region Network Callbacks
 
-		[NetMethod( SendType = ENetSendType.TcpReliable, Target = ENetMode.Server )]
+		[NetMethod( SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Server )]
 		protected void ServerSetupMovement()
 			=> SetupMovement();
 		

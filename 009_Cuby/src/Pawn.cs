@@ -11,21 +11,21 @@
 	
 	public abstract class Pawn : Actor
 	{
-		[NetVariable(SendType = ENetSendType.TcpReliable, RepNotify = nameof(OnMovementTypeRep))]
+		[NetVariable(SendType = ENetSendType.ReliableSequenced, RepNotify = nameof(OnMovementTypeRep))]
 		public Type MovementType
 		{
 			get;
 			set;
 		}
 		
-		[NetVariable(SendType = ENetSendType.TcpReliable, OnlyOwner = true, RepNotify = nameof(OnMovementRep))]
+		[NetVariable(SendType = ENetSendType.ReliableSequenced, OnlyOwner = true, RepNotify = nameof(OnMovementRep))]
 		public MovementComponent Movement
 		{
 			get;
 			private set;
 		}
 		
-		[NetVariable(SendType = ENetSendType.TcpReliable, RepNotify = nameof(OnPlayerStateRep))]
+		[NetVariable(SendType = ENetSendType.ReliableSequenced, RepNotify = nameof(OnPlayerStateRep))]
 		public PlayerState PlayerState
 		{
 			get;

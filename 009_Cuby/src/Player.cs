@@ -5,7 +5,6 @@ using System.Linq;
 using System.Numerics;
 using dalbeVia;
 using dalbeVia.Audio;
-using dalbeVia.Configurations;
 using dalbeVia.Core;
 using dalbeVia.Forms;
 using dalbeVia.Graphics;

@@ -94,7 +94,7 @@ namespace Cuby
 
             // Escape on press only closes the topmost form with EscapeClose, and stops there, so a
             // mapping bound to Escape does not also fire.
-            if(InArgs.Input == EInput.Key_Escape && InArgs.Amount != 0.0f)
+            if(InArgs.Input == EInput.KeyEscape && InArgs.Amount != 0.0f)
             {
                 CubyForm CloseForm = GetNextEscapeCloseForm();
                 if(CloseForm != null)
@@ -270,20 +270,20 @@ namespace Cuby
         private AxisMapping[] GetDefaultAxisMappings()
         {
             var Mappings = new List<AxisMapping>();
-            Mappings.Add(new AxisMapping("TurnRight", EInput.Mouse_AxisX, 1.0f));
-            Mappings.Add(new AxisMapping("LookDown", EInput.Mouse_AxisY, 1.0f));
-            Mappings.Add(new AxisMapping("MoveForward", EInput.Key_W, 1.0f));
-            Mappings.Add(new AxisMapping("MoveBackward", EInput.Key_S, -1.0f));
-            Mappings.Add(new AxisMapping("MoveLeft", EInput.Key_A, 1.0f));
-            Mappings.Add(new AxisMapping("MoveRight", EInput.Key_D, -1.0f));
-            Mappings.Add(new AxisMapping("MoveUp", EInput.Key_Space, 1.0f));
-            Mappings.Add(new AxisMapping("MoveDown", EInput.Key_LeftControl, -1.0f));
-            Mappings.Add(new AxisMapping("Crouch", EInput.Key_LeftControl, 1.0f));
-            Mappings.Add(new AxisMapping("Walk", EInput.Key_LeftShift, 1.0f));
-            Mappings.Add(new AxisMapping("Haste", EInput.Key_LeftShift, 1.0f));
+            Mappings.Add(new AxisMapping("TurnRight", EInput.MouseMoveX, 1.0f));
+            Mappings.Add(new AxisMapping("LookDown", EInput.MouseMoveY, 1.0f));
+            Mappings.Add(new AxisMapping("MoveForward", EInput.KeyW, 1.0f));
+            Mappings.Add(new AxisMapping("MoveBackward", EInput.KeyS, -1.0f));
+            Mappings.Add(new AxisMapping("MoveLeft", EInput.KeyA, 1.0f));
+            Mappings.Add(new AxisMapping("MoveRight", EInput.KeyD, -1.0f));
+            Mappings.Add(new AxisMapping("MoveUp", EInput.KeySpace, 1.0f));
+            Mappings.Add(new AxisMapping("MoveDown", EInput.KeyLControl, -1.0f));
+            Mappings.Add(new AxisMapping("Crouch", EInput.KeyLControl, 1.0f));
+            Mappings.Add(new AxisMapping("Walk", EInput.KeyLShift, 1.0f));
+            Mappings.Add(new AxisMapping("Haste", EInput.KeyLShift, 1.0f));
             
-            Mappings.Add(new AxisMapping("ToggleBuildForm", EInput.Key_Q, 1.0f));
-            Mappings.Add(new AxisMapping("UnlockCursor", EInput.Key_Tab, 1.0f));
+            Mappings.Add(new AxisMapping("ToggleBuildForm", EInput.KeyQ, 1.0f));
+            Mappings.Add(new AxisMapping("UnlockCursor", EInput.KeyTab, 1.0f));
 
             return Mappings.ToArray();
         }
@@ -296,44 +296,44 @@ namespace Cuby
         {
             var Mappings = new List<ActionMapping>();
 
-            Mappings.Add(new ActionMapping("ShowMidGameForm", EInput.Key_Escape, EKeyModifiers.None, EInputType.Pressed));
-            Mappings.Add(new ActionMapping("ToggleFullScreen", EInput.Key_Return, EKeyModifiers.Alt, EInputType.Pressed));
-            Mappings.Add(new ActionMapping("ToggleConsole", EInput.Key_Tilde, EKeyModifiers.None, EInputType.Pressed));
-            Mappings.Add(new ActionMapping("Talk", EInput.Key_Return, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("ShowMidGameForm", EInput.KeyEscape, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("ToggleFullScreen", EInput.KeyReturn, EKeyModifiers.Alt, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("ToggleConsole", EInput.KeyTilde, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("Talk", EInput.KeyReturn, EKeyModifiers.None, EInputType.Pressed));
 
-            Mappings.Add(new ActionMapping("Fire 0", EInput.Mouse_LeftButton, EKeyModifiers.None, EInputType.Pressed));
-            Mappings.Add(new ActionMapping("Fire 1", EInput.Mouse_RightButton, EKeyModifiers.None, EInputType.Pressed));
-            Mappings.Add(new ActionMapping("StopFire 0", EInput.Mouse_LeftButton, EKeyModifiers.None, EInputType.Released));
-            Mappings.Add(new ActionMapping("StopFire 1", EInput.Mouse_RightButton, EKeyModifiers.None, EInputType.Released));
+            Mappings.Add(new ActionMapping("Fire 0", EInput.MouseLButton, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("Fire 1", EInput.MouseRButton, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("StopFire 0", EInput.MouseLButton, EKeyModifiers.None, EInputType.Released));
+            Mappings.Add(new ActionMapping("StopFire 1", EInput.MouseRButton, EKeyModifiers.None, EInputType.Released));
             
-            Mappings.Add(new ActionMapping("NextWeapon", EInput.Mouse_LeftWheel, EKeyModifiers.None, EInputType.Pressed));
-            Mappings.Add(new ActionMapping("PrevWeapon", EInput.Mouse_RightWheel, EKeyModifiers.None, EInputType.Pressed));
-            Mappings.Add(new ActionMapping("Jump", EInput.Key_Space, EKeyModifiers.None, EInputType.Pressed));
-            Mappings.Add(new ActionMapping("Suicide", EInput.Key_C, EKeyModifiers.None, EInputType.Pressed));
-            Mappings.Add(new ActionMapping("Walk", EInput.Key_I, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("NextWeapon", EInput.MouseWheelUp, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("PrevWeapon", EInput.MouseWheelDown, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("Jump", EInput.KeySpace, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("Suicide", EInput.KeyC, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("Walk", EInput.KeyI, EKeyModifiers.None, EInputType.Pressed));
             
-            Mappings.Add(new ActionMapping("Fly False", EInput.Key_O, EKeyModifiers.None, EInputType.Pressed));
-            Mappings.Add(new ActionMapping("Fly True", EInput.Key_P, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("Fly False", EInput.KeyO, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("Fly True", EInput.KeyP, EKeyModifiers.None, EInputType.Pressed));
 
-            Mappings.Add(new ActionMapping("ShowBlockForm", EInput.Key_E, EKeyModifiers.None, EInputType.Pressed));
-            Mappings.Add(new ActionMapping("ToggleSpectatorForm", EInput.Key_Q, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("ShowBlockForm", EInput.KeyE, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("ToggleSpectatorForm", EInput.KeyQ, EKeyModifiers.None, EInputType.Pressed));
 
-            Mappings.Add(new ActionMapping("SetSpawn", EInput.Mouse_XButton1, EKeyModifiers.None, EInputType.Pressed));
-            Mappings.Add(new ActionMapping("DeleteSpawn", EInput.Mouse_XButton1, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("SetSpawn", EInput.MouseXButton1, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("DeleteSpawn", EInput.MouseXButton1, EKeyModifiers.None, EInputType.Pressed));
 
-            // Keys 1 to 10 are taken as consecutive EInput values from Key_1, so "SwitchWeapon 10"
-            // gets Key_1 plus 9.
+            // Keys 1 to 10 are taken as consecutive EInput values from Key1, so "SwitchWeapon 10"
+            // gets Key1 plus 9 (Key0).
             for(int i = 1; i <= 10; ++i)
                 Mappings.Add(new ActionMapping("SwitchWeapon " + i,
-                    (EInput)((int)EInput.Key_1 + (i - 1)), EKeyModifiers.None, EInputType.Pressed));
+                    (EInput)((int)EInput.Key1 + (i - 1)), EKeyModifiers.None, EInputType.Pressed));
 
-            Mappings.Add(new ActionMapping("ToggleScoreBoard", EInput.Key_F1, EKeyModifiers.None, EInputType.Pressed));
-            Mappings.Add(new ActionMapping("ShowChatForm", EInput.Key_F2, EKeyModifiers.None, EInputType.Pressed));
-            Mappings.Add(new ActionMapping("ToggleDebugInfo", EInput.Key_F3, EKeyModifiers.None, EInputType.Pressed));
-            Mappings.Add(new ActionMapping("ToggleHUD", EInput.Key_F4, EKeyModifiers.None, EInputType.Pressed));
-            Mappings.Add(new ActionMapping("ToggleReady", EInput.Key_F5, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("ToggleScoreBoard", EInput.KeyF1, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("ShowChatForm", EInput.KeyF2, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("ToggleDebugInfo", EInput.KeyF3, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("ToggleHUD", EInput.KeyF4, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("ToggleReady", EInput.KeyF5, EKeyModifiers.None, EInputType.Pressed));
             
-            Mappings.Add(new ActionMapping("SaveScreenShot", EInput.Key_F9, EKeyModifiers.None, EInputType.Pressed));
+            Mappings.Add(new ActionMapping("SaveScreenShot", EInput.KeyF9, EKeyModifiers.None, EInputType.Pressed));
 
             return Mappings.ToArray();
         }

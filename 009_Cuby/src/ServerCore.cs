@@ -331,7 +331,7 @@ public sealed class ServerCore : ICubyConfigClass
 		writeBuffer.AppendBytes(cPlayer.Hash);
 		writeBuffer.AppendString(cPlayer.Name);
 
-		SharedCore.MasterClient.Send(NetConnection.ConnectionChannelHandle, writeBuffer, ENetSendType.ReliableOrdered);
+		SharedCore.MasterClient.Send(NetConnection.ConnectionChannelHandle, writeBuffer, ENetSendType.ReliableSequenced);
 	}
 
 	private void PlayerConnectionFailed(NetConnection InConnection, string InReason)

@@ -9,11 +9,11 @@ namespace Cuby
 {
 	public class Team : Actor, IComparable
 	{
-		[NetVariable(SendType = ENetSendType.Spawn)]
+		[NetVariable(SendType = ENetSendType.ReliableSequenced)]
 		public string Name { get; set; }
-		[NetVariable(SendType = ENetSendType.Spawn)]
+		[NetVariable(SendType = ENetSendType.ReliableSequenced)]
 		public Color Color { get; set; }
-		[NetVariable(SendType = ENetSendType.Spawn)]
+		[NetVariable(SendType = ENetSendType.ReliableSequenced)]
 		public int Score { get; set; }
 
 		public Team() { }

@@ -14,49 +14,49 @@ namespace Cuby
     /// </summary>
     public class TimeTrialsPlayerState : PlayerState
     {
-        [NetVariable(SendType = ENetSendType.UnreliableOrdered, OnlyInitial = true)]
+        [NetVariable(SendType = ENetSendType.UnreliableSequenced, OnlyInitial = true)]
         public string CourseName
         {
             get;
             private set;
         }
 
-        [NetVariable(SendType = ENetSendType.UnreliableOrdered, OnlyInitial = true)]
+        [NetVariable(SendType = ENetSendType.UnreliableSequenced, OnlyInitial = true)]
         public uint CourseVersion
         {
             get;
             private set;
         }
 
-        [NetVariable(SendType = ENetSendType.UnreliableOrdered, OnlyInitial = true)]
+        [NetVariable(SendType = ENetSendType.UnreliableSequenced, OnlyInitial = true)]
         public long StartTime
         {
             get;
             private set;
         }
 
-        [NetVariable(SendType = ENetSendType.UnreliableOrdered, OnlyInitial = true)]
+        [NetVariable(SendType = ENetSendType.UnreliableSequenced, OnlyInitial = true)]
         public long FinishTime
         {
             get;
             private set;
         }
 
-        [NetVariable(SendType = ENetSendType.UnreliableOrdered, OnlyInitial = true)]
+        [NetVariable(SendType = ENetSendType.UnreliableSequenced, OnlyInitial = true)]
         public bool IsRunning
         {
             get;
             private set;
         }
 
-        [NetVariable(SendType = ENetSendType.UnreliableOrdered, OnlyInitial = true)]
+        [NetVariable(SendType = ENetSendType.UnreliableSequenced, OnlyInitial = true)]
         public bool HasFinished
         {
             get;
             private set;
         }
 
-        [NetVariable(SendType = ENetSendType.UnreliableOrdered)]
+        [NetVariable(SendType = ENetSendType.UnreliableSequenced)]
         public ushort CheckpointIndex
         {
             get;
@@ -271,7 +271,7 @@ namespace Cuby
         /// On the server or host, forwards the call as net call 0. On the client, it applies the
         /// start to the given player state.
         /// </summary>
-        [NetMethod(Target = ENetMode.Client, SendType = ENetSendType.UnreliableOrdered)]
+        [NetMethod(Target = ENetMode.Client, SendType = ENetSendType.UnreliableSequenced)]
         public void ClientStartTimer(TimeTrialsPlayerState InPS, string InCourseName, uint InCourseVersion)
         {
             if (RepManager.NetMode != ENetMode.Client)
@@ -283,7 +283,7 @@ namespace Cuby
             InPS?.StartTimer(InCourseName, InCourseVersion);
         }
 
-        [NetMethod(Target = ENetMode.Client, SendType = ENetSendType.UnreliableOrdered)]
+        [NetMethod(Target = ENetMode.Client, SendType = ENetSendType.UnreliableSequenced)]
         public void ClientStopTimer(TimeTrialsPlayerState InPS, long InServerFinishTime)
         {
             if (RepManager.NetMode != ENetMode.Client)

@@ -1,6 +1,5 @@
 using System.Numerics;
 using dalbeVia.Net.Replication;
-using dalbeVia.Net.Serializer;
 
 namespace Cuby
 {

@@ -1,4 +1,6 @@
 using dalbeVia;
+using Core = dalbeVia.Core;
+using Forms = dalbeVia.Forms;
 
 using System;
 using System.Collections.Generic;

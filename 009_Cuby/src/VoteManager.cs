@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using dalbeVia;
 using dalbeVia.Config;
-using dalbeVia.Crypt;
 
 namespace Cuby
 {

@@ -14,13 +14,13 @@ namespace Cuby
 		/// <summary>
 		/// Current count of end warmup countdown.
 		/// </summary>
-		[NetVariable(SendType = ENetSendType.ReliableServer, RepNotify = nameof(EndWarmupCounterRep))]
+		[NetVariable(SendType = ENetSendType.Reliable, RepNotify = nameof(EndWarmupCounterRep))]
 		public int EndWarmupCounter { get; set; }
 
 		/// <summary>
 		/// Is the gamemode currently in a warmup state? If so, block certain things from occurring.
 		/// </summary>
-		[NetVariable(SendType = ENetSendType.ReliableServer)]
+		[NetVariable(SendType = ENetSendType.Reliable)]
 		public bool IsWarmup { get; set; }
 		#endregion
 

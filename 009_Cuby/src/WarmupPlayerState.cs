@@ -100,7 +100,7 @@ namespace Cuby
 
 			// Announces the change to everyone, then raises the local event, because a local
 			// assignment does not trigger IsReadyRep.
-			ServerCore.Game.BroadCastLocalizedMessage(InIsReady ? GameMessage.MakeReady : GameMessage.MakeNotReady, this);
+			ServerCore.Game.BroadCastLocalizedMessage<GameMessage>((int)(InIsReady ? GameMessage.ID.PlayerReady : GameMessage.ID.PlayerNotReady), this);
 			IsReadyChanged?.Invoke(this, EventArgs.Empty);
 		}
 		#endregion

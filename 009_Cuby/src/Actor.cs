@@ -409,7 +409,7 @@ namespace Cuby
 		/// On the client the sound plays locally in 2D at once. The server sends it to every other
 		/// player, since the owner already played it.
 		/// </summary>
-		public virtual void PlayOwnedSound(string InSoundName, float InVolume, bool InPlay2D = false)
+		public virtual void PlayOwnedSound(string InSoundName, float InVolume = 1.0f, bool InPlay2D = false)
 		{
 			if (IsClient)
 			{
@@ -428,7 +428,7 @@ namespace Cuby
 		/// Unless played in 2D, a client drops sounds outside the camera range. The server only
 		/// relays the sound, limited to the owner when the actor is owner-only replicated.
 		/// </summary>
-		public virtual void PlaySound(string InSoundName, float InVolume, bool InPlay2D = false)
+		public virtual void PlaySound(string InSoundName, float InVolume = 1.0f, bool InPlay2D = false)
 		{
 			if (SharedCore.World == null || !SharedCore.World.IsLoaded || string.IsNullOrEmpty(InSoundName))
 			{

@@ -209,7 +209,7 @@ namespace Cuby
 
         public void AddPendingBuildTask(BuildTask InTask) => _PendingTasks.Add(InTask);
 
-        public List<NearBlockInfo> GetIntersectingBlocks(BoundingBox InCollisionBox, Boolean InBlockingOnly, Boolean InVisibleOnly)
+        public List<NearBlockInfo> GetIntersectingBlocks(BoundingBox InCollisionBox, Boolean InBlockingOnly = false, Boolean InVisibleOnly = false)
         {
             if (!IsLoaded)
             {

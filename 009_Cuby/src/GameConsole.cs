@@ -202,7 +202,7 @@ namespace Cuby
 								arguments[index] = values[index];
 							}
 							// If any argument fails to convert, the method is not invoked.
-							if (!parameters[index].ParameterType.TryConvert(values[index], ref arguments[index]))
+							if (!parameters[index].ParameterType.TryConvert(values[index], out arguments[index]))
 							{
 								break;
 							}

@@ -123,7 +123,7 @@ namespace Cuby
                             MasterDisconnected();
 
                         // A user-requested disconnect from the main client shows no message box.
-                        if (InReason != EDisconnectReason.Client && isMainClient)
+                        if (InReason != EDisconnectReason.User && isMainClient)
                             ObjectManager.CreateInstance<MessageForm>(Desktop, InReason.ToString()).Show();
                     }
                 }

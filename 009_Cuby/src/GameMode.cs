@@ -467,7 +467,7 @@ namespace Cuby
 			SharedCore.MapList = Directory.GetFiles(SharedCore.Config.MapDirectory, "*.map", SearchOption.AllDirectories);
 			AdminManager = ObjectManager.CreateInstance<AdminManager>();
 			// State must exist before CreateTeams, because teams are spawned with State as owner.
-			State = SharedCore.RepManager.Spawn(GameStateClass) as GameState;
+			State = SharedCore.RepManager.Spawn(GameStateClass, null, null) as GameState;
 
 			CreateTeams();
 			SetupGame();

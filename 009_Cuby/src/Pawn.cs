@@ -94,9 +94,9 @@
 			
 			Player player = Controller;
 			
-			// The sound is played before Dispose, not replicated, and the controller is kept
-			// before disposal clears it.
-			PlaySound( type.ModifyDeathSound( DeathSoundName ), replicate: false );
+			// The sound is played before Dispose, and the controller is kept before disposal
+			// clears it.
+			PlaySound( type.ModifyDeathSound( DeathSoundName ) );
 			
 			Dispose();
 			

@@ -202,7 +202,7 @@ namespace Cuby
     /// </summary>
     /// <param name="InPosition">The new position</param>
     /// <param name="InIsTeleport">Is this a normal move or a teleport?</param>
-    public void SetPosition(Vector3 InPosition, bool InIsTeleport)
+    public void SetPosition(Vector3 InPosition, bool InIsTeleport = false)
     {
       RepPosition = InPosition;
       // On the server, and for any teleport, the visible transform snaps at once. Only ordinary

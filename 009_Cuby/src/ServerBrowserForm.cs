@@ -235,9 +235,9 @@ namespace Cuby
 			ServerInfo info = _QueriedServers[item];
 
 			foreach (SettingInfo setting in info.Settings)
-				_SettingsView.Items.Add(new ListView.Item(setting.Name, setting.Value));
+				_SettingsView.Items.Add(new ListView.Item(new[] { setting.Name, setting.Value }));
 			foreach (PlayerInfo player in info.Players)
-				_PlayersView.Items.Add(new ListView.Item(player.Name, ((int)player.Ping).ToString() + "ms"));
+				_PlayersView.Items.Add(new ListView.Item(new[] { player.Name, ((int)player.Ping).ToString() + "ms" }));
 
 			// Filling the address box is what makes Join and Spectate connect to the selected
 			// server, because both read this text.
@@ -347,7 +347,7 @@ namespace Cuby
 			// Half the elapsed request time is shown as the ping, so an exchange that takes 80 ms
 			// displays as 40ms.
 			serverInfo.Ping = (int)transfer.PingTimer.Elapsed.TotalMilliseconds / 2;
-			ListView.Item item = new ListView.Item(serverInfo.Name, serverInfo.MapName, $"{serverInfo.NumPlayers}/{serverInfo.MaxPlayers}", $"{serverInfo.NumSpectators}/{serverInfo.MaxSpectators}", $"{(int)serverInfo.Ping}ms");
+			ListView.Item item = new ListView.Item(new[] { serverInfo.Name, serverInfo.MapName, $"{serverInfo.NumPlayers}/{serverInfo.MaxPlayers}", $"{serverInfo.NumSpectators}/{serverInfo.MaxSpectators}", $"{(int)serverInfo.Ping}ms" });
 			_QueriedServers.Add(item, serverInfo);
             
 			_ServerView.Items.Add(item);

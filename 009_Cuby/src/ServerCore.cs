@@ -358,7 +358,7 @@ public sealed class ServerCore : ICubyConfigClass
 		_ConnectingPlayers.Remove(InConnection);
 		ServerLog.WriteLine($"[{InConnection.RemoteEP.Address}] {SharedCore.Language.Player}({cPlayer.Name}) {SharedCore.Language.PlayerConnected}");
 
-		Player player = SharedCore.RepManager.Spawn(Game.PlayerClass, InConnection) as Player;
+		Player player = SharedCore.RepManager.Spawn(Game.PlayerClass, InConnection, null) as Player;
 		player.SpawnPlayerState(cPlayer.Name, cPlayer.IsGuest, cPlayer.IsSpectator);
 
 		Game.PlayerJoined(player);

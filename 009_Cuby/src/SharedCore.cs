@@ -70,7 +70,7 @@ public static class SharedCore
 
 	/// <summary>
 	/// A full disconnect reports the transport's disconnect type. Otherwise, an optional leading
-	/// byte is read as an EDisconnectReason, and Unknown or no data yields an empty string.
+	/// byte is read as an EDisconnectReason, and User or no data yields an empty string.
 	/// </summary>
 	public static string GetDisconnectReason(StatusChangedEventArgs InArgs)
 	{
@@ -82,7 +82,7 @@ public static class SharedCore
 		{
 			EDisconnectReason value = (EDisconnectReason) InArgs.Data.ReadByte();
 
-			if (value != EDisconnectReason.Unknown)
+			if (value != EDisconnectReason.User)
 				disconnectReason = value.ToString();
 		}
 
@@ -188,9 +188,9 @@ public static class SharedCore
 
 				for (int j = 0; j < physicsLoops; j++)
 				{
-					// The first step is flagged Begin and the last End; with a single step, both
+					// The first step is flagged First and the last Last; with a single step, both
 					// flags are set.
-					actor.TickPhysics(PHYSICS_TIMESTEP, (j == 0 ? EStepFlags.Begin : EStepFlags.None) | (j == physicsLoops - 1 ? EStepFlags.End : EStepFlags.None));
+					actor.TickPhysics(PHYSICS_TIMESTEP, (j == 0 ? EStepFlags.First : EStepFlags.None) | (j == physicsLoops - 1 ? EStepFlags.Last : EStepFlags.None));
 
 					if (actor.IsDisposed)
 						break;

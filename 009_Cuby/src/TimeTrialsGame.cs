@@ -163,7 +163,7 @@ namespace Cuby
             }
             using (LiteDatabase DB = new LiteDatabase(SharedCore.Config.DataDirectory + MapRecordsFileName))
             {
-                LiteCollection<TimeTrialsMapRecord> Collection = DB.GetCollection<TimeTrialsMapRecord>(SharedCore.World.Name + SharedCore.World.Version);
+                ILiteCollection<TimeTrialsMapRecord> Collection = DB.GetCollection<TimeTrialsMapRecord>(SharedCore.World.Name + SharedCore.World.Version);
 
                 if (!InPS.IsGuest)
                 {
@@ -199,7 +199,7 @@ namespace Cuby
             }
             using (LiteDatabase DB = new LiteDatabase(SharedCore.Config.DataDirectory + MapRecordsFileName))
             {
-                LiteCollection<TimeTrialsMapRecord> Collection = DB.GetCollection<TimeTrialsMapRecord>(SharedCore.World.Name + SharedCore.World.Version);
+                ILiteCollection<TimeTrialsMapRecord> Collection = DB.GetCollection<TimeTrialsMapRecord>(SharedCore.World.Name + SharedCore.World.Version);
 
                 // Sorting and the cap are done in memory after loading every match for the course,
                 // so the cost grows with the number of players on that course.
@@ -220,7 +220,7 @@ namespace Cuby
         /// Keeps one record per course, version and player name. A slower time leaves the stored
         /// record untouched. An equal or faster time replaces it and refreshes the date.
         /// </summary>
-        protected virtual void InsertOrUpdateMapRecord(LiteCollection<TimeTrialsMapRecord> InMapRecords, TimeTrialsPlayerState InPS, string InCourseName, uint InCourseVersion, long InTime)
+        protected virtual void InsertOrUpdateMapRecord(ILiteCollection<TimeTrialsMapRecord> InMapRecords, TimeTrialsPlayerState InPS, string InCourseName, uint InCourseVersion, long InTime)
         {
             TimeTrialsMapRecord Record = InMapRecords.FindOne(X => X.CourseName == InCourseName && X.CourseVersion == InCourseVersion && X.PlayerName == InPS.PlayerName);
             if (Record == null)

@@ -110,7 +110,7 @@ namespace Cuby
             if (_WasCancelled == true)
                 return;
 
-            _CheckTimer = UpdateForm.CHECK_TIME;
+            _CheckTimer = CHECK_TIME;
             _HttpClient = new HttpClient();
             SetProgressText(Lang.UpdatesChecking);
 
@@ -118,7 +118,7 @@ namespace Cuby
 
             try
             {
-                response = await (await _HttpClient.PostAsync(UpdateForm.UpdateServer, content)).Content.ReadAsStringAsync();
+                response = await (await _HttpClient.PostAsync(UpdateServer, content)).Content.ReadAsStringAsync();
             }
             catch (HttpRequestException)
             {
@@ -203,10 +203,10 @@ namespace Cuby
             StringBuilder sb = new StringBuilder();
             // Arguments: the "updater" mode word, the original executable, the game folder, then
             // the escaped server reply.
-            sb.Append(UpdateForm.DOUBLE_QUOTE + "updater" + UpdateForm.DOUBLE_QUOTE + UpdateForm.SPACE_CHAR);
-            sb.Append(UpdateForm.DOUBLE_QUOTE + proc.MainModule.FileName + UpdateForm.DOUBLE_QUOTE + UpdateForm.SPACE_CHAR);
-            sb.Append(UpdateForm.DOUBLE_QUOTE + path + UpdateForm.DOUBLE_QUOTE + UpdateForm.SPACE_CHAR);
-            sb.Append(UpdateForm.DOUBLE_QUOTE + EscapeArgument(_UpdateResponse) + UpdateForm.DOUBLE_QUOTE);
+            sb.Append(DOUBLE_QUOTE + "updater" + DOUBLE_QUOTE + SPACE_CHAR);
+            sb.Append(DOUBLE_QUOTE + proc.MainModule.FileName + DOUBLE_QUOTE + SPACE_CHAR);
+            sb.Append(DOUBLE_QUOTE + path + DOUBLE_QUOTE + SPACE_CHAR);
+            sb.Append(DOUBLE_QUOTE + EscapeArgument(_UpdateResponse) + DOUBLE_QUOTE);
 
             Process.Start(temp + thisProc, sb.ToString());
             GameCore.Instance.Exit();

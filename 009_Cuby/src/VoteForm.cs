@@ -128,8 +128,8 @@ namespace Cuby
 					ItemHeight = 16,
 					MultiSelect = false,
 				};
-				KickView.Columns.Add(new ListView.Column(Lang.Player, 384, alignment: EContentAlignment.Left));
-				KickView.Columns.Add(new ListView.Column(VoteText, 96, alignment: EContentAlignment.Left));
+				KickView.Columns.Add(new ListView.Column(Lang.Player, 384, InAlign: EContentAlignment.MiddleLeft));
+				KickView.Columns.Add(new ListView.Column(VoteText, 96, InAlign: EContentAlignment.MiddleLeft));
 				KickView.DoubleClick += KickButton_Click;
 
 				Players = new Dictionary<PlayerState, int>();

@@ -115,7 +115,7 @@ namespace Cuby {
 
     protected PictureBox GetBox() {
       var Box = new PictureBox();
-      Box.ImageSizeMode = EImageSizeMode.Stretch;
+      Box.ImageSizeMode = EImageSizeMode.StretchImage;
       Box.BackColor = Color.Transparent;
       return Box;
     }

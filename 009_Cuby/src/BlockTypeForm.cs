@@ -137,7 +137,7 @@ public class BlockTypeForm : TabsForm
 		// The height leaves room for the hotbar row below it, which is one cell plus padding.
 		SelectionPanel = new Panel
 		{
-			Anchor = EAnchorStyles.All,
+			Anchor = EAnchorStyles.Top | EAnchorStyles.Bottom | EAnchorStyles.Left | EAnchorStyles.Right,
 			Location = new Point(TabsPanel.Width + 4, 4),
 			Size = new Size(ClientSize.Width - TabsPanel.Width - 8, ClientSize.Height - InventoryWidth - 20),
 			BackColor = CubyColor.DarkGray
@@ -145,7 +145,7 @@ public class BlockTypeForm : TabsForm
 
 		InventoryPanel = new Panel
 		{
-			Anchor = EAnchorStyles.All & ~EAnchorStyles.Top,
+			Anchor = EAnchorStyles.Bottom | EAnchorStyles.Left | EAnchorStyles.Right,
 			Location = new Point(TabsPanel.Width + 4, ClientSize.Height - InventoryWidth - 12),
 			Size = new Size(ClientSize.Width - TabsPanel.Width - 8, InventoryWidth + 8),
 			BackColor = CubyColor.DarkGray

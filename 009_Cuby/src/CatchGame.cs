@@ -362,7 +362,7 @@ namespace Cuby
             CatchPlayerState CatchPS = player.PlayerState as CatchPlayerState;
             // A client still connected and not spectating is only dying in play, so it stays in
             // the rotation.
-            if(CatchPS == null || (player.NetOwner.Status == ENetStatus.Client && !CatchPS.IsSpectator))
+            if(CatchPS == null || (player.NetOwner.Status == ENetStatus.Connected && !CatchPS.IsSpectator))
             {
                 return;
             }

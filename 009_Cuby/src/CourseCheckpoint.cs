@@ -108,7 +108,7 @@ namespace Cuby
 
             // Progress is tracked only on a dedicated server. Elsewhere the touch is accepted
             // without any effect.
-            if(SharedCore.RepManager.NetMode != dalbeVia.Net.Replication.ENetMode.Dedicated)
+            if(SharedCore.RepManager.NetMode != dalbeVia.Net.Replication.ENetMode.Server)
             {
                 return true;
             }

@@ -86,7 +86,7 @@ namespace Cuby
             // An empty CourseName falls back to the world name. If both are empty, no timer
             // starts.
             string FinalCourseName = string.IsNullOrEmpty(CourseName) ? SharedCore.World?.Name : CourseName;
-            if(SharedCore.RepManager.NetMode != dalbeVia.Net.Replication.ENetMode.Dedicated || string.IsNullOrEmpty(FinalCourseName))
+            if(SharedCore.RepManager.NetMode != dalbeVia.Net.Replication.ENetMode.Server || string.IsNullOrEmpty(FinalCourseName))
             {
                 return true;
             }

@@ -66,7 +66,7 @@ namespace Cuby
         {
             base.Touch(InActor, InWasTeleported);
 
-            if(SharedCore.RepManager.NetMode != dalbeVia.Net.Replication.ENetMode.Dedicated)
+            if(SharedCore.RepManager.NetMode != dalbeVia.Net.Replication.ENetMode.Server)
             {
                 return true;
             }

@@ -75,19 +75,19 @@ namespace Cuby
 			if (parsedData == null)
 			{
 				if (DefaultMaterial == null)
-					DefaultMaterial = GameCore.ModelRenderer != null ? new CubyMaterial(GameCore.ModelRenderer, ETextureFlags.NoFlags, ETransparencyType.Default, false) : new CubyMaterial();
+					DefaultMaterial = GameCore.ModelRenderer != null ? new CubyMaterial(GameCore.ModelRenderer, ETextureFlags.None, ETransparencyType.None, false) : new CubyMaterial();
 
 				return DefaultMaterial;
 			}
 
 			// Initialize with data.
-			ETextureFlags textureFlags = ETextureFlags.NoFlags;
+			ETextureFlags textureFlags = ETextureFlags.None;
 			// Only the first value of each single-value key is used. A value that fails to parse
 			// leaves the default set above.
 			if (parsedData.Pairs.TryGetValue(TEXTURE_FLAGS_KEY, out var textureFlagsStrings))
 				Enum.TryParse(textureFlagsStrings[0], out textureFlags);
 
-			ETransparencyType transparencyType = ETransparencyType.Default;
+			ETransparencyType transparencyType = ETransparencyType.None;
 			if (parsedData.Pairs.TryGetValue(TRANSPARENCY_KEY, out var transparencyTypeStrings))
 				Enum.TryParse(transparencyTypeStrings[0], out transparencyType);
 

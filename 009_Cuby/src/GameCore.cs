@@ -425,7 +425,7 @@ namespace Cuby
 
                 while ((message = client.ReadMessage()) != null)
                 {
-                    if (message.Type == ENetMessageType.System)
+                    if (message.Type == ENetMessageType.StatusChanged)
                     {
                         StatusChangedEventArgs args = new StatusChangedEventArgs(message.Sender, message.Buffer);
 
@@ -463,7 +463,7 @@ namespace Cuby
         void Render(float InDeltaTime)
         {
             Color skyColor = SharedCore.World != null ? SharedCore.World.SkyColor : Color.Black;
-            Graphics.Clear(skyColor, EClearFlags.Target | EClearFlags.Depth);
+            Graphics.Clear(skyColor, EClearFlags.Color | EClearFlags.Depth);
 
             float renderWorldTime = _Measure(RenderWorld, InDeltaTime);
             float renderOverlayTime = _Measure(RenderOverlay, InDeltaTime);

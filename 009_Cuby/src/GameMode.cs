@@ -434,8 +434,8 @@ namespace Cuby
 			// position 0.
 			InArgs.RequestBuffer.Position = 0;
 			var tempName = InArgs.RequestBuffer.ReadString();
-			// Only Get requests for the two named transfers are accepted.
-			return InArgs.Type == ERequestType.Get && (tempName == SERVERINFO_TRANSFER_NAME || tempName == WORLD_TRANSFER_NAME);
+			// Only Download requests for the two named transfers are accepted.
+			return InArgs.Type == ERequestType.Download && (tempName == SERVERINFO_TRANSFER_NAME || tempName == WORLD_TRANSFER_NAME);
 		}
 		public virtual byte[] OnTransferStart(TransferSetupEventArgs InArgs)
 		{

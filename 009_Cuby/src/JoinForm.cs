@@ -256,11 +256,11 @@ namespace Cuby
 
         protected virtual void Manager_StatusChanged(object InSender, StatusChangedEventArgs InArgs)
         {
-            if (InArgs.NewStatus == ENetStatus.Received)
+            if (InArgs.NewStatus == ENetStatus.Connected)
             {
                 SetProgressText(Lang.WaitReplication);
             }
-            else if (InArgs.NewStatus == ENetStatus.Failed)
+            else if (InArgs.NewStatus == ENetStatus.Disconnected)
             {
                 //Could still have a TimeOut reason, but we don't care about it anymore.
                 CancelConnect(string.Empty);

@@ -270,7 +270,7 @@ public sealed class ServerCore : ICubyConfigClass
 	private void ConnectToMasterServer()
 	{
 		NetBuffer writeBuffer = new NetBuffer();
-		writeBuffer.AppendByte((byte) ERequestType.ServerConnection);
+		writeBuffer.AppendByte((byte) EMasterClientType.GameServer);
 		writeBuffer.AppendUInt16(SharedCore.Config.ServerPort);
 
 		ServerLog.WriteLine(SharedCore.Language.ConnectingMaster);

@@ -76,7 +76,7 @@ namespace Cuby
 			};
 			ContentPanel = new Forms.Panel()
 			{
-				Anchor = Forms.EAnchorStyles.All,
+				Anchor = Forms.EAnchorStyles.Top | Forms.EAnchorStyles.Bottom | Forms.EAnchorStyles.Left | Forms.EAnchorStyles.Right,
 				Location = new Core.Point(TabsPanel.Width, 0),
 				Size = new Core.Size(this.ClientSize.Width - TabsPanel.Width, this.ClientSize.Height),
 				BackColor = Core.Color.Transparent,

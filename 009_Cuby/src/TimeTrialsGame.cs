@@ -125,7 +125,7 @@ namespace Cuby
 
             string Command = InArgs.RequestBuffer.ReadString();
 
-            if (InArgs.Type == ERequestType.GenericData && Command == MapRecordsTransferName)
+            if (InArgs.Type == ERequestType.Download && Command == MapRecordsTransferName)
             {
                 return true;
             }

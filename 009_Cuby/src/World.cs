@@ -176,7 +176,7 @@ public abstract class World: NetObject {
 			return;
 		}
 		if (_Target3D == null) {
-			_Target3D = GameCore.Instance.Graphics.CreateRenderTarget(ESurfaceFormat.Rgba4, EDepthFormat.D16, (int)SharedCore.Config.ScreenWidth3D, (int)SharedCore.Config.ScreenHeight3D, false);
+			_Target3D = GameCore.Instance.Graphics.CreateRenderTarget(ESurfaceFormat.Rgba4, EDepthFormat.Depth16, (int)SharedCore.Config.ScreenWidth3D, (int)SharedCore.Config.ScreenHeight3D, false);
 			return;
 		}
 		_Target3D.Resize((int)SharedCore.Config.ScreenWidth3D, (int)SharedCore.Config.ScreenHeight3D);
@@ -191,7 +191,7 @@ public abstract class World: NetObject {
 		bool UseResolution3D = SharedCore.Config.UseResolution3D && _Target3D != null;
 		if (UseResolution3D) {
 			GameCore.Instance.Graphics.SetRenderTarget(_Target3D);
-			GameCore.Instance.Graphics.Clear(Color.CornflowerBlue, EClearFlags.All);
+			GameCore.Instance.Graphics.Clear(Color.CornflowerBlue, EClearFlags.Color | EClearFlags.Depth | EClearFlags.Stencil);
 		}
 		PBR_Effect Effect = GameCore.ModelRenderer.Effect;
 		// The mode is clamped to the available techniques; any mode above zero also overrides

@@ -182,7 +182,7 @@ namespace Cuby
                     return;
                 }
                 _VSync = value;
-                GameCore.Instance?.Graphics?.SetVSync(value ? EVSyncType.On : EVSyncType.Off);
+                GameCore.Instance?.Graphics?.SetVSync(value ? EVSyncType.On : EVSyncType.Disabled);
             }
         }
         private bool _Windowed;

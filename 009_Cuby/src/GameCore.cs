@@ -277,10 +277,10 @@ namespace Cuby
             Window.ActiveTargetFPS = SharedCore.Config.FPS;
 
             if (SharedCore.Config.VSync)
-                Graphics.SetVSync(EVSyncType.Sync);
+                Graphics.SetVSync(EVSyncType.On);
 
             if (!SharedCore.Config.Windowed)
-                Window.WindowState = EWindowState.FullScreen;
+                Window.WindowState = EWindowState.Fullscreen;
         }
 
         void SetupForms()
@@ -309,7 +309,7 @@ namespace Cuby
         {
             // Fullscreen and minimized sizes are not stored, so the remembered windowed size
             // survives them.
-            if (Window.IsFullscreen || Window.WindowState == EWindowState.Minimize)
+            if (Window.IsFullscreen || Window.WindowState == EWindowState.Minimized)
                 return;
 
             SharedCore.Config.SetWindowedSize(Graphics.Size);

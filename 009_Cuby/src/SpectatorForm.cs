@@ -43,7 +43,7 @@ namespace Cuby
         {
             base.SetupUI();
 
-            this.FormBorderStyle = Core.EFormBorderStyle.None;
+            this.FormBorderStyle = Forms.EFormBorderStyle.None;
             this.BackColor = CubyColor.BlackTrans;
 
             _MainPanel = new Forms.Panel();

@@ -43,8 +43,8 @@ namespace Cuby
 		/// </summary>
 		protected override void SetupUI()
 		{
-			StartPosition = Core.EFormStartPosition.CenterParent;
-			FormBorderStyle = Core.EFormBorderStyle.FixedDialog;
+			StartPosition = Forms.EFormStartPosition.CenterParent;
+			FormBorderStyle = Forms.EFormBorderStyle.FixedDialog;
 			ClientSize = new Core.Size(640, 480);
 			BackColor = CubyColor.Gray;
 			MaximizeBox = false;

@@ -64,7 +64,7 @@ public sealed class CrashCore
         AppManager.Instance.ProductName = "Crash";
 
         WindowOptions WindowOptions = WindowOptions.Default;
-        WindowOptions.BorderStyle = EWindowBorderStyle.FixedSingle;
+        WindowOptions.BorderStyle = EWindowBorderStyle.Fixed3D;
         WindowOptions.MaximizeBox = false;
 
         Window = NativeWindowFactory.Create(WindowOptions);
@@ -84,7 +84,7 @@ public sealed class CrashCore
             _Content = new ContentManager();
             _Content.RegisterDevice(_Graphics);
 
-            _DesktopTex = _Content.Load<Texture2D>(Resources.Get("DesktopTex.png"), new TextureOptions(ETextureFlags.NearestSampler));
+            _DesktopTex = _Content.Load<Texture2D>(Resources.Get("DesktopTex.png"), new TextureOptions(ETextureFlags.None));
             _DesktopFont = _Content.Load<SpriteFont>(Resources.Get("DesktopFont.hWf"));
             _SpriteRenderer = new SpriteInstancer(_Graphics);
             _Desktop = new Desktop(_Graphics, _SpriteRenderer, _DesktopFont, _DesktopTex);

@@ -63,7 +63,7 @@ public sealed class UpdaterCore
         Log.Default.LinkToFile(AppManager.Instance.ProductName + ".log", System.IO.FileMode.Create);
 
         WindowOptions WindowOptions = WindowOptions.Default;
-        WindowOptions.BorderStyle = EWindowBorderStyle.FixedSingle;
+        WindowOptions.BorderStyle = EWindowBorderStyle.Fixed3D;
         WindowOptions.MaximizeBox = false;
 
         Window = NativeWindowFactory.Create(WindowOptions);
@@ -83,7 +83,7 @@ public sealed class UpdaterCore
             _Content = new ContentManager();
             _Content.RegisterDevice(_Graphics);
 
-            _DesktopTex = _Content.Load<Texture2D>(Resources.Get("DesktopTex.png"), new TextureOptions(ETextureFlags.NearestSampler));
+            _DesktopTex = _Content.Load<Texture2D>(Resources.Get("DesktopTex.png"), new TextureOptions(ETextureFlags.None));
             _DesktopFont = _Content.Load<SpriteFont>(Resources.Get("DesktopFont.hWf"));
             _SpriteRenderer = new SpriteInstancer(_Graphics);
             _Desktop = new Desktop(_Graphics, _SpriteRenderer, _DesktopFont, _DesktopTex);

@@ -182,7 +182,7 @@ namespace Cuby
                     return;
                 }
                 _VSync = value;
-                GameCore.Instance?.Graphics?.SetVSync(value ? EVSyncType.On : EVSyncType.Disabled);
+                GameCore.Instance?.Graphics?.SetVSync(value ? EVSyncType.On : EVSyncType.Off);
             }
         }
         private bool _Windowed;

@@ -172,7 +172,7 @@ public class LoginForm : CubyForm
         _PasswordBox.MaxLength = 32;
         _PasswordBox.TabIndex = 1;
         
-        _RememberAccountBox.BorderStyle = EBorderStyle.Single;
+        _RememberAccountBox.BorderStyle = EBorderStyle.FixedSingle;
         _RememberAccountBox.Size = new Size(16, 16);
         _RememberAccountBox.Border = new Padding(1);
         _RememberAccountBox.TabIndex = 2;

@@ -36,7 +36,7 @@ public class MessageForm : CubyForm
         MessageLabel = new Label();
 
         MainPanel.Anchor = EAnchorStyles.None;
-        MainPanel.BorderStyle = EBorderStyle.Single;
+        MainPanel.BorderStyle = EBorderStyle.FixedSingle;
         MainPanel.Location = new Point(Width / 2 - 192, Height / 2 - 80);
         MainPanel.Size = new Size(384, 160);
         MainPanel.Border = new Padding(1);

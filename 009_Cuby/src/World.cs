@@ -176,7 +176,7 @@ public abstract class World: NetObject {
 			return;
 		}
 		if (_Target3D == null) {
-			_Target3D = GameCore.Instance.Graphics.CreateRenderTarget(ESurfaceFormat.Rgba4, EDepthFormat.Depth16, (int)SharedCore.Config.ScreenWidth3D, (int)SharedCore.Config.ScreenHeight3D, false);
+			_Target3D = GameCore.Instance.Graphics.CreateRenderTarget(ESurfaceFormat.Color, EDepthFormat.Depth16, (int)SharedCore.Config.ScreenWidth3D, (int)SharedCore.Config.ScreenHeight3D, false);
 			return;
 		}
 		_Target3D.Resize((int)SharedCore.Config.ScreenWidth3D, (int)SharedCore.Config.ScreenHeight3D);

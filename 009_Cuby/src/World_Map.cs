@@ -91,7 +91,8 @@ namespace Cuby
 					foreach (MapChunk TempChunk in InMap.Chunks)
 						TempChunk.WriteTo(DataWriter);
 					MemoryStream OutputStream = new MemoryStream();
-					// Compresses the chunk data; the caller owns the returned stream.
+					// Compresses the chunk data from its start; the caller owns the returned stream.
+					DataStream.Position = 0;
 					Zip.Compress(DataStream, OutputStream, true);
 					return OutputStream;
 				}

@@ -123,7 +123,7 @@ namespace Cuby
                             MasterDisconnected();
 
                         // A user-requested disconnect from the main client shows no message box.
-                        if (InReason != EDisconnectReason.Client && isMainClient)
+                        if (InReason != EDisconnectReason.User && isMainClient)
                             ObjectManager.CreateInstance<MessageForm>(Desktop, InReason.ToString()).Show();
                     }
                 }
@@ -277,10 +277,10 @@ namespace Cuby
             Window.ActiveTargetFPS = SharedCore.Config.FPS;
 
             if (SharedCore.Config.VSync)
-                Graphics.SetVSync(EVSyncType.Sync);
+                Graphics.SetVSync(EVSyncType.On);
 
             if (!SharedCore.Config.Windowed)
-                Window.WindowState = EWindowState.FullScreen;
+                Window.WindowState = EWindowState.Fullscreen;
         }
 
         void SetupForms()
@@ -309,7 +309,7 @@ namespace Cuby
         {
             // Fullscreen and minimized sizes are not stored, so the remembered windowed size
             // survives them.
-            if (Window.IsFullscreen || Window.WindowState == EWindowState.Minimize)
+            if (Window.IsFullscreen || Window.WindowState == EWindowState.Minimized)
                 return;
 
             SharedCore.Config.SetWindowedSize(Graphics.Size);
@@ -425,7 +425,7 @@ namespace Cuby
 
                 while ((message = client.ReadMessage()) != null)
                 {
-                    if (message.Type == ENetMessageType.System)
+                    if (message.Type == ENetMessageType.StatusChanged)
                     {
                         StatusChangedEventArgs args = new StatusChangedEventArgs(message.Sender, message.Buffer);
 
@@ -463,7 +463,7 @@ namespace Cuby
         void Render(float InDeltaTime)
         {
             Color skyColor = SharedCore.World != null ? SharedCore.World.SkyColor : Color.Black;
-            Graphics.Clear(skyColor, EClearFlags.Target | EClearFlags.Depth);
+            Graphics.Clear(skyColor, EClearFlags.Color | EClearFlags.Depth);
 
             float renderWorldTime = _Measure(RenderWorld, InDeltaTime);
             float renderOverlayTime = _Measure(RenderOverlay, InDeltaTime);

@@ -1,4 +1,3 @@
-using Cuby.Administration;
 using dalbeVia;
 using dalbeVia.Config;
 using dalbeVia.Core;
@@ -435,8 +434,8 @@ namespace Cuby
 			// position 0.
 			InArgs.RequestBuffer.Position = 0;
 			var tempName = InArgs.RequestBuffer.ReadString();
-			// Only Get requests for the two named transfers are accepted.
-			return InArgs.Type == ERequestType.Get && (tempName == SERVERINFO_TRANSFER_NAME || tempName == WORLD_TRANSFER_NAME);
+			// Only Download requests for the two named transfers are accepted.
+			return InArgs.Type == ERequestType.Download && (tempName == SERVERINFO_TRANSFER_NAME || tempName == WORLD_TRANSFER_NAME);
 		}
 		public virtual byte[] OnTransferStart(TransferSetupEventArgs InArgs)
 		{
@@ -468,7 +467,7 @@ namespace Cuby
 			SharedCore.MapList = Directory.GetFiles(SharedCore.Config.MapDirectory, "*.map", SearchOption.AllDirectories);
 			AdminManager = ObjectManager.CreateInstance<AdminManager>();
 			// State must exist before CreateTeams, because teams are spawned with State as owner.
-			State = SharedCore.RepManager.Spawn(GameStateClass) as GameState;
+			State = SharedCore.RepManager.Spawn(GameStateClass, null, null) as GameState;
 
 			CreateTeams();
 			SetupGame();

@@ -270,7 +270,7 @@ public sealed class ServerCore : ICubyConfigClass
 	private void ConnectToMasterServer()
 	{
 		NetBuffer writeBuffer = new NetBuffer();
-		writeBuffer.AppendByte((byte) ERequestType.ServerConnection);
+		writeBuffer.AppendByte((byte) EMasterClientType.GameServer);
 		writeBuffer.AppendUInt16(SharedCore.Config.ServerPort);
 
 		ServerLog.WriteLine(SharedCore.Language.ConnectingMaster);
@@ -331,7 +331,7 @@ public sealed class ServerCore : ICubyConfigClass
 		writeBuffer.AppendBytes(cPlayer.Hash);
 		writeBuffer.AppendString(cPlayer.Name);
 
-		SharedCore.MasterClient.Send(NetConnection.ConnectionChannelHandle, writeBuffer, ENetSendType.ReliableOrdered);
+		SharedCore.MasterClient.Send(NetConnection.ConnectionChannelHandle, writeBuffer, ENetSendType.ReliableSequenced);
 	}
 
 	private void PlayerConnectionFailed(NetConnection InConnection, string InReason)
@@ -358,7 +358,7 @@ public sealed class ServerCore : ICubyConfigClass
 		_ConnectingPlayers.Remove(InConnection);
 		ServerLog.WriteLine($"[{InConnection.RemoteEP.Address}] {SharedCore.Language.Player}({cPlayer.Name}) {SharedCore.Language.PlayerConnected}");
 
-		Player player = SharedCore.RepManager.Spawn(Game.PlayerClass, InConnection) as Player;
+		Player player = SharedCore.RepManager.Spawn(Game.PlayerClass, InConnection, null) as Player;
 		player.SpawnPlayerState(cPlayer.Name, cPlayer.IsGuest, cPlayer.IsSpectator);
 
 		Game.PlayerJoined(player);

@@ -1,4 +1,6 @@
 using dalbeVia;
+using Core = dalbeVia.Core;
+using Forms = dalbeVia.Forms;
 
 using System;
 
@@ -41,7 +43,7 @@ namespace Cuby
         {
             base.SetupUI();
 
-            this.FormBorderStyle = Core.EFormBorderStyle.None;
+            this.FormBorderStyle = Forms.EFormBorderStyle.None;
             this.BackColor = CubyColor.BlackTrans;
 
             _MainPanel = new Forms.Panel();

@@ -1,4 +1,6 @@
 using dalbeVia;
+using Core = dalbeVia.Core;
+using Forms = dalbeVia.Forms;
 
 using System.Collections.Generic;
 
@@ -41,8 +43,8 @@ namespace Cuby
 		/// </summary>
 		protected override void SetupUI()
 		{
-			StartPosition = Core.EFormStartPosition.CenterParent;
-			FormBorderStyle = Core.EFormBorderStyle.FixedDialog;
+			StartPosition = Forms.EFormStartPosition.CenterParent;
+			FormBorderStyle = Forms.EFormBorderStyle.FixedDialog;
 			ClientSize = new Core.Size(640, 480);
 			BackColor = CubyColor.Gray;
 			MaximizeBox = false;
@@ -74,7 +76,7 @@ namespace Cuby
 			};
 			ContentPanel = new Forms.Panel()
 			{
-				Anchor = Forms.EAnchorStyles.All,
+				Anchor = Forms.EAnchorStyles.Top | Forms.EAnchorStyles.Bottom | Forms.EAnchorStyles.Left | Forms.EAnchorStyles.Right,
 				Location = new Core.Point(TabsPanel.Width, 0),
 				Size = new Core.Size(this.ClientSize.Width - TabsPanel.Width, this.ClientSize.Height),
 				BackColor = Core.Color.Transparent,

@@ -152,7 +152,7 @@ public static class SharedCore
 		while ((message = MasterClient.ReadMessage()) != null)
 			if (message.Type == ENetMessageType.StatusChanged)
 				MasterStatusChanged?.Invoke(null, new StatusChangedEventArgs(message.Sender, message.Buffer));
-			else if (message.Type == ENetMessageType.Approval)
+			else if (message.Type == ENetMessageType.Data)
 				MasterConnectionApproved?.Invoke(null, new ConnectionApprovalEventArgs(message.Sender, message.Buffer));
 	}
 

@@ -91,8 +91,7 @@ namespace Cuby
 					foreach (MapChunk TempChunk in InMap.Chunks)
 						TempChunk.WriteTo(DataWriter);
 					MemoryStream OutputStream = new MemoryStream();
-					// Compresses the chunk data from its start; the caller owns the returned stream.
-					DataStream.Position = 0;
+					// Compresses the chunk data; the caller owns the returned stream.
 					Zip.Compress(DataStream, OutputStream, true);
 					return OutputStream;
 				}

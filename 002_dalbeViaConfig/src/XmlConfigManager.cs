@@ -387,7 +387,7 @@ public sealed class XmlConfigManager<T> : ConfigManager<T>
             // Instances are created without initialization so default generation does not trigger
             // reading this same document.
             if (ObjectManager.CreateInstance(type,
-                    ECreateInstanceFlags.NoInitializerCall | ECreateInstanceFlags.NotInNewGameState) is IConfigClass
+                    ECreateInstanceFlags.NoInitializerCall | ECreateInstanceFlags.NoConstructorCall | ECreateInstanceFlags.NotInNewGameState) is IConfigClass
                 inst)
             {
                 inst.SetConfigDefaults(this);

@@ -128,7 +128,7 @@ namespace Cuby.Tests
 
             Shot Shot = Render(InContent =>
             {
-                SpriteFont Font = InContent.Load<SpriteFont>(Path.Combine(AppContext.BaseDirectory, "Fonts", "Desktop.hWf"));
+                SpriteFont Font = InContent.Load<SpriteFont>(Path.Combine(AppContext.BaseDirectory, "Content", "Fonts", "Desktop.hWf"));
                 Bounds = new Rectangle(new Point(30, 20), TextRenderer.MeasureText(Text, Font));
                 using SpriteRenderer Sprites = new SpriteInstancer(_Fixture.Graphics);
                 Sprites.Begin();

@@ -410,6 +410,12 @@
 		[NetMethod( SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Client )]
 		public void ClientTeleport(Vector3 InPosition, Quaternion InRotation)
 		{
+			if ( RepManager.NetMode != ENetMode.Client )
+			{
+				NetCall( 0, InPosition, InRotation );
+				return;
+			}
+
 			if ( RootComponent != null )
 				Teleport( InPosition, InRotation );
 		}

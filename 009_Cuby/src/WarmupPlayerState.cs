@@ -71,18 +71,12 @@ namespace Cuby
 		/// <summary>
 		/// Called whenever this player would like to switch its ready state.
 		/// </summary>
-		[NetMethod(SendType = ENetSendType.Reliable, Target = ENetMode.Client)]
+		[NetMethod(SendType = ENetSendType.Reliable, Target = ENetMode.Server)]
 		public void SetReady(bool InIsReady)
 		{
-			// Any mode other than Client forwards the request over the net as method 0 and stops.
-			// The remaining checks and the broadcast run in the Client-targeted invocation.
-			if(RepManager.NetMode != ENetMode.Client)
-			{
-				NetCall(0, InIsReady);
-				return;
-			}
-
-			if(RepManager.NetMode != ENetMode.Client)
+			// Any mode other than Server forwards the request over the net as method 0 and stops.
+			// The remaining checks and the broadcast run in the Server-targeted invocation.
+			if(RepManager.NetMode != ENetMode.Server)
 			{
 				NetCall(0, InIsReady);
 				return;

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Numerics;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -170,10 +171,6 @@ namespace Cuby.Tests
                 client.Disconnect();
             }
             Pump(() => SharedCore.Players.Count == 0);
-            foreach (NetClient client in _Clients)
-            {
-                client.Dispose();
-            }
             _Clients.Clear();
             Assert.True(ServerCore.Game.Travel(InTravelText));
         }
@@ -187,10 +184,6 @@ namespace Cuby.Tests
             for (int i = 0; i < 20; i++)
             {
                 Step();
-            }
-            foreach (NetClient client in _Clients)
-            {
-                client.Dispose();
             }
             ServerCore.Server?.Stop();
             SharedCore.MasterClient?.Disconnect();
@@ -221,15 +214,307 @@ namespace Cuby.Tests
             _Server = InServer;
         }
 
+        /// <summary>
+        /// Readies every given player (F5 runs ToggleReady, whose SetReady lands on the server) and
+        /// ticks whole seconds until the end-warmup countdown has started the match.
+        /// </summary>
+        private List<int> ReadyUpAndStart(params Player[] InPlayers)
+        {
+            WarmupGameState state = ((WarmupGame)ServerCore.Game).WarmupState;
+            foreach (Player player in InPlayers)
+            {
+                ((WarmupPlayerState)player.PlayerState).SetReady(true);
+            }
+            Assert.False(state.IsWarmup);
+            var counts = new List<int> { state.EndWarmupCounter };
+            for (int i = 0; i < 8 && state.EndWarmupCounter > 0; i++)
+            {
+                _Server.Step(1.0f);
+                counts.Add(state.EndWarmupCounter);
+            }
+            return counts;
+        }
+
+        private static T MakeBlock<T>(string InIdentifier, ushort InX) where T : Block
+        {
+            CubyWorld world = SharedCore.World;
+            return (T)world.CreateBlock(InIdentifier, world.GetPositionIndex(InX, 1, 2));
+        }
+
+        private static Flag MakeFlag(byte InTeamIndex, ushort InX)
+        {
+            Flag flag = MakeBlock<Flag>(BlockIds.Flag, InX);
+            flag.TeamIndex = InTeamIndex;
+            flag.Setup();
+            return flag;
+        }
+
+        private static FlagActor GroundFlag(Flag InHome)
+        {
+            return SharedCore.Actors.OfType<FlagActor>().SingleOrDefault(X => !X.IsDisposed && ((FlagComponent)X.RootComponent).OwnerBlock == InHome);
+        }
+
         [Fact]
-        public void CtfTwoPlayersJoin()
+        public void WarmupEndsWhenAllPlayersAreReadyAndCountsDownToTheMatch()
         {
             _Server.Travel($"Game=Cuby.CTF_Game?Map={GameServerContext.MAP}");
-            Assert.IsType<CTF_Game>(ServerCore.Game);
-            Player a = _Server.Join("Alice");
-            Player b = _Server.Join("Bob");
-            Assert.Equal(2, ServerCore.Game.NumPlayers);
-            Assert.NotNull(a.Pawn);
+            CTF_Game game = Assert.IsType<CTF_Game>(ServerCore.Game);
+            Player alice = _Server.Join("Alice");
+            Player bob = _Server.Join("Bob");
+            _Server.Join("Watcher", InSpectate: true);
+            Assert.True(game.WarmupState.IsWarmup);
+            Assert.Equal(2, game.NumPlayers);
+
+            // A kill during warmup scores nothing.
+            bob.Pawn.Die<LavaDamage>(alice);
+            Assert.Equal(0, alice.PlayerState.Score);
+            Assert.NotNull(bob.Pawn);
+
+            var aliceState = (WarmupPlayerState)alice.PlayerState;
+            aliceState.SetReady(true);
+            Assert.True(aliceState.IsReady);
+            // Bob is not ready yet; the spectator is not counted.
+            Assert.True(game.WarmupState.IsWarmup);
+
+            List<int> counts = ReadyUpAndStart(bob);
+            Assert.Equal(new[] { 5, 4, 3, 2, 1, 0 }, counts);
+            Assert.True(game.GameStarted);
+            Assert.Equal(600, game.State.RemainingSeconds);
+            Assert.NotNull(alice.Pawn);
+            Assert.NotNull(bob.Pawn);
+        }
+
+        [Fact]
+        public void CtfTeamsAndTheFlagTakenDroppedReturnedScoredAndReset()
+        {
+            _Server.Travel($"Game=Cuby.CTF_Game?Map={GameServerContext.MAP}");
+            CTF_Game game = Assert.IsType<CTF_Game>(ServerCore.Game);
+            Player alice = _Server.Join("Alice");
+            Player bob = _Server.Join("Bob");
+
+            // Two teams, red 0 and blue 1; players start red and change team through the game.
+            Assert.Equal(2, game.State.TeamList.Count);
+            var red = (CTF_Team)game.State.TeamList[0];
+            var blue = (CTF_Team)game.State.TeamList[1];
+            Assert.Equal("FlagRed", red.FlagMeshName);
+            Assert.Equal(0, bob.PlayerState.TeamIndex);
+            game.TryChangeTeam(bob, 1);
+            game.TryChangeTeam(bob, 2);
+            Assert.Equal(1, bob.PlayerState.TeamIndex);
+            Assert.Equal(0, alice.PlayerState.TeamIndex);
+
+            ReadyUpAndStart(alice, bob);
+            Assert.True(game.GameStarted);
+            Flag redFlag = MakeFlag(0, 3);
+            Flag blueFlag = MakeFlag(1, 12);
+            Assert.True(redFlag.HasFlag);
+            Assert.NotNull(GroundFlag(redFlag));
+
+            // Bob takes the red flag...
+            redFlag.Touch(bob.Pawn, false);
+            redFlag.UnTouch(bob.Pawn, false);
+            Assert.False(redFlag.HasFlag);
+            Assert.True(red.IsFlagTaken);
+            Assert.Null(GroundFlag(redFlag));
+            Assert.Single(bob.Pawn.Components.OfType<FlagComponent>());
+            Assert.Equal(3, bob.PlayerState.Score);
+
+            // ...dies and drops it where he stood; Alice returns it.
+            Vector3 dropAt = bob.Pawn.Position;
+            bob.Pawn.Die<LavaDamage>();
+            FlagActor dropped = GroundFlag(redFlag);
+            Assert.NotNull(dropped);
+            Assert.Equal(dropAt, dropped.Position);
+            Assert.True(red.IsFlagTaken);
+            dropped.Touch(alice.Pawn);
+            Assert.True(dropped.IsDisposed);
+            Assert.True(redFlag.HasFlag);
+            Assert.False(red.IsFlagTaken);
+            Assert.Equal(5, alice.PlayerState.Score);
+
+            // Bob takes it again and brings it to his own flag: blue scores.
+            redFlag.Touch(bob.Pawn, false);
+            redFlag.UnTouch(bob.Pawn, false);
+            blueFlag.Touch(bob.Pawn, false);
+            Assert.Equal(1, blue.Score);
+            Assert.Equal(0, red.Score);
+            Assert.Equal(3 + 3 + 25, bob.PlayerState.Score);
+            Assert.Empty(bob.Pawn.Components.OfType<FlagComponent>());
+            Assert.True(redFlag.HasFlag);
+            Assert.False(red.IsFlagTaken);
+            blueFlag.UnTouch(bob.Pawn, false);
+
+            // A dropped flag nobody touches goes home after FlagResetSeconds.
+            redFlag.Touch(bob.Pawn, false);
+            redFlag.UnTouch(bob.Pawn, false);
+            bob.Pawn.Die<LavaDamage>();
+            dropped = GroundFlag(redFlag);
+            for (int i = 0; i < game.FlagResetSeconds - 1; i++)
+            {
+                _Server.Step(1.0f);
+            }
+            Assert.False(dropped.IsDisposed);
+            _Server.Step(1.0f);
+            _Server.Step(1.0f);
+            Assert.True(dropped.IsDisposed);
+            Assert.True(redFlag.HasFlag);
+            Assert.False(red.IsFlagTaken);
+        }
+
+        [Fact]
+        public void CatchHasOneCatcherPerRoundWhoScoresByCatching()
+        {
+            _Server.Travel($"Game=Cuby.CatchGame?Map={GameServerContext.MAP}");
+            CatchGame game = Assert.IsType<CatchGame>(ServerCore.Game);
+            Player alice = _Server.Join("Alice");
+            Player bob = _Server.Join("Bob");
+            ReadyUpAndStart(alice, bob);
+
+            Player[] players = { alice, bob };
+            Player catcher = Assert.Single(players, X => ((CatchPlayerState)X.PlayerState).IsCatcher);
+            Player runner = players.Single(X => X != catcher);
+            Assert.IsType<CatchPawn>(catcher.Pawn);
+            Assert.IsType<RunnerPawn>(runner.Pawn);
+            Assert.Equal(180, game.State.RemainingSeconds);
+
+            // Both spawned at the one start: the catcher's next tick catches the runner.
+            Pawn caught = runner.Pawn;
+            _Server.Step();
+            Assert.True(caught.IsDisposed);
+            Assert.Equal(1, catcher.PlayerState.Score);
+            Assert.Equal(-1, runner.PlayerState.Score);
+            Assert.IsType<RunnerPawn>(runner.Pawn);
+
+            // The time is up: the other player catches next, each only once.
+            game.OnTimeLimitReached();
+            Assert.True(((CatchPlayerState)runner.PlayerState).IsCatcher);
+            Assert.False(((CatchPlayerState)catcher.PlayerState).IsCatcher);
+            Assert.IsType<CatchPawn>(runner.Pawn);
+            Assert.IsType<RunnerPawn>(catcher.Pawn);
+
+            // Nobody left to catch: the game ends and warmup starts again.
+            game.OnTimeLimitReached();
+            Assert.True(game.WarmupState.IsWarmup);
+            Assert.All(players, X => Assert.False(((CatchPlayerState)X.PlayerState).IsCatcher));
+        }
+
+        [Fact]
+        public void TimeTrialsTimesARunAndKeepsEachPlayersBestRecord()
+        {
+            _Server.Travel($"Game=Cuby.TimeTrialsGame?Map={GameServerContext.MAP}");
+            TimeTrialsGame game = Assert.IsType<TimeTrialsGame>(ServerCore.Game);
+            Player alice = _Server.Join("Alice");
+            Player visitor = _Server.Join("Visitor", InIsGuest: true);
+            var ps = (TimeTrialsPlayerState)alice.PlayerState;
+
+            var start = MakeBlock<CourseTimerStart>(BlockIds.CourseTimerStart, 3);
+            start.CourseName = "Run";
+            start.CourseVersion = 1;
+            var checkpoint = MakeBlock<CourseCheckpoint>(BlockIds.CourseCheckpoint, 6);
+            checkpoint.CourseName = "Run";
+            checkpoint.Index = 1;
+            var stop = MakeBlock<CourseTimerStop>(BlockIds.CourseTimerStop, 9);
+            stop.CourseName = "Run";
+            stop.CheckpointsNeeded = 1;
+
+            // Leaving the start block starts the clock; the stop needs the checkpoint first.
+            start.UnTouch(alice.Pawn, false);
+            Assert.True(ps.IsRunning);
+            Assert.Equal("Run", ps.CourseName);
+            stop.Touch(alice.Pawn, false);
+            Assert.True(ps.IsRunning);
+            checkpoint.Touch(alice.Pawn, false);
+            Assert.Equal(1, ps.NumCheckpoints);
+            Thread.Sleep(20);
+            stop.Touch(alice.Pawn, false);
+            Assert.False(ps.IsRunning);
+            Assert.True(ps.HasFinished);
+            long time = ps.FinishTime;
+            Assert.True(time >= TimeSpan.FromMilliseconds(20).Ticks);
+
+            string dbPath = SharedCore.Config.DataDirectory + TimeTrialsGame.MapRecordsFileName;
+            string collection = SharedCore.World.Name + SharedCore.World.Version;
+            Func<TimeTrialsMapRecord[]> records = () =>
+            {
+                using (var db = new LiteDB.LiteDatabase(dbPath))
+                {
+                    return db.GetCollection<TimeTrialsMapRecord>(collection).FindAll().ToArray();
+                }
+            };
+            TimeTrialsMapRecord first = Assert.Single(records());
+            Assert.Equal(("Run", 1u, "Alice", time), (first.CourseName, first.CourseVersion, first.PlayerName, first.Time));
+
+            // Slower keeps the record; equal keeps the time and renews the date; faster replaces.
+            game.ProcessMapRecord(ps, "Run", 1, time + 1000);
+            Assert.Equal(first.Date, Assert.Single(records()).Date);
+            Assert.Equal(time, records()[0].Time);
+            Thread.Sleep(20);
+            game.ProcessMapRecord(ps, "Run", 1, time);
+            Assert.Equal(time, records()[0].Time);
+            Assert.True(records()[0].Date > first.Date);
+            game.ProcessMapRecord(ps, "Run", 1, time - 1);
+            Assert.Equal(time - 1, Assert.Single(records()).Time);
+
+            // A guest's finish is announced but never stored.
+            game.ProcessMapRecord((TimeTrialsPlayerState)visitor.PlayerState, "Run", 1, 1);
+            Assert.Single(records());
+
+            // The scoreboard's "MapRecords" transfer: count, then the records, fastest first.
+            var helper = new dalbeVia.Net.Transfer.TransferHelper();
+            dalbeVia.Net.Transfer.TransferCompletedEventArgs done = null;
+            helper.Completed += (InSender, InArgs) => done = InArgs;
+            NetBuffer request = new NetBuffer();
+            request.AppendString(TimeTrialsGame.MapRecordsTransferName);
+            request.AppendString("Run");
+            request.AppendUInt32(1);
+            helper.DownloadDataAsync(request, new IPEndPoint(IPAddress.Loopback, _Server.Port));
+            _Server.Pump(() => done != null);
+            Assert.False(done.Cancelled);
+            NetBuffer reply = new NetBuffer(done.Data);
+            Assert.Equal(1, reply.ReadInt32());
+            TimeTrialsMapRecord sent = TimeTrialsMapRecord.FromBuffer(reply);
+            Assert.Equal(("Alice", time - 1), (sent.PlayerName, sent.Time));
+        }
+
+        [Fact]
+        public void InstagibGivesEveryPawnAnInstaRifleWhoseHitKills()
+        {
+            _Server.Travel($"Game=Cuby.CTF_Game?Map={GameServerContext.MAP}?Mutators=Cuby.MutInstagib");
+            Assert.IsType<MutInstagib>(Assert.Single(ServerCore.Game.MutatorList));
+            Player alice = _Server.Join("Alice");
+            Player bob = _Server.Join("Bob");
+            Func<Pawn, bool> hasRifle = InPawn =>
+            {
+                for (Item item = InPawn.Inventory; item != null; item = item.NextItem)
+                {
+                    if (item is InstaRifle)
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            };
+            Assert.True(hasRifle(alice.Pawn));
+            Assert.True(hasRifle(bob.Pawn));
+
+            Action shoot = () =>
+            {
+                alice.Pawn.GetView(out Vector3 view, out Quaternion _);
+                Vector3 target = bob.Pawn.Position;
+                alice.Pawn.Spawn<InstaBeam>(alice.Pawn, view, Vector3.Normalize(target - view));
+            };
+            // Same team without friendly fire: the hit only pushes.
+            Pawn victim = bob.Pawn;
+            shoot();
+            Assert.False(victim.IsDisposed);
+
+            // Another team: one hit kills, and the new pawn gets its rifle again.
+            ServerCore.Game.TryChangeTeam(bob, 1);
+            victim = bob.Pawn;
+            shoot();
+            Assert.True(victim.IsDisposed);
+            Assert.NotSame(victim, bob.Pawn);
+            Assert.True(hasRifle(bob.Pawn));
         }
     }
 }

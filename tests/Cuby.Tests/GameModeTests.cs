@@ -255,6 +255,26 @@ namespace Cuby.Tests
         }
 
         [Fact]
+        public void AdminChangeGameSwitchesTheModeOnTheSameMapAndKeepsTheMutators()
+        {
+            _Server.Travel($"Game=Cuby.TimeTrialsGame?Map={GameServerContext.MAP}?Mutators=Cuby.MutInstagib");
+            Player alice = _Server.Join("Alice");
+            alice.PlayerState.SetAdmin(true);
+            GameMode before = ServerCore.Game;
+
+            // An unknown game type leaves the running game alone.
+            alice.ServerExecute("ChangeGame Cuby.NoSuchGame");
+            Assert.Same(before, ServerCore.Game);
+
+            alice.ServerExecute("ChangeGame Cuby.CatchGame");
+            Assert.IsType<CatchGame>(ServerCore.Game);
+            Assert.IsType<CatchGameState>(ServerCore.Game.State);
+            Assert.IsType<CatchWorld>(SharedCore.World);
+            Assert.Equal(GameServerContext.MAP, SharedCore.World.Name);
+            Assert.IsType<MutInstagib>(Assert.Single(ServerCore.Game.MutatorList));
+        }
+
+        [Fact]
         public void WarmupEndsWhenAllPlayersAreReadyAndCountsDownToTheMatch()
         {
             _Server.Travel($"Game=Cuby.CTF_Game?Map={GameServerContext.MAP}");
@@ -298,10 +318,19 @@ namespace Cuby.Tests
             var blue = (CTF_Team)game.State.TeamList[1];
             Assert.Equal("FlagRed", red.FlagMeshName);
             Assert.Equal(0, bob.PlayerState.TeamIndex);
+            CubyWorld world = SharedCore.World;
+            uint blueStartIndex = world.GetPositionIndex(12, 3, 12);
+            Assert.True(world.InsertBlock(blueStartIndex, world.BlockTypeDict[BlockIds.PlayerStart].Id));
+            Assert.True(world.FindBlock(blueStartIndex, out Block blueStart));
+            ((PlayerStart)blueStart).TeamIndex = 1;
+            Pawn redPawn = bob.Pawn;
             game.TryChangeTeam(bob, 1);
             game.TryChangeTeam(bob, 2);
             Assert.Equal(1, bob.PlayerState.TeamIndex);
             Assert.Equal(0, alice.PlayerState.TeamIndex);
+            // The change kills the pawn; the new one stands on the blue team's start.
+            Assert.True(redPawn.IsDisposed);
+            Assert.Equal(((PlayerStart)blueStart).GetStartPosition(world), bob.Pawn.Position);
 
             ReadyUpAndStart(alice, bob);
             Assert.True(game.GameStarted);
@@ -377,8 +406,12 @@ namespace Cuby.Tests
             Assert.IsType<RunnerPawn>(runner.Pawn);
             Assert.Equal(180, game.State.RemainingSeconds);
 
-            // Both spawned at the one start: the catcher's next tick catches the runner.
+            // Away from the start, where a caught runner comes back, the catcher's next tick
+            // catches the runner he touches.
             Pawn caught = runner.Pawn;
+            Vector3 meet = new Vector3(8.5f, 8.5f, 3.5f) * SharedCore.World.BlockSize;
+            catcher.Pawn.Teleport(meet, Quaternion.Identity);
+            caught.Teleport(meet, Quaternion.Identity);
             _Server.Step();
             Assert.True(caught.IsDisposed);
             Assert.Equal(1, catcher.PlayerState.Score);

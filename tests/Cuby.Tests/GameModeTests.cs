@@ -267,6 +267,10 @@ namespace Cuby.Tests
             Assert.Same(before, ServerCore.Game);
 
             alice.ServerExecute("ChangeGame Cuby.CatchGame");
+            // Every actor of the old game goes, players too, whose clients are sent off to join
+            // again.
+            Assert.True(alice.IsDisposed);
+            Assert.NotEqual(ENetStatus.Connected, alice.NetOwner.Status);
             Assert.IsType<CatchGame>(ServerCore.Game);
             Assert.IsType<CatchGameState>(ServerCore.Game.State);
             Assert.IsType<CatchWorld>(SharedCore.World);
@@ -316,7 +320,7 @@ namespace Cuby.Tests
             Assert.Equal(2, game.State.TeamList.Count);
             var red = (CTF_Team)game.State.TeamList[0];
             var blue = (CTF_Team)game.State.TeamList[1];
-            Assert.Equal("FlagRed", red.FlagMeshName);
+            Assert.Equal(("Red", "FlagRed", "Blue", "FlagBlue"), (red.Name, red.FlagMeshName, blue.Name, blue.FlagMeshName));
             Assert.Equal(0, bob.PlayerState.TeamIndex);
             CubyWorld world = SharedCore.World;
             uint blueStartIndex = world.GetPositionIndex(12, 3, 12);

@@ -462,6 +462,17 @@ namespace Cuby.Tests
             Assert.True(ps.IsRunning);
             checkpoint.Touch(alice.Pawn, false);
             Assert.Equal(1, ps.NumCheckpoints);
+
+            // A fall after the checkpoint respawns at the course start chained to it.
+            CubyWorld world = SharedCore.World;
+            uint startIndex = world.GetPositionIndex(6, 3, 12);
+            Assert.True(world.InsertBlock(startIndex, world.BlockTypeDict[BlockIds.CoursePlayerStart].Id));
+            Assert.True(world.FindBlock(startIndex, out Block courseStart));
+            ((CoursePlayerStart)courseStart).CourseName = "Run";
+            ((CoursePlayerStart)courseStart).CheckpointIndex = 1;
+            alice.Pawn.Die<LavaDamage>();
+            Assert.Equal(((CoursePlayerStart)courseStart).GetStartPosition(world), alice.Pawn.Position);
+            Assert.True(ps.IsRunning);
             Thread.Sleep(20);
             stop.Touch(alice.Pawn, false);
             Assert.False(ps.IsRunning);
@@ -520,30 +531,32 @@ namespace Cuby.Tests
             Assert.IsType<MutInstagib>(Assert.Single(ServerCore.Game.MutatorList));
             Player alice = _Server.Join("Alice");
             Player bob = _Server.Join("Bob");
-            Func<Pawn, bool> hasRifle = InPawn =>
+            Func<Pawn, InstaRifle> rifleOf = InPawn =>
             {
                 for (Item item = InPawn.Inventory; item != null; item = item.NextItem)
                 {
-                    if (item is InstaRifle)
+                    if (item is InstaRifle rifle)
                     {
-                        return true;
+                        return rifle;
                     }
                 }
-                return false;
+                return null;
             };
-            Assert.True(hasRifle(alice.Pawn));
-            Assert.True(hasRifle(bob.Pawn));
+            Assert.NotNull(rifleOf(alice.Pawn));
+            Assert.NotNull(rifleOf(bob.Pawn));
 
+            // Alice fires her rifle at Bob, who stands four blocks ahead of her view.
             Action shoot = () =>
             {
                 alice.Pawn.GetView(out Vector3 view, out Quaternion _);
-                Vector3 target = bob.Pawn.Position;
-                alice.Pawn.Spawn<InstaBeam>(alice.Pawn, view, Vector3.Normalize(target - view));
+                bob.Pawn.Teleport(view + alice.Pawn.RootComponent.Transform.Forward * 4 * SharedCore.World.BlockSize, Quaternion.Identity);
+                rifleOf(alice.Pawn).FireModes[0].Fire();
             };
             // Same team without friendly fire: the hit only pushes.
             Pawn victim = bob.Pawn;
             shoot();
             Assert.False(victim.IsDisposed);
+            Assert.NotEqual(Vector3.Zero, victim.Velocity);
 
             // Another team: one hit kills, and the new pawn gets its rifle again.
             ServerCore.Game.TryChangeTeam(bob, 1);
@@ -551,7 +564,7 @@ namespace Cuby.Tests
             shoot();
             Assert.True(victim.IsDisposed);
             Assert.NotSame(victim, bob.Pawn);
-            Assert.True(hasRifle(bob.Pawn));
+            Assert.NotNull(rifleOf(bob.Pawn));
         }
     }
 }

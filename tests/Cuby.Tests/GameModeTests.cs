@@ -186,6 +186,7 @@ namespace Cuby.Tests
                 Step();
             }
             ServerCore.Server?.Stop();
+            ((dalbeVia.Net.Transfer.TransferHelper)typeof(ServerCore).GetField("_TransferHelper", ANY).GetValue(ServerCore.Instance)).StopListen();
             SharedCore.MasterClient?.Disconnect();
             _Master.Dispose();
             System.IO.Directory.SetCurrentDirectory(_OldDirectory);

@@ -63,6 +63,8 @@ public sealed class ServerCore : ICubyConfigClass
 		timer.Start();
 
 		SharedCore.SetupConfig();
+		// The language manager exists only from here on, after ObjectManager made this object.
+		SharedCore.LanguageManager.ReadObject(this);
 
 		ServerLog = Log.Default;
 		ServerLog.LinkToFile($"{SharedCore.Config.LogDirectory}{SERVER_LOG_FILE}", System.IO.FileMode.Create);

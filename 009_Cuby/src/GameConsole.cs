@@ -10,8 +10,8 @@ namespace Cuby
 	public static class GameConsole
 	{
 		/// <summary>
-		/// Stores every type, even those with no commands. Registering the same assembly twice
-		/// throws on duplicate keys.
+		/// Stores every type, even those with no commands. Registering an assembly again replaces
+		/// its entries.
 		/// </summary>
 		public static void RegisterAssembly(Assembly InAssembly)
 		{
@@ -30,7 +30,7 @@ namespace Cuby
 						methods.Add(methodInfo);
 					}
 				}
-				ExecMethodDict.Add(type, methods);
+				ExecMethodDict[type] = methods;
 			}
 		}
 		/// <summary>

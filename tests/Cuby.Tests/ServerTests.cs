@@ -53,6 +53,8 @@ namespace Cuby.Tests
             _MasterThread = new Thread(RunMaster) { IsBackground = true };
             _MasterThread.Start();
 
+            // As Program.Main for the server (without Setup, which moves to the program folder).
+            AppManager.Instance.CrashLogFileName = "ServerCrash.log";
             ObjectManager.CreateInstance<ServerCore>();
             Pump(() => SharedCore.MasterClient != null && SharedCore.MasterClient.IsConnected && SharedCore.World != null, 20000);
         }
@@ -97,7 +99,9 @@ namespace Cuby.Tests
 
         public void Dispose()
         {
-            // The server stops first: a master lost while it runs ends the process.
+            // The server stops first: a master lost while it runs ends the process. Its socket's
+            // last receive must not write to the log that ServerCore.Stop closes.
+            ServerCore.Server.NetLog = null;
             ServerCore.Instance.Exiting = true;
             Pump(() => ServerCore.Server == null);
             _MasterExiting = true;

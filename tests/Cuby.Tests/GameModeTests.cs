@@ -40,6 +40,8 @@ namespace Cuby.Tests
             System.IO.Directory.CreateDirectory(Directory);
             System.IO.Directory.CreateSymbolicLink(Path.Combine(Directory, "Content"), Path.Combine(AppContext.BaseDirectory, "Content"));
             System.IO.Directory.SetCurrentDirectory(Directory);
+            // A fresh process has no world; other test classes may have left theirs.
+            SharedCore.World = null;
 
             SharedCore.SetupConfig();
             Port = FreePort();

@@ -47,6 +47,8 @@ namespace Cuby.Tests
             File.WriteAllText(Path.Combine(GameFolder, "Configs", "Cuby.xml"),
                 $"<Cuby><GameConfig><ServerPort Type=\"System.UInt16\">{Port}</ServerPort><StartMap Type=\"System.String\">ServerTest</StartMap></GameConfig></Cuby>");
             Directory.SetCurrentDirectory(GameFolder);
+            // A fresh process has no world; other test classes may have left theirs.
+            SharedCore.World = null;
 
             _Master = new NetServer(new NetPeerConfiguration());
             _Master.Start(SharedCore.DEFAULT_MASTER_PORT);

@@ -34,7 +34,10 @@ fi
 
 dotnet build "$MASTER_DIR/MasterServer.csproj" -c Release -nologo -v q
 if [ "$MODE" != master ]; then
-  dotnet build "$ROOT/009_Cuby/009_Cuby.csproj" -c Release -nologo -v q
+  # Published as one framework-dependent file (see 009_Cuby.csproj) into the game folder: the updater
+  # copies that file alone to the temp folder and starts it from there.
+  dotnet publish "$ROOT/009_Cuby/009_Cuby.csproj" -c Release --use-current-runtime -nologo -v q \
+    -o "$ROOT/009_Cuby/bin/Release/net10.0"
 fi
 
 # The master stand-in, once: a live pid in the pid file that runs MasterServer means it is up.

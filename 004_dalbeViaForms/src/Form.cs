@@ -535,8 +535,8 @@ namespace dalbeVia.Forms
 
 		protected virtual void UpdateFormBorderStyle()
 		{
-			// SizableNoBar is treated like None here: no decoration is used.
-			Boolean noDecoration = _FormBorderStyle == EFormBorderStyle.None || _FormBorderStyle == EFormBorderStyle.SizableNoBar;
+			// FixedNone and SizableNoBar are treated like None here: no decoration is used.
+			Boolean noDecoration = _FormBorderStyle == EFormBorderStyle.None || _FormBorderStyle == EFormBorderStyle.FixedNone || _FormBorderStyle == EFormBorderStyle.SizableNoBar;
 			if (noDecoration)
 			{
 				FormDecoration previousDecoration = _Decoration;

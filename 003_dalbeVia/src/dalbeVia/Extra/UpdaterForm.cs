@@ -261,6 +261,8 @@ namespace dalbeVia.Extra
             }
 
             await Task.WhenAll(Tasks.ToArray()!);
+            //The last download's reports are still queued on the window thread; let them run, so a failed download has cancelled the update.
+            await Task.Yield();
 
             Completed = true;
             if (_UpdateFailed)

@@ -11,6 +11,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using dalbeVia.Core;
 using dalbeVia.Net;
+using dalbeVia.Net.Replication;
 using Xunit;
 
 namespace Cuby.Tests
@@ -188,6 +189,9 @@ namespace Cuby.Tests
                 Step();
             }
             ServerCore.Server?.Stop();
+            // As ServerCore.Stop: this server no longer hears the master (a later server in this process would).
+            SharedCore.MasterStatusChanged -= (EventHandler<StatusChangedEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<StatusChangedEventArgs>), ServerCore.Instance, "SharedCore_MasterStatusChanged");
+            SharedCore.MasterConnectionApproved -= (EventHandler<ConnectionApprovalEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<ConnectionApprovalEventArgs>), ServerCore.Instance, "SharedCore_MasterConnectionApproved");
             ((dalbeVia.Net.Transfer.TransferHelper)typeof(ServerCore).GetField("_TransferHelper", ANY).GetValue(ServerCore.Instance)).StopListen();
             SharedCore.MasterClient?.Disconnect();
             _Master.Dispose();

@@ -57,6 +57,8 @@ namespace Cuby.Tests
 
             // As Program.Main for the server (without Setup, which moves to the program folder).
             AppManager.Instance.CrashLogFileName = "ServerCrash.log";
+            // A fresh process's default log is linked to no file yet (ServerCore links it to Server.log).
+            typeof(Log).GetField("MyDefault", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             ObjectManager.CreateInstance<ServerCore>();
             Pump(() => SharedCore.MasterClient != null && SharedCore.MasterClient.IsConnected && SharedCore.World != null, 20000);
         }

@@ -95,9 +95,9 @@ namespace dalbeVia.Forms
 		{
 			set
 			{
-				// Moving and resizing are ignored while maximized, because the form must keep
+				// Moving and resizing are ignored while maximized (or a popup), because the form must keep
 				// covering the viewport.
-				if (_FormState != EFormState.Maximized)
+				if (_FormState == EFormState.Normal)
 				{
 					Bounds = new Rectangle(value, Bounds.Size);
 				}
@@ -108,7 +108,7 @@ namespace dalbeVia.Forms
 		{
 			set
 			{
-				if (_FormState != EFormState.Maximized)
+				if (_FormState == EFormState.Normal)
 				{
 					Bounds = new Rectangle(Bounds.Location, value);
 				}
@@ -320,7 +320,7 @@ namespace dalbeVia.Forms
 		{
 			_Decoration?.Graphics_Resize_Internal();
 
-			if (_FormState != EFormState.Maximized)
+			if (_FormState == EFormState.Normal)
 			{
 				KeepInBounds();
 			}

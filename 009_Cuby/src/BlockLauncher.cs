@@ -27,7 +27,7 @@ namespace Cuby
 		BlockBarForm _BlockBarForm = null;
 		BlockTypeForm _BlockTypeForm = null;
 		BuildTypeForm _BuildTypeForm = null;
-		List<Type> _BuildModeTypes = null;
+		List<Type> _BuildModeTypes;
 		Player _PlayerOwner = null;
 		int _ServerSelectDistance;
 		bool _ServerUseDistanceSelect;

@@ -23,15 +23,15 @@ namespace Cuby
         public static ServerBrowserForm Instance;
 
 		[LocalizationVariable]
-		protected string TitleText = null;
+		protected string TitleText;
 		[LocalizationVariable]
-		protected string JoinText = null;
+		protected string JoinText;
 		[LocalizationVariable]
-		protected string SpectateText = null;
+		protected string SpectateText;
 		[LocalizationVariable]
-		protected string RefreshText = null;
+		protected string RefreshText;
 		[LocalizationVariable]
-		protected string ServersQueriedText = null;
+		protected string ServersQueriedText;
         
 		private ListView _ServerView = null;
 		private ListView _SettingsView = null;

@@ -23,13 +23,13 @@ namespace Cuby
         private Button _ApplyButton = null;
 
         [LocalizationVariable]
-        protected string TitleText = null;
+        protected string TitleText;
         [LocalizationVariable]
-        protected string ApplyText = null;
+        protected string ApplyText;
         [LocalizationVariable]
-        protected string NameText = null;
+        protected string NameText;
         [LocalizationVariable]
-        protected string ValueText = null;
+        protected string ValueText;
 
         private Dictionary<int, List<ConfigEntry>> _ConfigEntries = null;
         private Dictionary<int, BindingList<ListView.Item>> _WorkItems = null;

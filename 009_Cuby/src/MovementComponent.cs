@@ -139,7 +139,14 @@
 
 		[NetMethod( SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Server )]
 		protected void ServerSetupMovement()
-			=> SetupMovement();
+		{
+			// Sent to the server when not on it, as every NetMethod does (the server's movement
+			// was never set up, so it corrected each client move back to the spawn).
+			if ( RepManager.NetMode != ENetMode.Server )
+				NetCall( 0, new Object[ 0 ] );
+			else
+				SetupMovement();
+		}
 		
 		#endregion
 	}

@@ -128,7 +128,7 @@ namespace Cuby.Tests
             {
                 if (GameCore.Instance != null && ClientThread != null)
                 {
-                    // As MidGameForm's Disconnect (back to the login window), then its Exit button.
+                    // As MidGameForm's Disconnect (back to the login window), then the login window's Exit.
                     int Step = 0;
                     Action<float> Close = null;
                     Close = InDeltaTime =>

@@ -411,12 +411,8 @@
 		public void ClientTeleport(Vector3 InPosition, Quaternion InRotation)
 		{
 			if ( RepManager.NetMode != ENetMode.Client )
-			{
 				NetCall( 0, InPosition, InRotation );
-				return;
-			}
-
-			if ( RootComponent != null )
+			else if ( RootComponent != null )
 				Teleport( InPosition, InRotation );
 		}
 		

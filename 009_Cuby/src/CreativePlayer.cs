@@ -58,9 +58,9 @@ namespace Cuby
         [NetMethod(SendType = ENetSendType.Reliable, Target = ENetMode.Client)]
         void ClientCorrectMode(bool InFly, bool InGhost)
         {
-            // Outside the client, this sends the call with id 16 to the client. On the client, it
+            // Outside the client, this sends the call with id 17 to the client. On the client, it
             // applies the mode named by the server.
-            if (RepManager.NetMode != ENetMode.Client) NetCall(16, InFly, InGhost);
+            if (RepManager.NetMode != ENetMode.Client) NetCall(17, InFly, InGhost);
             else if (Pawn?.Movement is UT_PawnMovementComponent m)
             {
                 if (InFly)
@@ -77,21 +77,21 @@ namespace Cuby
         {
             // Each Server method forwards itself by its numeric id when it is not on the server,
             // and runs the real work only on the server.
-            if (RepManager.NetMode != ENetMode.Server) NetCall(20);
+            if (RepManager.NetMode != ENetMode.Server) NetCall(21);
             else Walk();
         }
 
         [NetMethod(SendType = ENetSendType.Reliable, Target = ENetMode.Server)]
         void ServerFly(bool InGhost)
         {
-            if (RepManager.NetMode != ENetMode.Server) NetCall(18, InGhost);
+            if (RepManager.NetMode != ENetMode.Server) NetCall(19, InGhost);
             else Fly(InGhost);
         }
 
         [NetMethod(SendType = ENetSendType.Reliable, Target = ENetMode.Server)]
         void ServerSetSpawn()
         {
-            if (RepManager.NetMode != ENetMode.Server) NetCall(19);
+            if (RepManager.NetMode != ENetMode.Server) NetCall(20);
             else
             {
                 // No spawn is stored while crouching or ghosting, or without a movement component
@@ -110,7 +110,7 @@ namespace Cuby
         [NetMethod(SendType = ENetSendType.Reliable, Target = ENetMode.Server)]
         void ServerDeleteSpawn()
         {
-            if (RepManager.NetMode != ENetMode.Server) NetCall(17);
+            if (RepManager.NetMode != ENetMode.Server) NetCall(18);
             else if (IsSpawnSet)
             {
                 IsSpawnSet = false;

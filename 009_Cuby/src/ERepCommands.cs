@@ -3,7 +3,7 @@ namespace Cuby;
 
 /// <summary>
 /// Indexes of Player's [NetMethod]s for NetCall, in the order ReplicationManager numbers them:
-/// by class depth, then by name. Subclasses of Player continue from 16 (CreativePlayer).
+/// by class depth, then by name. Subclasses of Player continue from 17 (CreativePlayer).
 /// </summary>
 public static class ERepCommands {
 	public const byte ClientActorPlaySound = 0;
@@ -18,8 +18,9 @@ public static class ERepCommands {
 	public const byte ServerExecute = 9;
 	public const byte ServerJoin = 10;
 	public const byte ServerKickVote = 11;
-	public const byte ServerSay = 12;
-	public const byte ServerSpectate = 13;
-	public const byte ServerSuicide = 14;
-	public const byte ServerTeamSay = 15;
+	public const byte ServerMapVote = 12;
+	public const byte ServerSay = 13;
+	public const byte ServerSpectate = 14;
+	public const byte ServerSuicide = 15;
+	public const byte ServerTeamSay = 16;
 }

@@ -93,9 +93,7 @@ namespace Cuby
 			}
 		}
 		/// <summary>
-		/// Tallies each player's MapVote into InMapVotes by reference equality. The first vote for
-		/// a map adds a counter starting at 0, not 1, so each map's Counter is one less than its
-		/// votes. Ranking is unaffected because every entry is offset by the same amount.
+		/// Tallies each player's MapVote into InMapVotes by value, one count per vote.
 		/// </summary>
 		private static void CountMapVotes(List<MapVoteCounter> InMapVotes)
 		{
@@ -107,7 +105,7 @@ namespace Cuby
 					var tempHasVote = false;
 					foreach (var tempMapVoteCounter in InMapVotes)
 					{
-						if (tempMapVoteCounter.Vote == tempMapVote)
+						if (tempMapVoteCounter.Vote.Equals(tempMapVote))
 						{
 							tempMapVoteCounter.Counter++;
 							tempHasVote = true;
@@ -116,7 +114,7 @@ namespace Cuby
 					}
 					if (tempHasVote == false)
 					{
-						InMapVotes.Add(new MapVoteCounter { Vote = tempMapVote, Counter = 0 });
+						InMapVotes.Add(new MapVoteCounter { Vote = tempMapVote, Counter = 1 });
 					}
 				}
 			}

@@ -4,6 +4,7 @@ using dalbeVia.Net;
 using dalbeVia.Net.Replication;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Cuby
 {
@@ -25,6 +26,12 @@ namespace Cuby
 		/// </summary>
 		[NetVariable(SendType = ENetSendType.Reliable, RepNotify = nameof(OnRemainingSecondsRep))]
 		public int RemainingSeconds { get; set; }
+
+		/// <summary>
+		/// The server's map pool (SharedCore.MapList) as names, one a line, in MapVote.MapID order.
+		/// </summary>
+		[NetVariable(SendType = ENetSendType.Reliable)]
+		public string MapNames { get; set; }
 		#endregion
 
 		#region PROPERTIES
@@ -79,7 +86,10 @@ namespace Cuby
 
 			// Only the server sets the name. Clients get it through replication.
 			if (IsServer)
+			{
 				GameName = ServerCore.Game.Name;
+				MapNames = string.Join("\n", (SharedCore.MapList ?? new string[0]).Select(System.IO.Path.GetFileNameWithoutExtension));
+			}
 		}
 
 		protected override void Destroyed()

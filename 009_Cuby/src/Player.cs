@@ -967,6 +967,19 @@ namespace Cuby
             ServerCore.Game.CheckKickVotes(on);
         }
 
+        [NetMethod(SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Server)]
+        public void ServerMapVote(byte InVoteType, ushort InMapID)
+        {
+            if (RepManager.NetMode != ENetMode.Server)
+            {
+                NetCall(ERepCommands.ServerMapVote, InVoteType, InMapID);
+                return;
+            }
+
+            MapVote = new MapVote(InVoteType, 0, InMapID);
+            ServerCore.Game?.CheckMapVotes();
+        }
+
         #endregion
     }
 }

@@ -222,6 +222,8 @@ namespace Cuby
 				};
 				MapPoolView.Columns.Add(new AutoSizeColumn(MapText, 384));
 				MapPoolView.DoubleClick += MapPoolView_DoubleClick;
+				foreach(var name in (SharedCore.GameState?.MapNames ?? string.Empty).Split('\n', StringSplitOptions.RemoveEmptyEntries))
+					MapPoolView.Items.Add(new ListView.Item(new string[] { name }));
 			}
 
 			ContentPanel.Controls.Add(GameTypeBox);
@@ -240,7 +242,8 @@ namespace Cuby
 
 		private void MapPoolView_DoubleClick(object Sender, EventArgs Args)
 		{
-
+			if(MapPoolView.SelectedIndices.Count > 0)
+				GameCore.Player?.ServerMapVote(0, (ushort)MapPoolView.SelectedIndices[0]);
 		}
 	}
 }

@@ -18,6 +18,8 @@
 		public override Boolean IsValidPawnInfoReceiver( NetConnection InReceiver )
 			=> false;
 		
+		private SpectatorForm _SpectatorForm;
+
 		public SpectatorPawn() {}
 		
 		public SpectatorPawn( Vector3 InPosition, Quaternion InRotation ) : base( InPosition, InRotation ) {}
@@ -69,6 +71,27 @@
 		}
 		
 		protected override void CheckSpace() {}
+
+		protected override void Destroyed()
+		{
+			base.Destroyed();
+			
+			_SpectatorForm?.Close();
+		}
+
+		[ExecMethod]
+		protected Boolean ToggleSpectatorForm()
+		{
+			if ( _SpectatorForm != null )
+				_SpectatorForm.Close();
+			else
+			{
+				_SpectatorForm = dalbeVia.Core.ObjectManager.CreateInstance< SpectatorForm >( GameCore.Desktop );
+				_SpectatorForm.FormClosed += ( InSender, InArgs ) => _SpectatorForm = null;
+				_SpectatorForm.Show();
+			}
+			return true;
+		}
 	}
 	
 	public class SpectatorPawnMovementComponent : HumanPawnMovementComponent

@@ -41,7 +41,10 @@ namespace Cuby.Tests
 			typeof(ServerCore).GetProperty(nameof(ServerCore.Server)).SetValue(null, server);
 			typeof(ServerCore).GetProperty(nameof(ServerCore.ServerLog)).SetValue(null, Log.Default);
 			SharedCore.SetupNet();
+			GameConsole.RegisterAssembly(typeof(ServerCore).Assembly);
+			GameConsole.RegisterAssembly(typeof(InGameTests).Assembly);
 			Game = new TestGame();
+			typeof(GameMode).GetProperty(nameof(GameMode.AdminManager)).SetValue(Game, ObjectManager.CreateInstance<AdminManager>());
 			typeof(ServerCore).GetProperty(nameof(ServerCore.Game)).SetValue(null, Game);
 		}
 
@@ -184,6 +187,36 @@ namespace Cuby.Tests
 			Assert.Equal(before + 2, relays());
 			players[1].ServerSay("other");
 			Assert.Equal(before + 4, relays());
+		}
+
+		[Fact]
+		public void AdminSaveMapWritesAMapTheServerLoads()
+		{
+			var world = NewWorld("AdminSaved");
+			var file = SharedCore.Config.MapDirectory + "AdminSaved" + CubyWorld.FILE_EXTENSION;
+			File.Delete(file);
+			ushort brick = world.BlockTypeDict[BlockIds.Brick].Id;
+			uint index = world.GetPositionIndex(1, 5, 1);
+			Assert.True(world.InsertBlock(index, brick));
+			var player = SpawnPlayers(1)[0];
+
+			// Commands from a player who is not logged in as admin are dropped.
+			player.ServerExecute("SaveMap");
+			player.ServerAdminLogin("Admin", "wrong");
+			player.ServerExecute("SaveMap");
+			// SaveAsync marks the world saving before its first await.
+			Assert.False(world.IsSaving || File.Exists(file));
+
+			player.ServerAdminLogin("Admin", "Admin");
+			Assert.True(player.PlayerState.IsAdmin);
+			player.ServerExecute("SaveMap");
+			for(int i = 0; i < 100 && (world.IsBusy || !File.Exists(file)); i++)
+				System.Threading.Thread.Sleep(50);
+
+			Game.LoadMap(file);
+			Assert.Equal("AdminSaved", SharedCore.World.Name);
+			Assert.True(SharedCore.World.FindBlock(index, out Block block));
+			Assert.Equal(brick, block.TypeId);
 		}
 
 		[Fact]

@@ -130,6 +130,20 @@ namespace Cuby.Tests
 			Assert.Equal(6, CountBlocks(world, wood, 1, 3, 1, 5, 7, 5));
 			Assert.Equal(125 - 8 - 1, CountBlocks(world, stone, 1, 3, 1, 5, 7, 5));
 
+			// Edit writes the form's data into every selected data block of the chosen type.
+			ushort teleporter = world.BlockTypeDict[BlockIds.Teleporter].Id;
+			uint at = world.GetPositionIndex(6, 1, 6);
+			Assert.True(world.InsertBlock(at, teleporter));
+			var data = new Teleporter(0, teleporter) { Address = "Home", Target = "Away" };
+			var mem = new MemoryStream();
+			data.WriteData(new BinaryWriter(mem));
+			var list = new NetBuffer();
+			list.AppendByte((byte)EBuildSelectionType.List);
+			list.AppendUInt32(at);
+			SharedCore.RepManager.Spawn<BuildTask_Edit>(null, null, list, teleporter, new NetBuffer(mem.ToArray()));
+			Assert.True(world.FindBlock(at, out Block edited));
+			Assert.Equal("Away", ((Teleporter)edited).Target);
+
 			// The generated floor is Permanent: destroying over it leaves it whole.
 			SharedCore.RepManager.Spawn<BuildTask_Destroy>(null, null, Range(world, 0, 0, 0, SIZE - 1, 0, SIZE - 1), (ushort)0);
 			Assert.Equal(SIZE * SIZE, CountBlocks(world, world.BlockTypeDict[BlockIds.Border].Id, 0, 0, 0, SIZE - 1, 0, SIZE - 1));

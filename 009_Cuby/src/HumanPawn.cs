@@ -410,7 +410,9 @@
 		[NetMethod( SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Client )]
 		public void ClientTeleport(Vector3 InPosition, Quaternion InRotation)
 		{
-			if ( RootComponent != null )
+			if ( RepManager.NetMode != ENetMode.Client )
+				NetCall( 0, InPosition, InRotation );
+			else if ( RootComponent != null )
 				Teleport( InPosition, InRotation );
 		}
 		

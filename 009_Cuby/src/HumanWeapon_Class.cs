@@ -171,6 +171,11 @@ namespace Cuby
 		[NetMethod(Target = ENetMode.Server)]
 		protected virtual void ServerStartFire(byte InMode, float InClientYaw, float InClientPitch)
 		{
+			if (RepManager.NetMode != ENetMode.Server)
+			{
+				NetCall(0, InMode, InClientYaw, InClientPitch);
+				return;
+			}
 			// Checks the request from the client: the mode index must be in range and this weapon
 			// must be selected.
 			if (Holder.Weapon != this || InMode >= FireModes.Length)
@@ -190,6 +195,11 @@ namespace Cuby
 		[NetMethod(Target = ENetMode.Server)]
 		protected virtual void ServerStopFire(byte InMode)
 		{
+			if (RepManager.NetMode != ENetMode.Server)
+			{
+				NetCall(1, InMode);
+				return;
+			}
 			if (Holder.Weapon != this || InMode >= FireModes.Length)
 				return;
 			WeaponFire FireMode = FireModes[InMode];
@@ -200,6 +210,11 @@ namespace Cuby
 		[NetMethod(Target = ENetMode.Server)]
 		protected virtual void ServerSwitchWeapon(Weapon InWeapon)
 		{
+			if (RepManager.NetMode != ENetMode.Server)
+			{
+				NetCall(2, InWeapon);
+				return;
+			}
 			SwitchWeapon(InWeapon);
 		}
 	}

@@ -150,13 +150,19 @@ namespace Cuby
 		[NetMethod(Target = ENetMode.Client)]
 		private void ClientTeleportToViewTarget()
 		{
-			TeleportToViewTarget();
+			if (RepManager.NetMode != ENetMode.Client)
+				NetCall(3);
+			else
+				TeleportToViewTarget();
 		}
 
 		[NetMethod(Target = ENetMode.Server)]
 		private void ServerFly(bool InGhost)
 		{
-			Fly(InGhost);
+			if (RepManager.NetMode != ENetMode.Server)
+				NetCall(4, InGhost);
+			else
+				Fly(InGhost);
 		}
 	}
 }

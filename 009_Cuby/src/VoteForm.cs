@@ -130,7 +130,7 @@ namespace Cuby
 				};
 				KickView.Columns.Add(new ListView.Column(Lang.Player, 384, InAlign: EContentAlignment.MiddleLeft));
 				KickView.Columns.Add(new ListView.Column(VoteText, 96, InAlign: EContentAlignment.MiddleLeft));
-				KickView.DoubleClick += KickButton_Click;
+				KickView.ItemMouseDoubleClick += KickButton_Click;
 
 				Players = new Dictionary<PlayerState, int>();
 				foreach(var ps in SharedCore.PlayerStates)
@@ -221,7 +221,7 @@ namespace Cuby
 					MultiSelect = false,
 				};
 				MapPoolView.Columns.Add(new AutoSizeColumn(MapText, 384));
-				MapPoolView.DoubleClick += MapPoolView_DoubleClick;
+				MapPoolView.ItemMouseDoubleClick += MapPoolView_DoubleClick;
 				foreach(var name in (SharedCore.GameState?.MapNames ?? string.Empty).Split('\n', StringSplitOptions.RemoveEmptyEntries))
 					MapPoolView.Items.Add(new ListView.Item(new string[] { name }));
 			}

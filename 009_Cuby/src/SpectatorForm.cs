@@ -87,6 +87,7 @@ namespace Cuby
             _MainPanel.Controls.Add(_PlayersBox);
             _MainPanel.Controls.Add(_SpeedSlider);
             _MainPanel.Controls.Add(_GhostBox);
+            UpdateContent();
         }
 
         protected override void UpdateContent()

@@ -73,7 +73,7 @@ namespace Cuby
 		{
 			base.SetDefaultProperties();
 
-			GameName = string.Empty;
+			GameName = MapNames = string.Empty;
 			TeamList = new List<Team>();
 		}
 

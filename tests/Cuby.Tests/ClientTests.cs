@@ -54,35 +54,7 @@ namespace Cuby.Tests
             File.WriteAllText(Path.Combine(Folder, "Configs", "Cuby.xml"),
                 $"<Cuby><GameConfig><ServerPort Type=\"System.UInt16\">{Port}</ServerPort><StartMap Type=\"System.String\">ClientTest</StartMap><Windowed Type=\"System.Boolean\">true</Windowed></GameConfig></Cuby>");
 
-            var Master = new NetServer(new NetPeerConfiguration());
-            Master.Start(SharedCore.DEFAULT_MASTER_PORT);
-            bool MasterExiting = false;
-            var MasterThread = new Thread(() =>
-            {
-                while (!Volatile.Read(ref MasterExiting))
-                {
-                    Master.Tick(0.01f);
-                    NetMessage Msg;
-                    while ((Msg = Master.ReadMessage()) != null)
-                    {
-                        if (Msg.Type == ENetMessageType.Approval && Msg.Buffer.ReadByte() == (byte)EMasterClientType.GameServer)
-                            Msg.Sender.Accept();
-                        else if (Msg.Type == ENetMessageType.Data)
-                        {
-                            byte[] Forwarded = Msg.Buffer.ReadBytes(SharedCore.HASH_SIZE);
-                            bool Approved = Forwarded.SequenceEqual(Hash) && Msg.Buffer.ReadString() == PLAYER_NAME;
-                            var Reply = new NetBuffer(new byte[0]);
-                            Reply.AppendBytes(Forwarded);
-                            Reply.AppendBoolean(Approved);
-                            if (Approved)
-                                Reply.AppendBoolean(false);
-                            Master.SendTo(NetConnection.ConnectionChannelHandle, Reply, ENetSendType.Reliable, Msg.Sender);
-                        }
-                    }
-                    Thread.Sleep(10);
-                }
-            }) { IsBackground = true };
-            MasterThread.Start();
+            var Master = new FakeMaster(Hash, PLAYER_NAME);
 
             Process Server = null;
             Thread ClientThread = null;
@@ -150,9 +122,7 @@ namespace Cuby.Tests
                     Server.Kill(true);
                     Server.WaitForExit(10000);
                 }
-                Volatile.Write(ref MasterExiting, true);
-                MasterThread.Join();
-                Master.Stop();
+                Master.Dispose();
                 Directory.SetCurrentDirectory(OldDirectory);
                 try { Directory.Delete(Folder, true); } catch (IOException) { }
             }

@@ -11,7 +11,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using dalbeVia.Core;
 using dalbeVia.Net;
-using dalbeVia.Net.Replication;
 using Xunit;
 
 namespace Cuby.Tests
@@ -41,8 +40,6 @@ namespace Cuby.Tests
             System.IO.Directory.CreateDirectory(Directory);
             System.IO.Directory.CreateSymbolicLink(Path.Combine(Directory, "Content"), Path.Combine(AppContext.BaseDirectory, "Content"));
             System.IO.Directory.SetCurrentDirectory(Directory);
-            // A fresh process has no world; other test classes may have left theirs.
-            SharedCore.World = null;
 
             SharedCore.SetupConfig();
             Port = FreePort();
@@ -189,9 +186,6 @@ namespace Cuby.Tests
                 Step();
             }
             ServerCore.Server?.Stop();
-            // As ServerCore.Stop: this server no longer hears the master (a later server in this process would).
-            SharedCore.MasterStatusChanged -= (EventHandler<StatusChangedEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<StatusChangedEventArgs>), ServerCore.Instance, "SharedCore_MasterStatusChanged");
-            SharedCore.MasterConnectionApproved -= (EventHandler<ConnectionApprovalEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<ConnectionApprovalEventArgs>), ServerCore.Instance, "SharedCore_MasterConnectionApproved");
             ((dalbeVia.Net.Transfer.TransferHelper)typeof(ServerCore).GetField("_TransferHelper", ANY).GetValue(ServerCore.Instance)).StopListen();
             SharedCore.MasterClient?.Disconnect();
             _Master.Dispose();

@@ -19,8 +19,6 @@ namespace Cuby.Tests
 		{
 			lock (_Lock)
 			{
-				// Other fixtures may have left the game's statics set up in a folder they removed.
-				Directory.CreateDirectory(SharedCore.CONFIGS_PATH);
 				if (SharedCore.RepManager != null)
 					return;
 				typeof(ServerCore).GetProperty(nameof(ServerCore.Server)).SetValue(null, new NetServer(NetPeerConfiguration.Default));

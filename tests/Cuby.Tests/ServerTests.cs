@@ -15,6 +15,56 @@ using Xunit;
 namespace Cuby.Tests
 {
     /// <summary>
+    /// The master on its port, on a thread of its own: it registers game servers and answers each
+    /// forwarded player (hash, name) with hash, approved and, if approved, guest (false), approving
+    /// only the one session it handed out.
+    /// </summary>
+    public sealed class FakeMaster : IDisposable
+    {
+        private readonly NetServer _Master = new NetServer(new NetPeerConfiguration());
+        private readonly Thread _Thread;
+        private volatile bool _Exiting;
+
+        public FakeMaster(byte[] InSessionHash, string InName)
+        {
+            _Master.Start(SharedCore.DEFAULT_MASTER_PORT);
+            _Thread = new Thread(() =>
+            {
+                while (!_Exiting)
+                {
+                    _Master.Tick(0.01f);
+                    NetMessage Msg;
+                    while ((Msg = _Master.ReadMessage()) != null)
+                    {
+                        if (Msg.Type == ENetMessageType.Approval && Msg.Buffer.ReadByte() == (byte)EMasterClientType.GameServer)
+                            Msg.Sender.Accept();
+                        else if (Msg.Type == ENetMessageType.Data)
+                        {
+                            byte[] Hash = Msg.Buffer.ReadBytes(SharedCore.HASH_SIZE);
+                            bool Approved = Hash.SequenceEqual(InSessionHash) && Msg.Buffer.ReadString() == InName;
+                            var Reply = new NetBuffer(new byte[0]);
+                            Reply.AppendBytes(Hash);
+                            Reply.AppendBoolean(Approved);
+                            if (Approved)
+                                Reply.AppendBoolean(false);
+                            _Master.SendTo(NetConnection.ConnectionChannelHandle, Reply, ENetSendType.Reliable, Msg.Sender);
+                        }
+                    }
+                    Thread.Sleep(10);
+                }
+            }) { IsBackground = true };
+            _Thread.Start();
+        }
+
+        public void Dispose()
+        {
+            _Exiting = true;
+            _Thread.Join();
+            _Master.Stop();
+        }
+    }
+
+    /// <summary>
     /// One dedicated server for the class, made as Program.Main makes it (ObjectManager, own
     /// "Server" thread), in a temporary game folder, registered with an in-test master on the
     /// master port that answers each forwarded player as the master does: approved only for
@@ -28,9 +78,7 @@ namespace Cuby.Tests
         public readonly string GameFolder;
 
         private readonly string _OldDirectory = Directory.GetCurrentDirectory();
-        private readonly NetServer _Master;
-        private readonly Thread _MasterThread;
-        private volatile bool _MasterExiting;
+        private readonly FakeMaster _Master;
 
         public ServerFixture()
         {
@@ -47,18 +95,11 @@ namespace Cuby.Tests
             File.WriteAllText(Path.Combine(GameFolder, "Configs", "Cuby.xml"),
                 $"<Cuby><GameConfig><ServerPort Type=\"System.UInt16\">{Port}</ServerPort><StartMap Type=\"System.String\">ServerTest</StartMap></GameConfig></Cuby>");
             Directory.SetCurrentDirectory(GameFolder);
-            // A fresh process has no world; other test classes may have left theirs.
-            SharedCore.World = null;
 
-            _Master = new NetServer(new NetPeerConfiguration());
-            _Master.Start(SharedCore.DEFAULT_MASTER_PORT);
-            _MasterThread = new Thread(RunMaster) { IsBackground = true };
-            _MasterThread.Start();
+            _Master = new FakeMaster(SessionHash, PLAYER_NAME);
 
             // As Program.Main for the server (without Setup, which moves to the program folder).
             AppManager.Instance.CrashLogFileName = "ServerCrash.log";
-            // A fresh process's default log is linked to no file yet (ServerCore links it to Server.log).
-            typeof(Log).GetField("MyDefault", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             ObjectManager.CreateInstance<ServerCore>();
             Pump(() => SharedCore.MasterClient != null && SharedCore.MasterClient.IsConnected && SharedCore.World != null, 20000);
         }
@@ -74,33 +115,6 @@ namespace Cuby.Tests
             }
         }
 
-        private void RunMaster()
-        {
-            while (!_MasterExiting)
-            {
-                _Master.Tick(0.01f);
-                NetMessage Msg;
-                while ((Msg = _Master.ReadMessage()) != null)
-                {
-                    if (Msg.Type == ENetMessageType.Approval && Msg.Buffer.ReadByte() == (byte)EMasterClientType.GameServer)
-                        Msg.Sender.Accept();
-                    else if (Msg.Type == ENetMessageType.Data)
-                    {
-                        // Forwarded player: hash, name. Answer: hash, approved and, if approved, guest.
-                        byte[] Hash = Msg.Buffer.ReadBytes(SharedCore.HASH_SIZE);
-                        bool Approved = Hash.SequenceEqual(SessionHash) && Msg.Buffer.ReadString() == PLAYER_NAME;
-                        var Reply = new NetBuffer(new byte[0]);
-                        Reply.AppendBytes(Hash);
-                        Reply.AppendBoolean(Approved);
-                        if (Approved)
-                            Reply.AppendBoolean(false);
-                        _Master.SendTo(NetConnection.ConnectionChannelHandle, Reply, ENetSendType.Reliable, Msg.Sender);
-                    }
-                }
-                Thread.Sleep(10);
-            }
-        }
-
         public void Dispose()
         {
             // The server stops first: a master lost while it runs ends the process. Its socket's
@@ -108,9 +122,7 @@ namespace Cuby.Tests
             ServerCore.Server.NetLog = null;
             ServerCore.Instance.Exiting = true;
             Pump(() => ServerCore.Server == null);
-            _MasterExiting = true;
-            _MasterThread.Join();
-            _Master.Stop();
+            _Master.Dispose();
             // ServerCore.Stop disposes the process's default log it wrote to; later tests get a new one.
             typeof(Log).GetField("MyDefault", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Directory.SetCurrentDirectory(_OldDirectory);

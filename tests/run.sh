@@ -7,7 +7,7 @@ dotnet build Cuby.sln -nologo -v q || exit 1
 passed=0; failed=0
 for class in $(grep -ho "public \(sealed \)\?class [A-Za-z]*Tests\b" tests/Cuby.Tests/*.cs | awk '{print $NF}' | sort); do
   out=$(dotnet test tests/Cuby.Tests/Cuby.Tests.csproj --no-build --filter "FullyQualifiedName~Cuby.Tests.$class" 2>&1)
-  echo "$out" | grep -E "\[FAIL\]|Error Message|^\s+[A-Za-z.]+Exception|Passed!|Failed!|aborted"
+  echo "$out" | grep -A2 -E "\[FAIL\]|Error Message|^\s+[A-Za-z.]+Exception|Passed!|Failed!|aborted"
   p=$(echo "$out" | sed -n 's/.*Passed: *\([0-9]*\),.*/\1/p' | tail -1)
   f=$(echo "$out" | sed -n 's/.*Failed: *\([0-9]*\),.*/\1/p' | tail -1)
   if [ -z "$p" ] || echo "$out" | grep -q "aborted"; then echo "$class: test run aborted"; f=$(( ${f:-0} + 1 )); fi

@@ -193,9 +193,10 @@ namespace Cuby.Tests
             try
             {
                 Assert.Null(Reason);
-                // The player is spawned in the server tick that accepts it; the info lists it then.
-                ServerInfo Info = null;
-                ServerFixture.Pump(() => (Info = new ServerInfo(new NetBuffer(Download(GameMode.SERVERINFO_TRANSFER_NAME)))).NumPlayers > 0, 5000, () => Client.Tick(0.005f));
+                // The player is spawned in the server tick that accepts it, and its state after that.
+                // The info is built on a transfer thread, so it is asked for once the state stands.
+                ServerFixture.Pump(() => SharedCore.Players.ToArray().Any(InPlayer => InPlayer?.PlayerState != null), 5000, () => Client.Tick(0.005f));
+                ServerInfo Info = new ServerInfo(new NetBuffer(Download(GameMode.SERVERINFO_TRANSFER_NAME)));
                 Assert.Equal(SharedCore.World.Name, Info.MapName);
                 Assert.Equal(1, Info.NumPlayers);
                 Assert.Contains(Info.Settings, InSetting => InSetting.Name == "Version" && InSetting.Value == SharedCore.VERSION);

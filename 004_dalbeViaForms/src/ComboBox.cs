@@ -192,7 +192,7 @@ namespace dalbeVia.Forms
                 // The panel's presence in the desktop's top controls is the real open state. If it
                 // already matches the new value, no invalidation or event is raised.
                 var Index = Desktop.TopControls.IndexOf(_ItemPanel);
-                if (_DroppedDown == (Index == -1)) return;
+                if (_DroppedDown == (Index != -1)) return;
 
                 Invalidate();
                 _ItemPanel.Invalidate();

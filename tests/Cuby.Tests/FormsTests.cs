@@ -345,5 +345,31 @@ namespace Cuby.Tests
             _Fixture.WaitUntil(() => _Fixture.ListView.SelectedIndices.Count == 1 && _Fixture.ListView.SelectedIndices[0] == 1,
                 () => string.Join(",", _Fixture.ListView.SelectedIndices));
         }
+
+        [Fact]
+        public void ClickOnComboBoxOpensItsListAndClickAgainClosesIt()
+        {
+            ComboBox Combo = _Fixture.OnWindow(() =>
+            {
+                var Box = new ComboBox { Location = new Point(260, 8), Size = new Size(120, 24) };
+                Box.Items.Add("zero");
+                Box.Items.Add("one");
+                _Fixture.Form.Controls.Add(Box);
+                return Box;
+            });
+            Point At = Center(_Fixture.OnWindow(() => Combo.ClippedBounds));
+
+            try
+            {
+                ClickAt(At);
+                _Fixture.WaitUntil(() => Combo.DroppedDown && _Fixture.Desktop.TopControls.Count == 1, () => $"{Combo.DroppedDown} {_Fixture.Desktop.TopControls.Count}");
+                ClickAt(At);
+                _Fixture.WaitUntil(() => !Combo.DroppedDown && _Fixture.Desktop.TopControls.Count == 0, () => $"{Combo.DroppedDown} {_Fixture.Desktop.TopControls.Count}");
+            }
+            finally
+            {
+                _Fixture.OnWindow(() => { _Fixture.Form.Controls.Remove(Combo); return 0; });
+            }
+        }
     }
 }

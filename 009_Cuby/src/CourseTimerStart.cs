@@ -56,8 +56,8 @@ namespace Cuby
         }
 
         /// <summary>
-        /// The fields written here are base data, the name, then the version. ReadRev1 reads only
-        /// the name.
+        /// The fields written here are base data, the name, then the version, in the order
+        /// ReadRev1 reads them.
         /// </summary>
         public override void WriteData(BinaryWriter InWriter)
         {
@@ -102,6 +102,7 @@ namespace Cuby
         private void ReadRev1(BinaryReader InReader)
         {
             CourseName = InReader.ReadString();
+            CourseVersion = InReader.ReadUInt32();
         }
     }
 }

@@ -437,6 +437,21 @@ namespace Cuby.Tests
         }
 
         [Fact]
+        public void CourseTimerStartReadsBackTheVersionItWrites()
+        {
+            var written = MakeBlock<CourseTimerStart>(BlockIds.CourseTimerStart, 3);
+            written.CourseName = "Run";
+            written.CourseVersion = 2;
+            var mem = new MemoryStream();
+            written.WriteData(new BinaryWriter(mem));
+
+            var read = MakeBlock<CourseTimerStart>(BlockIds.CourseTimerStart, 4);
+            read.ReadData(new BinaryReader(new MemoryStream(mem.ToArray())), 1);
+            Assert.Equal("Run", read.CourseName);
+            Assert.Equal(2u, read.CourseVersion);
+        }
+
+        [Fact]
         public void TimeTrialsTimesARunAndKeepsEachPlayersBestRecord()
         {
             _Server.Travel($"Game=Cuby.TimeTrialsGame?Map={GameServerContext.MAP}");

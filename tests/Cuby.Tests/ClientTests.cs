@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using dalbeVia.Core;
 using dalbeVia.Net;
@@ -39,12 +37,7 @@ namespace Cuby.Tests
             string GameDir = Path.GetDirectoryName(typeof(GameCore).Assembly.Location);
             string Folder = Path.Combine(Path.GetTempPath(), "CubyClientTest" + Guid.NewGuid().ToString("N"));
             string OldDirectory = Directory.GetCurrentDirectory();
-            ushort Port;
-            using (var Udp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
-            {
-                Udp.Bind(new IPEndPoint(IPAddress.Any, 0));
-                Port = (ushort)((IPEndPoint)Udp.LocalEndPoint).Port;
-            }
+            ushort Port = NetTests.FreePort();
 
             // The server's folder: the game's files, Content linked, a config naming the port.
             Directory.CreateDirectory(Path.Combine(Folder, "Configs"));

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Numerics;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -42,7 +41,7 @@ namespace Cuby.Tests
             System.IO.Directory.SetCurrentDirectory(Directory);
 
             SharedCore.SetupConfig();
-            Port = FreePort();
+            Port = NetTests.FreePort();
             typeof(GameConfig).GetProperty(nameof(GameConfig.ServerPort)).SetValue(SharedCore.Config, Port);
 
             ServerCore core = (ServerCore)RuntimeHelpers.GetUninitializedObject(typeof(ServerCore));
@@ -53,7 +52,7 @@ namespace Cuby.Tests
 
             // The master: accepts the game server, answers each forwarded player (hash, name) with
             // hash, approved, guest.
-            ushort masterPort = FreePort();
+            ushort masterPort = NetTests.FreePort();
             _Master = new NetServer(new NetPeerConfiguration());
             _Master.Start(masterPort);
             NetBuffer register = new NetBuffer();
@@ -63,15 +62,6 @@ namespace Cuby.Tests
             Pump(() => SharedCore.MasterClient.IsConnected);
 
             WriteSmallMap();
-        }
-
-        private static ushort FreePort()
-        {
-            using (var tcp = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
-            {
-                tcp.Bind(new IPEndPoint(IPAddress.Loopback, 0));
-                return (ushort)((IPEndPoint)tcp.LocalEndPoint).Port;
-            }
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace Cuby.Tests
     {
         private const string HOST = "localhost";
 
-        private static ushort FreePort()
+        internal static ushort FreePort()
         {
             // A port free for both UDP (the game) and TCP (world transfer), as the server shares one.
             using (var Tcp = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))

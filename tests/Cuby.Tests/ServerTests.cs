@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using dalbeVia.Core;
@@ -86,11 +85,7 @@ namespace Cuby.Tests
             Directory.CreateDirectory(Path.Combine(GameFolder, "Configs"));
             Directory.CreateSymbolicLink(Path.Combine(GameFolder, "Content"), Path.Combine(AppContext.BaseDirectory, "Content"));
 
-            using (var Tcp = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
-            {
-                Tcp.Bind(new IPEndPoint(IPAddress.Any, 0));
-                Port = (ushort)((IPEndPoint)Tcp.LocalEndPoint).Port;
-            }
+            Port = NetTests.FreePort();
             // The rest of the config is generated with its defaults.
             File.WriteAllText(Path.Combine(GameFolder, "Configs", "Cuby.xml"),
                 $"<Cuby><GameConfig><ServerPort Type=\"System.UInt16\">{Port}</ServerPort><StartMap Type=\"System.String\">ServerTest</StartMap></GameConfig></Cuby>");

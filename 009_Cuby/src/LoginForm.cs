@@ -552,7 +552,7 @@ public class LoginForm : CubyForm
     {
         try
         {
-            System.Diagnostics.Process.Start("https://game.example/");
+            Process.Start(new ProcessStartInfo("https://game.example/") { UseShellExecute = true });
         }
         catch (Win32Exception) { }
     }

@@ -102,7 +102,7 @@ namespace Cuby
 
         public bool HideOverlays { get; private set; }
 
-        public MapVote MapVote { get; private set; }
+        public MapVote MapVote { get; internal set; }
 
         public void SpawnPlayerState(string InPlayerName, bool InIsGuest, bool InIsSpectator)
         {

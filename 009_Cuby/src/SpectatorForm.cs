@@ -108,7 +108,8 @@ namespace Cuby
 
         private void PlayersBox_SelectedIndexChanged(object InSender, EventArgs InArgs)
         {
-
+            // The server moves the view to the chosen player, as the spectator's fire mode 0 does.
+            ((GameCore.Player.Pawn as HumanPawn)?.Weapon as SpectatorWeapon)?.ServerSpectatePlayer(SharedCore.PlayerStates.Find(X => X.PlayerName == (string)_PlayersBox.SelectedItem));
         }
         private void SpeedSlider_ValueChanged(object InSender, EventArgs InArgs)
         {

@@ -17,12 +17,7 @@ namespace Cuby
 				return;
 			// Follows the next non-spectator after the current one, wrapping to the first; null
 			// when no player can be watched.
-			SetSpectatePS(GetNextPlayer());
-			if (SpectatePS == null)
-				return;
-			// When the followed player has no pawn yet, the view falls back to the holder itself.
-			Pawn ViewTarget = FindCurrentViewTarget() ?? Holder;
-			Holder.Controller.SetViewTarget(ViewTarget);
+			ServerSpectatePlayer(GetNextPlayer());
 		}
 
 		/// <summary>
@@ -163,6 +158,27 @@ namespace Cuby
 				NetCall(4, InGhost);
 			else
 				Fly(InGhost);
+		}
+
+		/// <summary>
+		/// Follows InPS, as chosen in SpectatorForm or by SpectateNextPlayer.
+		/// </summary>
+		[NetMethod(Target = ENetMode.Server)]
+		public void ServerSpectatePlayer(PlayerState InPS)
+		{
+			if (RepManager.NetMode != ENetMode.Server)
+			{
+				NetCall(5, InPS);
+				return;
+			}
+			if (Holder.Controller == null)
+				return;
+			SetSpectatePS(InPS);
+			if (SpectatePS == null)
+				return;
+			// When the followed player has no pawn yet, the view falls back to the holder itself.
+			Pawn ViewTarget = FindCurrentViewTarget() ?? Holder;
+			Holder.Controller.SetViewTarget(ViewTarget);
 		}
 	}
 }

@@ -270,6 +270,22 @@ namespace Cuby.Tests
         }
 
         [Fact]
+        public void SpectatorWatchesThePlayerPickedInSpectatorFormAndSwitchesToTheNextPick()
+        {
+            _Server.Travel($"Game=Cuby.CreativeGame?Map={GameServerContext.MAP}");
+            Player alice = _Server.Join("Alice");
+            Player bob = _Server.Join("Bob");
+            Player watcher = _Server.Join("Watcher", InSpectate: true);
+            var weapon = (SpectatorWeapon)((HumanPawn)watcher.Pawn).Weapon;
+
+            // What the form's player box sends lands here on the server.
+            weapon.ServerSpectatePlayer(bob.PlayerState);
+            Assert.Same(bob.Pawn, watcher.ViewTarget);
+            weapon.ServerSpectatePlayer(alice.PlayerState);
+            Assert.Same(alice.Pawn, watcher.ViewTarget);
+        }
+
+        [Fact]
         public void WarmupEndsWhenAllPlayersAreReadyAndCountsDownToTheMatch()
         {
             _Server.Travel($"Game=Cuby.CTF_Game?Map={GameServerContext.MAP}");

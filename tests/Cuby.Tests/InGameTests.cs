@@ -185,6 +185,17 @@ namespace Cuby.Tests
 			players[2].ServerMapVote(0, 0);
 			// Everyone voted: the map with two votes wins over the one with one, every time.
 			Assert.Equal("VoteA", SharedCore.World.Name);
+
+			// A player leaving checks the votes again (ServerCore): the spent votes load nothing.
+			var voted = SharedCore.World;
+			players[2].Dispose();
+			Game.SetNumPlayers(2);
+			Game.CheckMapVotes();
+			Assert.Same(voted, SharedCore.World);
+			// A later vote still works.
+			players[0].ServerMapVote(0, 1);
+			players[1].ServerMapVote(0, 1);
+			Assert.Equal("VoteB", SharedCore.World.Name);
 		}
 
 		[Fact]

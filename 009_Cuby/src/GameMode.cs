@@ -871,7 +871,8 @@ namespace Cuby
 
 			CountMapVotes(tempMapVotes);
 			GetMostVoted(tempMapVotes, tempMostVoted);
-			// The votes are spent, so a later CheckMapVotes (a player leaving) does not perform them again.
+			// The votes are spent, so a later CheckMapVotes (a player leaving) does not perform them
+			// again.
 			foreach (var tempPlayer in SharedCore.Players)
 				tempPlayer.MapVote = null;
 			if (tempMostVoted.Count > 0)

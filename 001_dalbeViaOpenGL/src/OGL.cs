@@ -159,10 +159,18 @@ internal static class OGL
     /// <param name="InAll">All channels.</param>
     public static void StencilMask(bool InAll)
     {
-        // The single flag is repeated into all four arguments.
-        Methods.glStencilMask(InAll, InAll, InAll, InAll);
+        // The native entry point takes one unsigned bit mask, so the flag becomes all bits set or none.
+        var Native = Marshal.GetDelegateForFunctionPointer<glStencilMaskBits_Delegate>(
+            Marshal.GetFunctionPointerForDelegate(Methods.glStencilMask));
+        Native(InAll ? uint.MaxValue : 0u);
         ApiCallsCounter++;
     }
+
+    /// <summary>
+    /// Native stencil mask entry point taking a single bit mask.
+    /// </summary>
+    /// <param name="InMask">Stencil write bit mask.</param>
+    private delegate void glStencilMaskBits_Delegate(uint InMask);
 
     /// <summary>
     /// Define fron- and back-facing polygons.

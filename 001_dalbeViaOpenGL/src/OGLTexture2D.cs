@@ -82,8 +82,8 @@ namespace dalbeVia.OpenGL
 			GetOGLFormat( out format, out internalFormat, out type );
 
 			OGL.BindTexture( _Target, _TextureID );
-			// Width and Height are those of the whole texture even for levels above 0.
-			OGL.TexImage2D( _Target, InLevel, internalFormat, Width, Height, format, type, InDataPtr );
+			// Each level above 0 halves Width and Height, down to a minimum of 1.
+			OGL.TexImage2D( _Target, InLevel, internalFormat, Math.Max( 1, Width >> InLevel ), Math.Max( 1, Height >> InLevel ), format, type, InDataPtr );
 		}
 
 		protected override void Resize_Platform( Int32 InWidth, Int32 InHeight )

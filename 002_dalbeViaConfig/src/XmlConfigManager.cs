@@ -244,7 +244,7 @@ public sealed class XmlConfigManager<T> : ConfigManager<T>
                     actualVariableType == XmlConfigHelper.StringType)
                 {
                     TypeConverter converter = TypeDescriptor.GetConverter(actualVariableType);
-                    values.Add(converter.ConvertFromString(variable.Value));
+                    values.Add(converter.ConvertFromInvariantString(variable.Value));
                 }
                 else
                 {

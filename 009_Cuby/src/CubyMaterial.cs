@@ -109,7 +109,7 @@ namespace Cuby
 				mat.SetORMFile("Content/Textures/" + InSubPath + ormStrings[0], textureOptions);
 
 			// Set friction.
-			if (parsedData.Pairs.TryGetValue(FRICTION_KEY, out var frictionString) && float.TryParse(frictionString[0], out float frictionFloat))
+			if (parsedData.Pairs.TryGetValue(FRICTION_KEY, out var frictionString) && float.TryParse(frictionString[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float frictionFloat))
 				mat.Friction = frictionFloat;
 
 			// Set sounds.

@@ -304,18 +304,21 @@ namespace dalbeVia.Extra
                         Directory.CreateDirectory(Path.GetDirectoryName(RevertFile)!);
                         
                         File.Copy(OriginalFile, RevertFile, true);
-                        File.Delete(OriginalFile);
                         Revert = new RevertFile(RevertFile, OriginalFile);
+                        if (!_FilesToRevert!.Contains(Revert))
+                            _FilesToRevert.Add(Revert);
+                        File.Delete(OriginalFile);
                     }
                     else
                     {
                         //Create the directory the file should exist in. The file doesn't exist, so we have no reason to revert it.
                         Directory.CreateDirectory(Path.GetDirectoryName(OriginalFile)!);
-                        Revert = new RevertFile(OriginalFile);
+                        Revert = _FilesToRevert!.Find(r => r.Destination == OriginalFile) ?? new RevertFile(OriginalFile);
                     }
                     
                     File.Move(UpdateFile, OriginalFile);
-                    _FilesToRevert!.Add(Revert);
+                    if (!_FilesToRevert!.Contains(Revert))
+                        _FilesToRevert.Add(Revert);
 
                     _UpdateBar.Text = ParseText(UPDATE_STATUS_TEXT, i + 1, _FilesToUpdate.Length);
                 }
@@ -428,15 +431,15 @@ namespace dalbeVia.Extra
         /// <param name="InSemaphore">The semaphore being used for limiting concurrent downloads.</param>
         private async Task DownloadFileAsync(FileDownload InFile, IProgress<FileProgressReport> InProgress, SemaphoreSlim InSemaphore)
         {
-            //Create the directory for our file.
-            Directory.CreateDirectory(Path.GetDirectoryName(InFile.To)!);
-            
             //Setup options for reporting update progress.
             DateTime LastReportTime = DateTime.UnixEpoch;
             long? BytesTotal;
             
             try
             {
+                //Create the directory for our file.
+                Directory.CreateDirectory(Path.GetDirectoryName(InFile.To)!);
+                
                 //Start an HTTP GET request with HttpCompletionOption.ResponseHeadersRead.
                 //This returns as soon as the headers have been read.
                 HttpResponseMessage response = await _HttpClient.GetAsync(InFile.From, HttpCompletionOption.ResponseHeadersRead);

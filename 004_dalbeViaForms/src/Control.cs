@@ -175,7 +175,7 @@ namespace dalbeVia.Forms
             set
             {
                 if (_Anchor == value) return;
-                if (_Dock != EDockStyle.None) Bounds = _RestoreBounds;
+                if (_Dock != EDockStyle.None) SetBounds(_RestoreBounds);
                 _Dock = EDockStyle.None;
                 _SavedAnchor = _Anchor = value;
             }
@@ -249,7 +249,7 @@ namespace dalbeVia.Forms
         public virtual Rectangle Bounds
         {
             get => _Bounds;
-            set => SetBounds(value);
+            set { if (_Dock != EDockStyle.None) _RestoreBounds = value; else SetBounds(value); }
         }
         public virtual Rectangle Boundary
         {
@@ -580,9 +580,9 @@ namespace dalbeVia.Forms
         #region Public Methods
         public Control() { Setup(); }
         public Control(string InText) : this() { _Text = InText; }
-        public Control(dalbeVia.Forms.Control InParent, string InText) : this(InText) { _Parent = InParent; }
+        public Control(dalbeVia.Forms.Control InParent, string InText) : this(InText) { Parent = InParent; }
         public Control(string InText, int InLeft, int InTop, int InWidth, int InHeight) : this(InText) { _Bounds = new Rectangle(InLeft, InTop, InWidth, InHeight); }
-        public Control(dalbeVia.Forms.Control InParent, string InText, int InLeft, int InTop, int InWidth, int InHeight) : this(InParent, InText) { _Bounds = new Rectangle(InLeft, InTop, InWidth, InHeight); }
+        public Control(dalbeVia.Forms.Control InParent, string InText, int InLeft, int InTop, int InWidth, int InHeight) : this(InText) { _Bounds = new Rectangle(InLeft, InTop, InWidth, InHeight); Parent = InParent; }
 
         public virtual void BringToFront()
         {
@@ -886,7 +886,7 @@ namespace dalbeVia.Forms
             int Left = (_SavedAnchor & EAnchorStyles.Left) != 0 ? Parent.Padding.Left : Parent.Padding.Left + Parent._ContentRectangle.Width - Width;
             int Top = (_SavedAnchor & EAnchorStyles.Top) != 0 ? Parent.Padding.Top : Parent.Padding.Top + Parent._ContentRectangle.Height - Height;
             
-            Bounds = new Rectangle(Left, Top, Width, Height);
+            SetBounds(new Rectangle(Left, Top, Width, Height));
         }
         
         protected virtual EResizeState  GetResizeState(MouseEventArgs InArgs)
@@ -991,7 +991,6 @@ namespace dalbeVia.Forms
         protected virtual bool      ShouldRenderText() => Font != null && TextVisible && !string.IsNullOrEmpty(Text);
         protected virtual void      SetBounds(Rectangle InBounds)
         {
-            if (_Dock != EDockStyle.None) { _RestoreBounds = InBounds; return; }
             var ClippedSize = GetClippedSize(InBounds.Size);
 
             var X = InBounds.X;

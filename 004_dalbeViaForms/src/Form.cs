@@ -99,7 +99,7 @@ namespace dalbeVia.Forms
 				// covering the viewport.
 				if (_FormState == EFormState.Normal)
 				{
-					Bounds = new Rectangle(value, Bounds.Size);
+					Bounds = new Rectangle(value, ClientRectangle.Size);
 				}
 			}
 		}

@@ -128,7 +128,15 @@ namespace dalbeVia.Forms
                     // Headers always take the list's header height; their width is kept.
                     _Header.Size = new Size(_Header.Width, _Owner.HeaderHeight);
                 }
-                _Owner._ItemPanel.Controls.Add(Panel);
+                int _Pos = _Owner._Columns.IndexOf(this);
+                if (_Pos >= 0 && _Pos <= _Owner._ItemPanel.Controls.Count)
+                {
+                    _Owner._ItemPanel.Controls.Insert(_Pos, Panel);
+                }
+                else
+                {
+                    _Owner._ItemPanel.Controls.Add(Panel);
+                }
                 // SetHeader returns early when the value is unchanged, so the field is cleared
                 // first to force the header to be styled and added to the new owner's header
                 // panel.
@@ -175,7 +183,15 @@ namespace dalbeVia.Forms
                 _Header.SizeChanged += Header_SizeChanged;
                 UpdatePanel();
                 
-                _Owner._HeaderPanel.Controls.Add(_Header);
+                int _Pos = _Owner._Columns.IndexOf(this);
+                if (_Pos >= 0 && _Pos <= _Owner._HeaderPanel.Controls.Count)
+                {
+                    _Owner._HeaderPanel.Controls.Insert(_Pos, _Header);
+                }
+                else
+                {
+                    _Owner._HeaderPanel.Controls.Add(_Header);
+                }
             }
 
 
@@ -421,9 +437,9 @@ namespace dalbeVia.Forms
                 }
                 if (InArgs.ListChangedType == ListChangedType.ItemChanged || InArgs.ListChangedType == ListChangedType.ItemMoved)
                 {
-                    // For ItemChanged the old position is removed; for ItemMoved the new one is,
-                    // and the control is inserted again at its new index.
-                    OnControlRemoved(InArgs.ListChangedType == ListChangedType.ItemChanged ? InArgs.OldIndex : InArgs.NewIndex);
+                    // The control at the new index is removed (ItemChanged has no old index) and
+                    // inserted again there.
+                    OnControlRemoved(InArgs.NewIndex);
                     OnControlInsert(InArgs.NewIndex);
                 }
             }
@@ -528,10 +544,17 @@ namespace dalbeVia.Forms
                     return;
                 }
 
-                // Removing also drops the row from the selection and moves later selected indices
-                // down, so a sub-item change can clear that row's selection.
+                int _Selector = Owner._SelectorIndex;
+                bool _Selected = Owner._SelectedIndices.Contains(_Index);
+                // Removing drops the row from the selection and moves later selected indices
+                // down; inserting moves them back, and the row's own state is restored after.
                 Owner.OnItemRemoved(_Index);
                 Owner.OnItemInsert(_Index);
+                Owner._SelectorIndex = _Selector;
+                if (_Selected)
+                {
+                    Owner._SelectedIndices.Add(_Index);
+                }
             }
 
             protected virtual void SubItems_ListChanged(object InSender, ListChangedEventArgs InArgs)
@@ -1582,6 +1605,11 @@ namespace dalbeVia.Forms
 
         protected virtual void OnColumnInsert(int InIndex)
         {
+            // A column removed earlier still names this list as owner, so it is detached first.
+            if (_Columns[InIndex].Owner == this)
+            {
+                _Columns[InIndex].Owner = null;
+            }
             _Columns[InIndex].Owner = this;
             // A new column has no sub-items yet, so every row is rebuilt, which also clears the
             // selection.
@@ -1619,7 +1647,19 @@ namespace dalbeVia.Forms
             for (int _Index = 0; _Index < _Item.SubItems.Count && _Index < _Columns.Count; _Index++)
             {
                 Control _SubItem = _Item.SubItems[_Index];
-                _Columns[_Index].Panel.List.Insert(InIndex, _SubItem);
+                _Columns[_Index].Panel.List.Insert(Math.Min(InIndex, _Columns[_Index].Panel.List.Count), _SubItem);
+            }
+
+            if (_SelectorIndex >= InIndex && _SelectorIndex < _Items.Count - 1)
+            {
+                _SelectorIndex++;
+            }
+            for (int _Index = 0; _Index < _SelectedIndices.Count; _Index++)
+            {
+                if (_SelectedIndices[_Index] >= InIndex && _SelectedIndices[_Index] < _Items.Count - 1)
+                {
+                    _SelectedIndices[_Index]++;
+                }
             }
         }
 
@@ -1639,6 +1679,10 @@ namespace dalbeVia.Forms
             if (_SelectorIndex == InIndex)
             {
                 _SelectorIndex = -1;
+            }
+            else if (_SelectorIndex > InIndex)
+            {
+                _SelectorIndex--;
             }
 
             // Selected indices after the removed row are moved down by one so they still point at
@@ -1667,10 +1711,12 @@ namespace dalbeVia.Forms
             {
                 _Columns[_Index].Panel.List.Clear();
             }
+            int _Selector = _SelectorIndex;
             for (int _Index = 0; _Index < _Items.Count; _Index++)
             {
                 OnItemInsert(_Index);
             }
+            _SelectorIndex = _Selector;
         }
 
         protected virtual void OnIndexInsert(int InIndex)
@@ -1702,7 +1748,7 @@ namespace dalbeVia.Forms
             }
             else if (InArgs.ListChangedType == ListChangedType.ItemChanged || InArgs.ListChangedType == ListChangedType.ItemMoved)
             {
-                OnColumnRemoved(InArgs.ListChangedType == ListChangedType.ItemChanged ? InArgs.OldIndex : InArgs.NewIndex);
+                OnColumnRemoved(InArgs.NewIndex);
                 OnColumnInsert(InArgs.NewIndex);
             }
             else if (InArgs.ListChangedType == ListChangedType.Reset)
@@ -1725,7 +1771,7 @@ namespace dalbeVia.Forms
             }
             else if (InArgs.ListChangedType == ListChangedType.ItemChanged || InArgs.ListChangedType == ListChangedType.ItemMoved)
             {
-                OnItemRemoved(InArgs.ListChangedType == ListChangedType.ItemChanged ? InArgs.OldIndex : InArgs.NewIndex);
+                OnItemRemoved(InArgs.NewIndex);
                 OnItemInsert(InArgs.NewIndex);
             }
             else if (InArgs.ListChangedType == ListChangedType.Reset)

@@ -527,8 +527,8 @@ namespace dalbeVia.Forms
 
 				// Если точка лежит над или левее ползунка - движемся в минус
 				bool isAboveOrLeft = (Orientation == EOrientation.Vertical) ? 
-										(mouseLoc.Y - Bounds.Y < _Thumb.Location.Y) : 
-										(mouseLoc.X - Bounds.X < _Thumb.Location.X);
+										(mouseLoc.Y < _Thumb.Location.Y) : 
+										(mouseLoc.X < _Thumb.Location.X);
 
 				// Изменение мыши с пресса на драг не должно менять знак изменения,
 				// т.к. пользователь может отвести мышь, например, ниже ползунка и

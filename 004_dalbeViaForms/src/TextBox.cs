@@ -1695,6 +1695,9 @@ namespace dalbeVia.Forms
 
         protected virtual void OnTabLines(PreviewKeyDownEventArgs InArgs)
         {
+            if (ReadOnly)
+                return;
+
             // A selection ending at column 0 does not include that last line in indenting.
             int FirstLine = _SelectionStartPos.Y;
             int LastLine = _SelectionEndPos.Y;

@@ -75,6 +75,7 @@ namespace dalbeVia.Graphics
 			}
 			
 			CurrentSubAnimation = InSubAnimation;
+			_Elapsed = 0.0f;
 
 			// Determine whether to start at start frame or not
 			SetCurrentFrame(InSubAnimation != null ? InSubAnimation.StartFrame : 0);

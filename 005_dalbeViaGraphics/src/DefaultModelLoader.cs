@@ -151,6 +151,8 @@ internal abstract class DefaultModelLoader : ContentLoader<ModelOptions>
 
 		// Process mesh data - 2
 		// Create real mesh-file and indexing data
+		// Slot 0 of every key sits at its position index, so the base must cover all positions, referenced or not.
+		uniqueVertexCount = objModel.VertexPositions.Count;
 		VertexPos3Nor3Tan3Tex2[] meshVertices = new VertexPos3Nor3Tan3Tex2[uniqueVertexCount + vertexCount];
 
 		// Running count of extra variants already placed; it gives each key the start of its block
@@ -285,7 +287,8 @@ internal abstract class DefaultModelLoader : ContentLoader<ModelOptions>
 				// aligned with texture space.
 				float r = 1.0f / (deltaU1 * deltaV2 - deltaU2 * deltaV1);
 
-				Vector3 tangent = (deltaPos2 * deltaV1 - deltaPos1 * deltaV2) * r;
+				// Without usable texture coordinates the first edge serves as the tangent.
+				Vector3 tangent = float.IsFinite(r) ? (deltaPos1 * deltaV2 - deltaPos2 * deltaV1) * r : deltaPos1;
 				vertex1.Tangent += tangent;
 				vertex2.Tangent += tangent;
 				vertex3.Tangent += tangent;

@@ -74,9 +74,12 @@ public class ObjFaceParser : ObjTextComponentParser
 				}
 				else
 				{
-					// Negative indices count back from the positions read so far, for every index
-					// kind; -1 means the last one.
-					vertexIndex = Model.VertexPositions.Count + vertexIndex;
+					// Negative indices count back from the entries of the matching kind read so far;
+					// -1 means the last one.
+					int readCount = index == 0 ? Model.VertexPositions.Count
+						: index == 1 ? Model.VertexTexCoords.Count
+						: Model.VertexNormals.Count;
+					vertexIndex = readCount + vertexIndex;
 					if (vertexIndex < 0)
 					{
 						throw new ObjBadFormatException();

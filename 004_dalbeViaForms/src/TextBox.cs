@@ -192,12 +192,14 @@ namespace dalbeVia.Forms
             /// <param name="InSizeChanged">Whether or not to update width and height.</param>
             public override bool Update(int InIndex, bool InSizeChanged)
             {
+                // A size change left pending while the line was hidden is measured now too.
+                bool SizeChanged = InSizeChanged || UpdateSize;
                 if (!base.Update(InIndex, InSizeChanged))
                     return false;
 
                 // Width++ stores the old width, then grows the line's own width by one pixel for
                 // the caret at the end.
-                if (InSizeChanged && Width > _Owner._MaxLineWidth)
+                if (SizeChanged && Width > _Owner._MaxLineWidth)
                     _Owner._MaxLineWidth = Width++;
 
                 int Flags = (int)_Owner.TextAlign;

@@ -75,7 +75,7 @@ namespace dalbeVia.Graphics
                 return false;
             }
 
-            if (InSizeChanged)
+            if (InSizeChanged || UpdateSize)
             {
                 Width = MeasureTextWidth(Text, Font);
             }
@@ -90,8 +90,8 @@ namespace dalbeVia.Graphics
         #region Protected methods
         protected virtual int MeasureTextWidth(string InText, SpriteFont InFont)
         {
-            // Measures with the line's own font rather than the argument.
-            return TextRenderer.MeasureText(InText, _Font, 0).Width;
+            // Measures with the font passed in.
+            return TextRenderer.MeasureText(InText, InFont, 0).Width;
         }
         protected virtual bool IsVisible(int InIndex)
         {

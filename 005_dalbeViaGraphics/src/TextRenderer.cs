@@ -342,8 +342,15 @@ namespace dalbeVia.Graphics
 			// The clamp above maps a point above or below the text to the first or last line.
 			var Line = Lines[LineIndex];
 
+			// Index of the first character of the chosen line within the whole text. Split lines
+			// dropped their newline characters, so each earlier line counts one more.
+			int LineStart = 0;
+			bool IsSplit = !InFlags.HasFlag(ETextFormatFlags.WordBreak);
+			for (int i = 0; i < LineIndex; ++i)
+				LineStart += Lines[i].Text.Length + (IsSplit ? 1 : 0);
+
 			// X is made relative to the aligned start of the chosen line before searching it.
-			return GetCharacterIndex(Line.Text, InFont, InPosition.X - GetX(ref Bounds, Line.Width, InFlags), 0);
+			return LineStart + GetCharacterIndex(Line.Text, InFont, InPosition.X - GetX(ref Bounds, Line.Width, InFlags), 0);
 		}
 	
 		private static List<TextLine> GetLines(string InText, SpriteFont InFont, ref Rectangle InBounds,
@@ -381,6 +388,13 @@ namespace dalbeVia.Graphics
 			for (int i = 0; i < InText.Length; ++i)
 			{
 				int Char = InText[i];
+
+				// Color change codes take no width
+				if (Char == COLOR_CODE_BYTE)
+				{
+					i += 3;
+					continue;
+				}
 
 				// Special case if character is a new line
 				if (Char == NEW_LINE)

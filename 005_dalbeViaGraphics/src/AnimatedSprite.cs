@@ -49,8 +49,7 @@ namespace dalbeVia.Graphics
 		/// <returns>Source rectangle</returns>
 		public Rectangle GetFrameSource()
 		{
-			return new Rectangle(_FrameX * Animation.FrameWidth, _FrameY * Animation.FrameHeight,
-				Animation.FrameWidth, Animation.FrameHeight);
+			return Animation.GetFrameSource(_FrameX, _FrameY);
 		}
 
 		/// <summary>

@@ -120,6 +120,13 @@ namespace dalbeVia.Graphics
 				throw new ArgumentOutOfRangeException(nameof(InFrameSpace));
 
 			FrameSpace = InFrameSpace;
+
+			// With spacing, one space leads the row and each frame takes its width plus one space.
+			MaxHorizontalFrames = InTexture.Width / (InFrameWidth + InFrameSpace);
+			MaxVerticalFrames = InTexture.Height / (InFrameHeight + InFrameSpace);
+
+			if (InNumFrames > (MaxHorizontalFrames * MaxVerticalFrames))
+				throw new ArgumentOutOfRangeException(nameof(InNumFrames));
 		}
 
 		/// <summary>

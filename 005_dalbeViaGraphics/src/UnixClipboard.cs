@@ -239,13 +239,12 @@ namespace dalbeVia.Graphics
                                 Int32 Result = 0;
 
                                 // TEXT and STRING requests both get STRING-typed data. The length
-                                // is in characters, so 8-bit data matches it only for single-byte
-                                // text.
+                                // of 8-bit data is in bytes.
                                 if (Target == _TextAtom || Target == _StringAtom)
-                                    Result = X11.ChangeProperty(EventDisplay, EventRequestor, EventProperty, _StringAtom, 8, LibDecl.PropModeReplace, _ClipboardText, _ClipboardText.Length);
+                                    Result = X11.ChangeProperty(EventDisplay, EventRequestor, EventProperty, _StringAtom, 8, LibDecl.PropModeReplace, _ClipboardText, System.Text.Encoding.UTF8.GetByteCount(_ClipboardText));
 
                                 else if (Target == _UTF8StringAtom)
-                                    Result = X11.ChangeProperty(EventDisplay, EventRequestor, EventProperty, UTF8StringAtom, 8, LibDecl.PropModeReplace, _ClipboardText, _ClipboardText.Length);
+                                    Result = X11.ChangeProperty(EventDisplay, EventRequestor, EventProperty, UTF8StringAtom, 8, LibDecl.PropModeReplace, _ClipboardText, System.Text.Encoding.UTF8.GetByteCount(_ClipboardText));
 
                                 else
                                     Notify.XSelection.Property = IntPtr.Zero;

@@ -105,6 +105,8 @@ namespace dalbeVia.Graphics
 
             // This cursor has its own X connection, separate from the clipboard's.
             _XDisplay = X11.OpenDisplay(IntPtr.Zero);
+            if (_XDisplay == IntPtr.Zero)
+                throw new InvalidOperationException("_XDisplay");
             _XRootWindow = X11.RootWindow(_XDisplay, X11.DefaultScreen(_XDisplay));
         }
 
@@ -152,6 +154,7 @@ namespace dalbeVia.Graphics
 
             XWindow Window = new XWindow(InWindow);
             X11.DefineCursor(_XDisplay, Window, HashType);
+            X11.Flush(_XDisplay);
         }
 
         /// <summary>
@@ -194,12 +197,13 @@ namespace dalbeVia.Graphics
         {
             // Really stupid hack.
             IntPtr ColorHack = Marshal.AllocHGlobal(Marshal.SizeOf(XColor.Black));
+            Marshal.StructureToPtr(XColor.Black, ColorHack, false);
 
             // The data is taken as a 1-bit bitmap, one bit per pixel, and used as both source and
             // mask.
             XPixmap Pixmap = X11.CreateBitmapFromData(_XDisplay, _XRootWindow, InDataPtr, (UInt32)InSize.Width, (UInt32)InSize.Height);
-            // Foreground and background use the same allocated colour buffer; its contents are
-            // never set. Hotspot is at 0,0.
+            // Foreground and background use the same allocated colour buffer, set to black; with
+            // source equal to mask the background is never shown. Hotspot is at 0,0.
             XCursor RootCursor = X11.CreatePixmapCursor(_XDisplay, Pixmap, Pixmap, ColorHack, ColorHack, 0, 0);
             X11.FreePixmap(_XDisplay, Pixmap);
 

@@ -184,10 +184,16 @@ internal sealed class UnixNativeWindow : NativeWindow {
   }
 
   protected override void PlatformSetWindowed(bool InMaximized) {
-    // Normal is sent as removal of the fullscreen atom; maximizing adds both maximized atoms but
-    // leaves fullscreen untouched.
+    // Normal is sent as removal of the fullscreen atom and then of both maximized atoms; maximizing
+    // adds both maximized atoms but leaves fullscreen untouched.
     var xevent = InMaximized ? _MaximizeEvent : _NormalEvent;
     X11.SendEvent(_XDisplay, _XRootWindow, 0, WMStateEventMask, ref xevent);
+    if (!InMaximized) {
+      var unmaximize = GetWMStateRemoveEvent(
+        X11.InternAtom(_XDisplay, "_NET_WM_STATE_MAXIMIZED_HORZ", 0),
+        X11.InternAtom(_XDisplay, "_NET_WM_STATE_MAXIMIZED_VERT", 0));
+      X11.SendEvent(_XDisplay, _XRootWindow, 0, WMStateEventMask, ref unmaximize);
+    }
     X11.Flush(_XDisplay);
   }
 
@@ -221,6 +227,7 @@ internal sealed class UnixNativeWindow : NativeWindow {
   protected override void PlatformSendRenderEvent() {
     // A synthetic Expose on the window itself wakes a blocked event-rendered loop so it can draw.
     X11.SendEvent(_XDisplay, _XWindow, 0, ExposeEventMask, ref _ExposeEvent);
+    X11.Flush(_XDisplay);
   }
 
   private XEvent GetWMStateEvent(params Atom[] InAtoms) {

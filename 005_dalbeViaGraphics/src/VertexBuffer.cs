@@ -43,11 +43,20 @@ namespace dalbeVia.Graphics
 				throw new ArgumentNullException( "InVertexPointerStore" );
 			}
 			
+			// If this buffer is current, the old store's pointers are released and the new one's bound.
+			bool IsCurrent = Graphics.State.VertexBuffer == this;
+			if ( IsCurrent )
+			{
+				VertexPointerStore.Release_Internal();
+			}
 			VertexPointerStore = InVertexPointerStore;
-			// The new store is assigned first so Bind binds it, but Bind returns early if this
-			// buffer is already current.
-			Bind();
+			// Setup records its pointers from this buffer, so the platform bind comes first.
+			Bind_Platform();
 			VertexPointerStore.Setup( this );
+			if ( IsCurrent )
+			{
+				VertexPointerStore.Bind_Internal();
+			}
 		}
 
 		// Protected //

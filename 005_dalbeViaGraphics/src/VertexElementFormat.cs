@@ -30,7 +30,7 @@ namespace dalbeVia.Graphics
 		/// <summary>
 		/// Four unsigned bytes that are mapped to the range [0, 1]. Can be used as data for the color register.
 		/// </summary>
-		public static readonly VertexElementFormat Color = new VertexElementFormat( EVertexElementType.UnsignedByte, 4, false );
+		public static readonly VertexElementFormat Color = new VertexElementFormat( EVertexElementType.UnsignedByte, 4, true );
 
 		/// <summary>
 		/// Four unsigned bytes that are mapped to the range [0, 1].

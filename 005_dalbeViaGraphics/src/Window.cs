@@ -941,9 +941,9 @@ namespace dalbeVia.Graphics
 			_SyncContext = new WindowSynchronizationContext();
 
 			_BackgroundTimer = new Timer();
-			// Elapsed fires on a thread-pool thread, so background paints run off the message
-			// loop's thread.
-			_BackgroundTimer.Elapsed += (InSender, InArgs) => Paint(false);
+			// Elapsed fires on a thread-pool thread, so background paints are posted to the
+			// message loop's queue and run on its thread, forced so that they render.
+			_BackgroundTimer.Elapsed += (InSender, InArgs) => _SyncContext.Post(InState => Paint(true), null);
 
 			_FrameDeltaTimer = new Stopwatch();
 			_RenderDeltaTimer = new Stopwatch();
@@ -971,6 +971,7 @@ namespace dalbeVia.Graphics
 			if (!InDisposing)
 				return;
 
+			_BackgroundTimer?.Dispose();
 			Graphics?.Dispose();
 
 			Log.Default.WriteLine($"Destroying {GetType().Name}...");
@@ -992,8 +993,8 @@ namespace dalbeVia.Graphics
 			// since the last rendered frame, not since the last tick.
 			float RenderDelta = (float)_RenderDeltaTimer.Elapsed.TotalSeconds;
 
-			// Don't let the background timer futher throttle
-			bool ShouldRender = !BackgroundTimer.Enabled && (_IsEventRendered ? _IsInvalidated : ((_MinDeltaTime == 0 || RenderDelta >= _MinDeltaTime) || InForceRender));
+			// In the background only the timer's forced paints render, at its rate
+			bool ShouldRender = BackgroundTimer.Enabled ? InForceRender : (_IsEventRendered ? _IsInvalidated : ((_MinDeltaTime == 0 || RenderDelta >= _MinDeltaTime) || InForceRender));
 			float DeltaTime = (float)_FrameDeltaTimer.Elapsed.TotalSeconds;
 
 			// Fast exit to avoid timer resets and ticks
@@ -1043,7 +1044,7 @@ namespace dalbeVia.Graphics
 			if (_WindowState == EWindowState.BorderlessFullscreen || _WindowState == EWindowState.Fullscreen)
 				PlatformSetFullscreen();
 			else
-				PlatformSetWindowed(_SavedMaximized);
+				PlatformSetWindowed(_WindowState == EWindowState.Maximized || _SavedMaximized);
 
 			// Clip the cursor if it was enabled
 			PlatformClipCursor((_WindowState == EWindowState.Fullscreen || _ContainCursor) && Focused);

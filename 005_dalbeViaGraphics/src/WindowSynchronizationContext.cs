@@ -30,13 +30,18 @@ public sealed class WindowSynchronizationContext : SynchronizationContext {
   }
 
   public void ProcessQueue() {
+    int count;
     lock (_MessageQueue) {
-      // Callbacks run while the lock is held, so a callback that posts again is drained in this
-      // same pass; one that throws leaves the rest queued.
-      while (_MessageQueue.Count > 0) {
-        var kvp = (KeyValuePair<SendOrPostCallback, object>)_MessageQueue.Dequeue();
-        kvp.Key(kvp.Value);
+      count = _MessageQueue.Count;
+    }
+    // Callbacks run outside the lock, so a callback that posts again is run on the next
+    // pass; one that throws leaves the rest queued.
+    while (count-- > 0) {
+      KeyValuePair<SendOrPostCallback, object> kvp;
+      lock (_MessageQueue) {
+        kvp = (KeyValuePair<SendOrPostCallback, object>)_MessageQueue.Dequeue();
       }
+      kvp.Key(kvp.Value);
     }
   }
 }

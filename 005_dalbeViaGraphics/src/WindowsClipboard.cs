@@ -35,7 +35,11 @@ namespace dalbeVia.Graphics
 
             // Null clipboard data gives a null string. The string is copied before CloseClipboard,
             // after which the handle may no longer be valid.
-            String Text = Marshal.PtrToStringUni((IntPtr)User32.GetClipboardData(EWindowsClipboardDataFormat.UnicodeText));
+            IntPtr DataHandle = (IntPtr)User32.GetClipboardData(EWindowsClipboardDataFormat.UnicodeText);
+            IntPtr DataPtr = DataHandle == IntPtr.Zero ? IntPtr.Zero : GlobalLock(DataHandle);
+            String Text = Marshal.PtrToStringUni(DataPtr);
+            if (DataPtr != IntPtr.Zero)
+                GlobalUnlock(DataHandle);
 
             User32.CloseClipboard();
             return Text;
@@ -49,12 +53,24 @@ namespace dalbeVia.Graphics
             if (!User32.OpenClipboard(new DALBEVIA(IntPtr.Zero)))
                 throw new Exception();
 
-            // Once SetClipboardData succeeds, the system owns this global memory, so it is not
-            // freed here.
+            EmptyClipboard();
+
+            // Once SetClipboardData succeeds, the system owns this global memory, so it is only
+            // freed here when the call fails.
             HANDLE UnicodeTextPtr = new HANDLE(Marshal.StringToHGlobalUni(InText));
-            User32.SetClipboardData(EWindowsClipboardDataFormat.UnicodeText, UnicodeTextPtr);
+            if ((IntPtr)User32.SetClipboardData(EWindowsClipboardDataFormat.UnicodeText, UnicodeTextPtr) == IntPtr.Zero)
+                Marshal.FreeHGlobal(UnicodeTextPtr);
 
             User32.CloseClipboard();
         }
+
+        [DllImport("kernel32.dll")]
+        private static extern IntPtr GlobalLock(IntPtr hMem);
+
+        [DllImport("kernel32.dll")]
+        private static extern bool GlobalUnlock(IntPtr hMem);
+
+        [DllImport("user32.dll")]
+        private static extern bool EmptyClipboard();
     }
 }

@@ -372,7 +372,7 @@ namespace dalbeVia.Graphics
         {
             // This builds a 1x1 cursor with hotspot 0,0 from a one-byte AND mask and a one-byte
             // XOR mask.
-            HCURSOR tCursor = User32.CreateCursor(new HINSTANCE(IntPtr.Zero), 0, 0, 1, 1, new byte[1] { 0x01 },
+            HCURSOR tCursor = User32.CreateCursor(new HINSTANCE(IntPtr.Zero), 0, 0, 1, 1, new byte[1] { 0xFF },
                 new byte[1]);
 
             _RegisteredCursors.Add(tCursor);

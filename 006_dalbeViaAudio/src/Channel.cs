@@ -222,8 +222,9 @@ public sealed class Channel : AudioObject
         // The last five arguments appear to leave distance, cone and outside-volume settings
         // unchanged, as the same values are used when switching 3D off.
         BASS.BASS.ChannelSet3DAttributes(Handle, EChannel3DMode.Normal, 0.0f, 0.0f, -1, -1, -1.0f);
-        // The new position is sent to BASS but not stored in _Position.
-        BASS.BASS.ChannelSet3DPosition(Handle, InPosition, _Orientation, _Velocity);
+        // The new position is stored in _Position and sent to BASS.
+        _Position = InPosition;
+        BASS.BASS.ChannelSet3DPosition(Handle, _Position, _Orientation, _Velocity);
         BASS.BASS.Apply3D();
     }
 }

@@ -190,7 +190,7 @@ namespace dalbeVia.Core
                 AppCrashed?.Invoke(this, Args);
 
                 Log.Default.WriteLine($"Application crashed! Check the '{CrashLogFileName}' file for details.", ELogType.Critical);
-                Environment.Exit(Environment.ExitCode);
+                Environment.Exit(Environment.ExitCode != 0 ? Environment.ExitCode : 1);
             }
         }
 

@@ -18,7 +18,12 @@ namespace dalbeVia.Core
             }
 
             byte[] Data = new byte[InStream.Length - InStream.Position];
-            InStream.Read(Data, 0, Data.Length);
+            int Offset = 0;
+            int Count;
+            while (Offset < Data.Length && (Count = InStream.Read(Data, Offset, Data.Length - Offset)) > 0)
+            {
+                Offset += Count;
+            }
             return GCHandle.Alloc(Data, GCHandleType.Pinned);
         }
     }

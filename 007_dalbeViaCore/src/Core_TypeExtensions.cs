@@ -62,7 +62,7 @@ namespace dalbeVia.Core
                 OutResult = null;
                 return false;
             }
-            OutResult = InConverter.ConvertFromString(InText);
+            OutResult = InConverter.ConvertFromInvariantString(InText);
             return true;
         }
     }

@@ -495,8 +495,11 @@ namespace dalbeVia.Core
 					return;
 				}
 
-				// Append to the temporary log buffer.
-				_TempLog.Append(InText);
+				// Append to the temporary log buffer until a file is linked.
+				if (_LinkedWriter == null)
+				{
+					_TempLog.Append(InText);
+				}
 				_IsNewLine = false;
 				if(HistoryCount > 0)
 				{
@@ -643,6 +646,7 @@ namespace dalbeVia.Core
 				catch (IOException)
 				{
 				}
+				_TempLog.Clear();
 			}
 		}
 
@@ -654,6 +658,20 @@ namespace dalbeVia.Core
 			// Dispose managed properties if we are being disposed of and not finalized.
 			if(InDisposing)
 			{
+				// Unregister from the active logs (and as the default) so the name can be opened again.
+				lock (StaticSync)
+				{
+					Log Registered;
+					if (ActiveLogs != null && ActiveLogs.TryGetValue(Name, out Registered) && Registered == this)
+					{
+						ActiveLogs.Remove(Name);
+					}
+					if (MyDefault == this)
+					{
+						MyDefault = null;
+					}
+				}
+
 				// Close resources.
 				_LinkedWriter?.Close();
 				_LinkedFile?.Close();

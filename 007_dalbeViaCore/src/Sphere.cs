@@ -94,6 +94,10 @@ namespace dalbeVia.Core
 					};
 					// Midpoints are not shared between neighbours, so each split adds three
 					// vertices; ushort indices limit how far the level can go.
+					if (SphereVertices.Count + 2 > ushort.MaxValue)
+					{
+						throw new ArgumentException("InExtrapolation");
+					}
 					ushort[] CurMiddleIndices = new ushort[3] { (ushort)SphereVertices.Count, (ushort)(SphereVertices.Count + 1), (ushort)(SphereVertices.Count + 2), };
 
 					// Midpoints are pushed out to the radius so the mesh stays round.

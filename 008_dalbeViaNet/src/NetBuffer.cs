@@ -684,6 +684,16 @@ namespace dalbeVia.Net
 			if (InType == typeof(String))	{ WriteString((String) InValue);	}
 		}
 
+		// true for the member types that ReadObject can read back
+		private static bool IsSupportedType(Type InType)
+		{
+			return InType == typeof(bool) || InType == typeof(SByte) || InType == typeof(Byte)
+				|| InType == typeof(Int16) || InType == typeof(UInt16) || InType == typeof(Int32)
+				|| InType == typeof(UInt32) || InType == typeof(Int64) || InType == typeof(UInt64)
+				|| InType == typeof(Single) || InType == typeof(Double) || InType == typeof(Char)
+				|| InType == typeof(String);
+		}
+
 		// write all public properties using default binding flags
 		public void WriteObjectProperties(object InObject)
 		{
@@ -716,13 +726,19 @@ namespace dalbeVia.Net
 					continue;
 				}
 
-				object value = prop.GetValue(InObject);
-				// A null member is skipped without any marker, so on reading every later member
-				// shifts up one slot; only the String type can be null here.
-				if (value != null)
+				// The reader stops at the first member it can't read, so writing stops there too.
+				if (!IsSupportedType(prop.PropertyType))
 				{
-					WriteObject(value);
+					return;
 				}
+				object value = prop.GetValue(InObject);
+				// Only the String type can be null here; it is written as an empty string so
+				// later members keep their slots.
+				if (value == null)
+				{
+					value = String.Empty;
+				}
+				WriteObject(value);
 			}
 		}
 
@@ -741,11 +757,16 @@ namespace dalbeVia.Net
 			var fields = InObject.GetType().GetFields(InFlags);
 			foreach (var field in fields)
 			{
-				object value = field.GetValue(InObject);
-				if (value != null)
+				if (!IsSupportedType(field.FieldType))
 				{
-					WriteObject(value);
+					return;
 				}
+				object value = field.GetValue(InObject);
+				if (value == null)
+				{
+					value = String.Empty;
+				}
+				WriteObject(value);
 			}
 		}
 
@@ -928,11 +949,16 @@ namespace dalbeVia.Net
 					continue;
 				}
 
-				object value = prop.GetValue(InObject);
-				if (value != null)
+				if (!IsSupportedType(prop.PropertyType))
 				{
-					AppendObject(value);
+					return;
 				}
+				object value = prop.GetValue(InObject);
+				if (value == null)
+				{
+					value = String.Empty;
+				}
+				AppendObject(value);
 			}
 		}
 
@@ -951,11 +977,16 @@ namespace dalbeVia.Net
 			var fields = InObject.GetType().GetFields(InFlags);
 			foreach (var field in fields)
 			{
-				object value = field.GetValue(InObject);
-				if (value != null)
+				if (!IsSupportedType(field.FieldType))
 				{
-					AppendObject(value);
+					return;
 				}
+				object value = field.GetValue(InObject);
+				if (value == null)
+				{
+					value = String.Empty;
+				}
+				AppendObject(value);
 			}
 		}
 

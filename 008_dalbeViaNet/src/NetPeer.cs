@@ -90,17 +90,17 @@ namespace dalbeVia.Net
 						ReadBuffer(_ReceiveList[0]);
 					_ReceiveList.RemoveAt(0);
 				}
-			}
 
-			for (var i = 0; i < _PendingConnections.Count; i++)
-			{
-				if (!_PendingConnections[i].Tick(InDeltaTime))
-					--i;
-			}
-			for (var i = 0; i < _Connections.Count; i++)
-			{
-				if (!_Connections[i].Tick(InDeltaTime))
-					--i;
+				for (var i = 0; i < _PendingConnections.Count; i++)
+				{
+					if (!_PendingConnections[i].Tick(InDeltaTime))
+						--i;
+				}
+				for (var i = 0; i < _Connections.Count; i++)
+				{
+					if (!_Connections[i].Tick(InDeltaTime))
+						--i;
+				}
 			}
 		}
 
@@ -297,9 +297,13 @@ namespace dalbeVia.Net
 			{
 				NetLog?.WriteLine(e.Message + " (DNS)", ELogType.Fatal);
 			}
-			if (addresses == null || addresses.Length == 0)
+			var address = addresses?.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
+			if (address == null)
 				return;
-			Connect(addresses[0], connInfo.Port, connInfo.Data);
+			lock (_Sync)
+			{
+				Connect(address, connInfo.Port, connInfo.Data);
+			}
 		}
 
 		protected virtual void AsyncReceiveFrom(IAsyncResult InResult)

@@ -165,7 +165,7 @@ namespace dalbeVia.Net.Transfer {
 			}
 
 			if (Addresses != null && Addresses.Length > 0) {
-				Object.RemoteEP = new IPEndPoint(Addresses[0], Object.RemoteEP.Port);
+				Object.RemoteEP = new IPEndPoint(Addresses.FirstOrDefault(InAddress => InAddress.AddressFamily == AddressFamily.InterNetwork) ?? Addresses[0], Object.RemoteEP.Port);
 
 				if (Object.RequestType == ERequestType.Download)
 					DownloadDataAsync(Object);

@@ -23,7 +23,7 @@ namespace dalbeVia.Net.Replication {
 		}
 		protected override void Destroyed() {
 			base.Destroyed();
-			Owner.RemoveComponent_Internal(this);
+			Owner?.RemoveComponent_Internal(this);
 		}
 		protected override void ReplicateData(NetBuffer InBuffer, ENetSendType InSendType, NetConnection InReceiver) {
 			RepManager.NetController.SendTo(Owner.ChannelHandle, InBuffer, InSendType, InReceiver);

@@ -25,6 +25,7 @@ namespace dalbeVia.Net.Replication
 		private readonly Dictionary<Type, NetType> _RegisteredNetTypes;
 		private readonly List<ReplicatorType> _ReplicatorTypes;
 		private readonly List<ushort> _FreeChannelHandles;
+		private int _LastTypeId;
 
 		#endregion
 
@@ -179,7 +180,7 @@ namespace dalbeVia.Net.Replication
 			List<ReplicatorType> newReplicatorTypes = new List<ReplicatorType>();
 			foreach (Type t in allTypes)
 			{
-				_RegisteredTypes.Add(_RegisteredTypes.Count + 1, t);
+				_RegisteredTypes.Add(++_LastTypeId, t);
 
 				if (t.IsClass && !t.IsAbstract && t.IsSubclassOf(ReplicatorBaseType))
 				{
@@ -277,7 +278,7 @@ namespace dalbeVia.Net.Replication
 
 		public T Spawn<T>(NetConnection InNetOwner, NetObject InOwner, params object[] InParameters) where T : NetObject
 		{
-			return SpawnReplicator_Internal(typeof(T), InNetOwner, InOwner, InParameters) as T;
+			return Spawn(typeof(T), InNetOwner, InOwner, InParameters) as T;
 		}
 
 		public NetObject Spawn(Type InSpawnType, NetConnection InNetOwner, NetObject InOwner, params object[] InParameters)

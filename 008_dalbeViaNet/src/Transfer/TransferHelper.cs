@@ -114,8 +114,10 @@ namespace dalbeVia.Net.Transfer {
 		}
 
 		public void CancelAll() {
-			foreach (TransferObject Object in _Transfers)
-				CancelAsync(Object);
+			lock (_Sync) {
+				foreach (TransferObject Object in _Transfers)
+					CancelAsync(Object);
+			}
 		}
 
 		public void AcceptTransfer(TransferObject InObject) {
@@ -172,6 +174,16 @@ namespace dalbeVia.Net.Transfer {
 				else if (Object.RequestType == ERequestType.Upload)
 					UploadDataAsync(Object);
 			}
+			else {
+				OnCompleted(new TransferCompletedEventArgs {
+					Object = Object,
+					RequestBuffer = Object.RequestBuffer,
+					Data = null,
+					Cancelled = true,
+					BytesTransfered = Object.BytesTransfered,
+					BytesTotal = Object.BytesTotal
+				});
+			}
 		}
 
 		private void AsyncAccept(IAsyncResult InResult) {
@@ -192,7 +204,13 @@ namespace dalbeVia.Net.Transfer {
 				Server.BeginAcceptTcpClient(AsyncAccept, Server);
 			}
 			catch (ObjectDisposedException) { }
-			catch (SocketException) { }
+			catch (SocketException) {
+				try {
+					Server.BeginAcceptTcpClient(AsyncAccept, Server);
+				}
+				catch (InvalidOperationException) { }
+				catch (SocketException) { }
+			}
 		}
 
 		private void AsyncDoRequest(TransferObject InObject) {
@@ -215,6 +233,10 @@ namespace dalbeVia.Net.Transfer {
 				InObject.Client.Close();
 				return;
 			}
+			catch (System.IO.IOException) {
+				InObject.Client.Close();
+				return;
+			}
 			catch (SocketException) {
 				InObject.Client.Close();
 				return;
@@ -229,6 +251,10 @@ namespace dalbeVia.Net.Transfer {
 				ReceivePackets(InObject);
 			}
 			catch (ObjectDisposedException) { return; }
+			catch (System.IO.IOException) {
+				InObject.Client.Close();
+				return;
+			}
 			catch (SocketException) {
 				InObject.Client.Close();
 				return;
@@ -290,8 +316,10 @@ namespace dalbeVia.Net.Transfer {
 					RequestBuffer = InObject.RequestBuffer
 				};
 
-				OnSetup(Args);
-				InObject.TransferEvent.Wait();
+				if (InObject.ResponseType == EResponseType.Accept) {
+					OnSetup(Args);
+					InObject.TransferEvent.Wait();
+				}
 
 				if (InShouldRespond)
 					SendResponse(InObject);
@@ -302,7 +330,7 @@ namespace dalbeVia.Net.Transfer {
 				ReceivePackets(InObject);
 			}
 
-			InObject.Success = InObject.BytesTransfered == InObject.BytesTotal;
+			InObject.Success = InObject.ResponseType == EResponseType.Accept && InObject.BytesTransfered == InObject.BytesTotal;
 			ShutdownClient(InObject.Client);
 		}
 

@@ -117,11 +117,10 @@ namespace Cuby
 				float distanceZ = Math.Abs((planeZ - InRay.Position.Z) * invDirection.Z);
 				if (distanceX < distanceY && distanceX < distanceZ)
 				{
-					// Reaching the world edge ends the loop after this step, but the cell just
-					// entered is still checked once.
+					// Reaching the world edge ends the loop before stepping past it.
 					if (vctCurInt == vctEndInt)
 					{
-						traceNext = false;
+						break;
 					}
 					distance = distanceX;
 					vctCurInt += vctToInt;
@@ -130,7 +129,7 @@ namespace Cuby
 				{
 					if (vctCurInt2 == vctEndInt2)
 					{
-						traceNext = false;
+						break;
 					}
 					distance = distanceY;
 					vctCurInt2 += vctToInt2;
@@ -139,7 +138,7 @@ namespace Cuby
 				{
 					if (vctCurInt3 == vctEndInt3)
 					{
-						traceNext = false;
+						break;
 					}
 					distance = distanceZ;
 					vctCurInt3 += vctToInt3;

@@ -483,7 +483,7 @@ namespace Cuby
 				return true;
 
 			//Create selection buffer
-			var SelectionBuffer = BuildMode.GetSelectionBuffer();
+			var SelectionBuffer = BuildMode?.GetSelectionBuffer();
 			if (SelectionBuffer == null || SelectionBuffer.Data.Length == 0)
 				return true;
 
@@ -703,7 +703,7 @@ namespace Cuby
 			var Action = BuildActionList[InActionIndex];
 			// The server runs the action only if its own current build mode allows it. This
 			// applies even when the client requested it.
-			if (BuildMode.Actions.Contains(Action))
+			if (BuildMode != null && BuildMode.Actions.Contains(Action))
 				Action.Action(InSelectionBuffer);
 		}
 		[NetMethod(SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Server)]

@@ -134,7 +134,7 @@ public abstract class BuildMode_Trace : BuildMode
 
 		// A new block is created only when the cell changes, or when a different block now fills
 		// it, so aiming at the same spot each frame costs nothing.
-		if (index != _SelectedIndex || areWeLookingAtBlock && targetBlock != _SelectedBlock)
+		if (index != _SelectedIndex || _SelectedBlock == null || areWeLookingAtBlock && targetBlock != _SelectedBlock)
 		{
 			_SelectedIndex = index;
 			if (areWeLookingAtBlock)

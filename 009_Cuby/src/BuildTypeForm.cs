@@ -133,7 +133,7 @@ namespace Cuby
                 var Action = Launcher.BuildActionList[i];
                 // Only actions of the current mode get a box, but the index passed is still the
                 // position in BuildActionList, so TabIndex can skip numbers.
-                if (Launcher.BuildMode.Actions.Contains(Action))
+                if (Launcher.BuildMode != null && Launcher.BuildMode.Actions.Contains(Action))
                 {
                     var Label = CreateNameLabel(Action.Name);
                     var Box = CreateSelectBox(Action.Texture, i);
@@ -199,7 +199,7 @@ namespace Cuby
         {
             base.UpdateContent();
             // UpdateContent can run before SetupUI has created the controls.
-            if (IsSetup)
+            if (IsSetup && Launcher != null)
             {
                 AdjustControls();
             }
@@ -218,7 +218,7 @@ namespace Cuby
             WindowWidth = (WindowWidth / 2) * 2;
 
             // Both panels share the width of the longer row, modes or actions.
-            int TotalTypeWidth = FormPadding + Math.Max(Launcher.BuildModeList.Count, Launcher.BuildMode.Actions.Count) * (WindowWidth + FormPadding);
+            int TotalTypeWidth = FormPadding + Math.Max(Launcher.BuildModeList.Count, Launcher.BuildMode?.Actions.Count ?? 0) * (WindowWidth + FormPadding);
             int TotalWindowHeight = FormPadding * PADDING_MULTIPLIER + NAME_LABEL_HEIGHT + WindowWidth;
 
             int WindowX = (Width / 2) - (TotalTypeWidth / 2);

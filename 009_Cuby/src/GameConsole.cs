@@ -55,10 +55,10 @@ namespace Cuby
 			int separatorIndex = InCommand.IndexOf('|');
 			if (separatorIndex != -1)
 			{
-				bool executed = Execute(InCommand.Substring(0, separatorIndex), false);
+				bool executed = Execute(InCommand.Substring(0, separatorIndex), InIsInput);
 				// Execute is called first so the right side always runs even when the left
 				// succeeded.
-				executed = (Execute(InCommand.Substring(separatorIndex + 1), false) || executed);
+				executed = (Execute(InCommand.Substring(separatorIndex + 1), InIsInput) || executed);
 				return executed;
 			}
 			int spaceIndex = InCommand.IndexOf(' ');

@@ -822,6 +822,8 @@ namespace Cuby
 			// countdown once. With NumPlayers 0, no votes still counts as everyone voting.
 			if (tempHasVoted == NumPlayers)
 			{
+				_MapVoteSetup = false;
+				_MapVoteTimer = 0.0f;
 				PerformMapVote();
 			}
 			else if (_MapVoteSetup == false && tempHasVoted > NumPlayers * 0.5f)

@@ -159,7 +159,10 @@ namespace Cuby
                         if(A.InputComponent != null 
                             && A.InputComponent.Enabled
                             && A.InputComponent.ProcessActionMapping(Mapping))
+                        {
+                            InArgs.Handled = true;
                             break;
+                        }
                 }
 
                 // Actors and forms have first chance to consume input, 

@@ -174,7 +174,7 @@ namespace Cuby
         /// </summary>
         public void StopTimer(bool WasCancelled = false)
         {
-            if (IsRunning == false || IsSpectator)
+            if (IsRunning == false)
             {
                 return;
             }

@@ -120,7 +120,7 @@ namespace Cuby
             {
                 response = await (await _HttpClient.PostAsync(UpdateServer, content)).Content.ReadAsStringAsync();
             }
-            catch (HttpRequestException)
+            catch (Exception ex) when (ex is HttpRequestException || ex is OperationCanceledException)
             {
                 // A request aborted by CancelPendingRequests also lands here, so the message is
                 // shown only when the user did not cancel.

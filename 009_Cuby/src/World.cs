@@ -116,9 +116,15 @@ public abstract class World: NetObject {
 		PreSave();
 		IsSaving = true;
 		SetBusy(true);
-		await SaveDataAsync(InOptions);
-		SetBusy(false);
-		IsSaving = false;
+		try {
+			await SaveDataAsync(InOptions);
+		} catch (Exception Ex) {
+			Log.Default.WriteLine(Ex.ToString(), ELogType.Error);
+			return;
+		} finally {
+			IsSaving = false;
+			SetBusy(false);
+		}
 		PostSave();
 	}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -13,12 +14,14 @@ namespace Cuby.Tests
         [ConfigVariable] public int Volume;
         [ConfigVariable(Group = "Video")] public string Mode;
         [ConfigVariable] public int[] Ports;
+        [ConfigVariable] public float Scale;
 
         public void SetConfigDefaults<T>(ConfigManager<T> InManager) where T : ConfigVariableBase
         {
             Volume = 5;
             Mode = "Window";
             Ports = new[] { 24250, 24251 };
+            Scale = 0.5f;
         }
     }
 
@@ -69,6 +72,30 @@ namespace Cuby.Tests
             }
             finally
             {
+                if (Directory.Exists(Dir))
+                    Directory.Delete(Dir, true);
+            }
+        }
+
+        [Fact]
+        public void FractionalValueIsReadBackUnderACommaDecimalCulture()
+        {
+            string Dir = Path.Combine(Path.GetTempPath(), "CubyConfig" + Guid.NewGuid().ToString("N")) + "/";
+            CultureInfo Culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Create(Dir);
+                ConfigTestSettings Second = Create(Dir);
+                Assert.Equal(0.5f, Second.Scale);
+
+                // Console and admin text goes through the same invariant conversion.
+                Assert.True(typeof(float).TryConvert("1.5", out object Value));
+                Assert.Equal(1.5f, Value);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = Culture;
                 if (Directory.Exists(Dir))
                     Directory.Delete(Dir, true);
             }

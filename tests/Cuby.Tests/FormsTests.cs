@@ -331,6 +331,52 @@ namespace Cuby.Tests
             CtrlKey(V);
 
             _Fixture.WaitUntil(() => _Fixture.TextBox.Text == "copycopy", () => _Fixture.TextBox.Text);
+
+            // Text with characters of more than one UTF-8 byte arrives whole.
+            _Fixture.OnWindow(() => _Fixture.TextBox.Text = "h\u00e9llo w\u00f6rld");
+            CtrlKey(A);
+            CtrlKey(C);
+            _Fixture.WaitUntil(() => Clipboard.Instance.GetText() == "h\u00e9llo w\u00f6rld", () => Clipboard.Instance.GetText());
+        }
+
+        [Fact]
+        public void DecoratedFormKeepsItsBoundsWhenMovedInPlaceOrMaximizedAndRestored()
+        {
+            (Rectangle Before, Rectangle Moved, Rectangle Restored) = _Fixture.OnWindow(() =>
+            {
+                Rectangle Bounds = _Fixture.Form.Bounds;
+                _Fixture.Form.Location = Bounds.Location;
+                Rectangle AfterMove = _Fixture.Form.Bounds;
+                _Fixture.Form.FormState = EFormState.Maximized;
+                _Fixture.Form.FormState = EFormState.Normal;
+                return (Bounds, AfterMove, _Fixture.Form.Bounds);
+            });
+
+            Assert.Equal(Before, Moved);
+            Assert.Equal(Before, Restored);
+        }
+
+        [Fact]
+        public void ClickOnScrollBarTrackBelowTheThumbPagesDown()
+        {
+            ScrollBar Bar = _Fixture.OnWindow(() =>
+            {
+                var Scroll = new ScrollBar { Orientation = EOrientation.Vertical, Location = new Point(370, 100), Size = new Size(17, 150), Maximum = 100, LargeChange = 10 };
+                _Fixture.Form.Controls.Add(Scroll);
+                return Scroll;
+            });
+
+            try
+            {
+                Rectangle Bounds = _Fixture.OnWindow(() => Bar.ClippedBounds);
+                // Just below the thumb, which sits at the top under the up arrow.
+                ClickAt(new Point(Bounds.X + Bounds.Width / 2, Bounds.Y + 45));
+                _Fixture.WaitUntil(() => Bar.Value > 0, () => Bar.Value.ToString());
+            }
+            finally
+            {
+                _Fixture.OnWindow(() => { _Fixture.Form.Controls.Remove(Bar); return 0; });
+            }
         }
 
         [Fact]

@@ -544,6 +544,15 @@ namespace Cuby.Tests
             Assert.Equal(1, reply.ReadInt32());
             TimeTrialsMapRecord sent = TimeTrialsMapRecord.FromBuffer(reply);
             Assert.Equal(("Alice", time - 1), (sent.PlayerName, sent.Time));
+
+            // Turning spectator mid-run cancels the run: it stops, and nothing finishes or is stored.
+            start.UnTouch(alice.Pawn, false);
+            Assert.True(ps.IsRunning);
+            game.TrySpectate(alice);
+            Assert.True(ps.IsSpectator);
+            Assert.False(ps.IsRunning);
+            Assert.False(ps.HasFinished);
+            Assert.Single(records());
         }
 
         [Fact]

@@ -150,6 +150,19 @@ namespace Cuby.Tests
 		}
 
 		[Fact]
+		public void TraceLeavingThroughTheWorldSideHitsNoBlock()
+		{
+			var world = NewWorld();
+			// One step past the last X cell of row Z=1 is, by index, the first cell of row Z=2.
+			Assert.True(world.InsertBlock(world.GetPositionIndex(0, 5, 2), world.BlockTypeDict[BlockIds.Stone].Id));
+			float size = world.BlockSize;
+			var start = new System.Numerics.Vector3((world.Size[0] - 1.5f) * size, 5.5f * size, 1.5f * size);
+			var end = start + new System.Numerics.Vector3(3 * size, 0, 0);
+
+			Assert.Null(Actor.Trace(ref start, ref end, ETraceFlags.OnlyWorld));
+		}
+
+		[Fact]
 		public void KickVoteNeedsAStrictMajority()
 		{
 			var players = SpawnPlayers(4);
@@ -192,8 +205,11 @@ namespace Cuby.Tests
 			Game.SetNumPlayers(2);
 			Game.CheckMapVotes();
 			Assert.Same(voted, SharedCore.World);
-			// A later vote still works.
+			// A later vote still works. The countdown that the second vote started ended with the
+			// vote, so a minority vote loads nothing when its time would have run out.
 			players[0].ServerMapVote(0, 1);
+			Game.Tick(1);
+			Assert.Same(voted, SharedCore.World);
 			players[1].ServerMapVote(0, 1);
 			Assert.Equal("VoteB", SharedCore.World.Name);
 		}

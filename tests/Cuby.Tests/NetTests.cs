@@ -249,13 +249,17 @@ namespace Cuby.Tests
                     else
                         Server.DenyTransfer(InArgs.Object);
                 };
+                bool DeniedSetUp = false;
                 Server.Setup += (InSender, InArgs) =>
                 {
                     InArgs.RequestBuffer.Position = 0;
                     if (InArgs.RequestBuffer.ReadString() == "World")
                         Server.StartTransfer(InArgs.Object, World);
                     else
+                    {
+                        DeniedSetUp = true;
                         Server.CancelAsync(InArgs.Object);
+                    }
                 };
 
                 TransferCompletedEventArgs Download(string InName)
@@ -275,7 +279,11 @@ namespace Cuby.Tests
                 Assert.False(Got.Cancelled);
                 Assert.Equal(World, Got.Data);
 
-                Assert.True(Download("Nothing").Cancelled);
+                // A denied request ends there: no Setup, and the client gets no data.
+                Got = Download("Nothing");
+                Assert.True(Got.Cancelled);
+                Assert.Null(Got.Data);
+                Assert.False(DeniedSetUp);
             }
             finally
             {

@@ -125,11 +125,14 @@ namespace Cuby.Tests
         {
             const string Text = "Cuby 123";
             Rectangle Bounds = Rectangle.Empty;
+            int ColoredWidth = 0;
 
             Shot Shot = Render(InContent =>
             {
                 SpriteFont Font = InContent.Load<SpriteFont>(Path.Combine(AppContext.BaseDirectory, "Content", "Fonts", "Desktop.hWf"));
                 Bounds = new Rectangle(new Point(30, 20), TextRenderer.MeasureText(Text, Font));
+                // A colour code (the code byte and three colour characters) takes no width in word-broken layout.
+                ColoredWidth = TextRenderer.MeasureText((char)TextRenderer.COLOR_CODE_BYTE + "AAA" + Text, Font, new Size(1000, 100), ETextFormatFlags.WordBreak).Width;
                 using SpriteRenderer Sprites = new SpriteInstancer(_Fixture.Graphics);
                 Sprites.Begin();
                 Sprites.DrawText(Text, Font, new Vector2(Bounds.X, Bounds.Y), Vector4.One);
@@ -137,6 +140,7 @@ namespace Cuby.Tests
             });
 
             Assert.True(Bounds.Width > 0 && Bounds.Height > 0, Bounds.ToString());
+            Assert.Equal(Bounds.Width, ColoredWidth);
             int Inside = 0, Outside = 0;
             for (int Y = 0; Y < Bounds.Bottom + 20; Y++)
                 for (int X = 0; X < Bounds.Right + 20; X++)

@@ -17,7 +17,7 @@ MASTER_DIR="$ROOT/stubs/MasterServer"
 MASTER_DLL="$MASTER_DIR/bin/Release/net10.0/MasterServer.dll"
 MASTER_PID="$MASTER_DIR/master.pid"
 MASTER_LOG="$MASTER_DIR/master.log"
-GAME="$ROOT/009_Cuby/bin/Release/net10.0/Cuby"
+GAME="$ROOT/Cuby/bin/Release/net10.0/Cuby"
 
 # The game's host names go to this machine.
 MISSING=""
@@ -34,10 +34,10 @@ fi
 
 dotnet build "$MASTER_DIR/MasterServer.csproj" -c Release -nologo -v q
 if [ "$MODE" != master ]; then
-  # Published as one framework-dependent file (see 009_Cuby.csproj) into the game folder: the updater
+  # Published as one framework-dependent file (see Cuby.csproj) into the game folder: the updater
   # copies that file alone to the temp folder and starts it from there.
-  dotnet publish "$ROOT/009_Cuby/009_Cuby.csproj" -c Release --use-current-runtime -nologo -v q \
-    -o "$ROOT/009_Cuby/bin/Release/net10.0"
+  dotnet publish "$ROOT/Cuby/Cuby.csproj" -c Release --use-current-runtime -nologo -v q \
+    -o "$ROOT/Cuby/bin/Release/net10.0"
 fi
 
 # The master stand-in, once: a live pid in the pid file that runs MasterServer means it is up.

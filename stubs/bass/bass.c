@@ -1,4 +1,4 @@
-/* Stand-in for the BASS audio library (proprietary, not served): keeps samples, music and channels as handles with their state, outputs no sound. Written from the callers in 006_dalbeViaAudio. */
+/* Stand-in for the BASS audio library (proprietary, not served): keeps samples, music and channels as handles with their state, outputs no sound. Written from the callers in dalbeVia.Audio. */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>

@@ -30,7 +30,7 @@ namespace dalbeVia.Graphics
         {
             // A null owner window binds the open clipboard to the current task; it fails if
             // another window holds it.
-            if (!User32.OpenClipboard(new DALBEVIA(IntPtr.Zero)))
+            if (!User32.OpenClipboard(new HWND(IntPtr.Zero)))
                 throw new Exception();
 
             // Null clipboard data gives a null string. The string is copied before CloseClipboard,
@@ -50,7 +50,7 @@ namespace dalbeVia.Graphics
         /// <param name="InText">Clipboard text.</param>
         public override void SetText(String InText)
         {
-            if (!User32.OpenClipboard(new DALBEVIA(IntPtr.Zero)))
+            if (!User32.OpenClipboard(new HWND(IntPtr.Zero)))
                 throw new Exception();
 
             EmptyClipboard();

@@ -24,7 +24,7 @@ namespace dalbeVia.Graphics
 		private const int CW_USEDDEFAULT = unchecked((int)0x80000000);
 
 		private HDC _DeviceContext;
-		private DALBEVIA _Window;
+		private HWND _Window;
 		private HINSTANCE _ProcessInstance;
 		private WNDCLASSEX _WindowClass;
 		private bool _IgnoreNextKeyPress;
@@ -141,7 +141,7 @@ namespace dalbeVia.Graphics
 
 			IntPtr Class = new IntPtr(Atom);
 
-			DALBEVIA Window = User32.CreateWindowEx
+			HWND Window = User32.CreateWindowEx
 			(
 				0,
 				Class,
@@ -276,7 +276,7 @@ namespace dalbeVia.Graphics
 
 			ESetWindowPosFlags WindowBounds = BORDER_STYLE_FLAGS;
 
-			User32.SetWindowPos(_Window, new DALBEVIA(IntPtr.Zero), InWindowedBounds.X, InWindowedBounds.Y, InWindowedBounds.Width, InWindowedBounds.Height, WindowBounds);
+			User32.SetWindowPos(_Window, new HWND(IntPtr.Zero), InWindowedBounds.X, InWindowedBounds.Y, InWindowedBounds.Width, InWindowedBounds.Height, WindowBounds);
 
 			if (IsShown)
 			{
@@ -292,7 +292,7 @@ namespace dalbeVia.Graphics
 			Rectangle WindowMonitor = GetWindowMonitor().MonitorRect;
 			ESetWindowPosFlags WindowBounds = BORDER_STYLE_FLAGS;
 
-			User32.SetWindowPos(_Window, new DALBEVIA(IntPtr.Zero), WindowMonitor.X, WindowMonitor.Y, WindowMonitor.Width, WindowMonitor.Height, WindowBounds);
+			User32.SetWindowPos(_Window, new HWND(IntPtr.Zero), WindowMonitor.X, WindowMonitor.Y, WindowMonitor.Width, WindowMonitor.Height, WindowBounds);
 
 			if (IsShown)
 			{
@@ -401,7 +401,7 @@ namespace dalbeVia.Graphics
 			else
 			{
 				// Return default message
-				return User32.DefWindowProc(new DALBEVIA(InWindow), InMessage, new WPARAM(InWParam), new LPARAM(InLParam));
+				return User32.DefWindowProc(new HWND(InWindow), InMessage, new WPARAM(InWParam), new LPARAM(InLParam));
 			}
 
 			return IntPtr.Zero;

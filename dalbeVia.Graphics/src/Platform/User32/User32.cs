@@ -7,7 +7,7 @@ namespace dalbeVia.Graphics.Platform.User32
 {
     /// <summary>
     /// Static wrappers over User32 entry points; each forwards to a delegate field in Methods, and
-    /// handle types such as DALBEVIA or HDC are passed where the delegate takes a raw pointer.
+    /// handle types such as HWND or HDC are passed where the delegate takes a raw pointer.
     /// </summary>
     public static class User32
     {
@@ -17,37 +17,37 @@ namespace dalbeVia.Graphics.Platform.User32
         /// The returned device context should be handed back with ReleaseDC using the same window
         /// it was obtained for.
         /// </summary>
-        public static HDC GetDC(DALBEVIA InWindow)
+        public static HDC GetDC(HWND InWindow)
             => new(Methods.GetDC(InWindow));
 
-        public static bool ReleaseDC(DALBEVIA InWindow, HDC InDeviceContext)
+        public static bool ReleaseDC(HWND InWindow, HDC InDeviceContext)
             => Methods.ReleaseDC(InWindow, InDeviceContext);
 
         public static nint MonitorFromPoint(Point InPoint, EDefaultMonitor InFlags)
             => Methods.MonitorFromPoint(InPoint, InFlags);
 
-        public static nint MonitorFromWindow(DALBEVIA InWindow, EDefaultMonitor InFlags)
+        public static nint MonitorFromWindow(HWND InWindow, EDefaultMonitor InFlags)
             => Methods.MonitorFromWindow(InWindow, InFlags);
 
         public static bool GetMonitorInfo(nint InMonitor, ref MONITORINFO InOutInfo)
             => Methods.GetMonitorInfoW(InMonitor, ref InOutInfo);
 
-        public static nint DefWindowProc(DALBEVIA InWindow, EWindowMessage InMessage, WPARAM InWParam, LPARAM InLParam)
+        public static nint DefWindowProc(HWND InWindow, EWindowMessage InMessage, WPARAM InWParam, LPARAM InLParam)
             => Methods.DefWindowProcW(InWindow, InMessage, InWParam, InLParam);
 
         public static int DispatchMessage(ref MSG InMessage)
             => Methods.DispatchMessageW(ref InMessage);
 
-        public static bool GetMessage(out MSG OutMessage, DALBEVIA InWindow, uint InMsgFilterMin, uint InMsgFilterMax)
+        public static bool GetMessage(out MSG OutMessage, HWND InWindow, uint InMsgFilterMin, uint InMsgFilterMax)
             => Methods.GetMessageW(out OutMessage, InWindow, InMsgFilterMin, InMsgFilterMax);
 
-        public static bool PeekMessage(out MSG OutMessage, DALBEVIA InWindow, uint InMsgFilterMin, uint InMsgFilterMax, ERemoveMessage InRemoveMsg)
+        public static bool PeekMessage(out MSG OutMessage, HWND InWindow, uint InMsgFilterMin, uint InMsgFilterMax, ERemoveMessage InRemoveMsg)
             => Methods.PeekMessageW(out OutMessage, InWindow, InMsgFilterMin, InMsgFilterMax, InRemoveMsg);
 
         public static bool TranslateMessage(ref MSG InMessage)
             => Methods.TranslateMessage(ref InMessage);
 
-        public static bool PostMessage(DALBEVIA InWindow, EWindowMessage InMessage, WPARAM InWParam, LPARAM InLParam)
+        public static bool PostMessage(HWND InWindow, EWindowMessage InMessage, WPARAM InWParam, LPARAM InLParam)
             => Methods.PostMessageW(InWindow, InMessage, InWParam, InLParam);
 
         public static void PostQuitMessage(int InExitCode)
@@ -57,16 +57,16 @@ namespace dalbeVia.Graphics.Platform.User32
         /// InClassName is a pointer rather than a string so that a class atom from RegisterClassEx
         /// can be passed in place of a name.
         /// </summary>
-        public static DALBEVIA CreateWindowEx(int InExStyle, nint InClassName, string InWindowName, EWindowStyle InStyle, int InX, int InY, int InWidth, int InHeight, nint InParent, nint InMenu, HINSTANCE InInstance, nint InParam)
-            => new DALBEVIA(Methods.CreateWindowExW(InExStyle, InClassName, InWindowName, InStyle, InX, InY, InWidth, InHeight, InParent, InMenu, InInstance, InParam));
+        public static HWND CreateWindowEx(int InExStyle, nint InClassName, string InWindowName, EWindowStyle InStyle, int InX, int InY, int InWidth, int InHeight, nint InParent, nint InMenu, HINSTANCE InInstance, nint InParam)
+            => new HWND(Methods.CreateWindowExW(InExStyle, InClassName, InWindowName, InStyle, InX, InY, InWidth, InHeight, InParent, InMenu, InInstance, InParam));
 
-        public static nint SetClassLongPtr(DALBEVIA InWindow, EClassLong InIndex, nint InNewLong)
+        public static nint SetClassLongPtr(HWND InWindow, EClassLong InIndex, nint InNewLong)
             => Methods.SetClassLongPtrW(InWindow, InIndex, InNewLong);
 
-        public static nint SetWindowLongPtr(DALBEVIA InWindow, EWindowLong InIndex, nint InNewLong)
+        public static nint SetWindowLongPtr(HWND InWindow, EWindowLong InIndex, nint InNewLong)
             => Methods.SetWindowLongPtrW(InWindow, InIndex, InNewLong);
 
-        public static nint ShowWindow(DALBEVIA InWindow, EShowWindowMode InMode)
+        public static nint ShowWindow(HWND InWindow, EShowWindowMode InMode)
             => Methods.ShowWindow(InWindow, InMode);
 
         public static ushort RegisterClassEx(ref WNDCLASSEX InWindowClass)
@@ -78,26 +78,26 @@ namespace dalbeVia.Graphics.Platform.User32
         public static bool AdjustWindowRect(ref Rectangle InOutRect, EWindowStyle InStyle, bool InHasMenu)
             => Methods.AdjustWindowRect(ref InOutRect, InStyle, InHasMenu);
 
-        public static bool SetWindowPos(DALBEVIA InWindow, DALBEVIA InWindowInsertAfter, int InX, int InY, int InWidth, int InHeight, ESetWindowPosFlags InFlags)
+        public static bool SetWindowPos(HWND InWindow, HWND InWindowInsertAfter, int InX, int InY, int InWidth, int InHeight, ESetWindowPosFlags InFlags)
             => Methods.SetWindowPos(InWindow, InWindowInsertAfter, InX, InY, InWidth, InHeight, InFlags);
 
-        public static bool RedrawWindow(DALBEVIA InWindow, nint InUpdateRect, nint InUpdateRegion, ERedrawWindowFlags InFlags)
+        public static bool RedrawWindow(HWND InWindow, nint InUpdateRect, nint InUpdateRegion, ERedrawWindowFlags InFlags)
             => Methods.RedrawWindow(InWindow, InUpdateRect, InUpdateRegion, InFlags);
 
-        public static bool DestroyWindow(DALBEVIA InWindow)
+        public static bool DestroyWindow(HWND InWindow)
             => Methods.DestroyWindow(InWindow);
 
-        public static bool IsZoomed(DALBEVIA InWindow)
+        public static bool IsZoomed(HWND InWindow)
             => Methods.IsZoomed(InWindow);
 
-        public static bool IsIconic(DALBEVIA InWindow)
+        public static bool IsIconic(HWND InWindow)
             => Methods.IsIconic(InWindow);
 
         /// <summary>
         /// Queries the length first and sizes the buffer from it; the length passed is Capacity + 1
         /// so that room for the terminating null is counted.
         /// </summary>
-        public static int GetWindowText(DALBEVIA InWindow, out string OutText)
+        public static int GetWindowText(HWND InWindow, out string OutText)
         {
             // The length can differ from the final text if the title changes between the two
             // calls; the returned count is what the copy call reported.
@@ -114,7 +114,7 @@ namespace dalbeVia.Graphics.Platform.User32
             return result;
         }
 
-        public static bool SetWindowText(DALBEVIA InWindow, string InText)
+        public static bool SetWindowText(HWND InWindow, string InText)
             => Methods.SetWindowTextW(InWindow, InText);
 
         public static uint MapVirtualKey(uint InCode, EKeyMapType InMapType)
@@ -178,7 +178,7 @@ namespace dalbeVia.Graphics.Platform.User32
         public static HANDLE SetClipboardData(EWindowsClipboardDataFormat InFormat, HANDLE InMem)
             => new HANDLE(Methods.SetClipboardData(InFormat, InMem));
 
-        public static bool OpenClipboard(DALBEVIA InWindowNewOwner)
+        public static bool OpenClipboard(HWND InWindowNewOwner)
             => Methods.OpenClipboard(InWindowNewOwner);
 
         public static bool CloseClipboard()

@@ -6,9 +6,9 @@ namespace dalbeVia.Graphics.Platform.User32
 	/// <summary>
 	/// Typed wrapper over a raw pointer so handle kinds are not mixed.
 	/// </summary>
-	public class DALBEVIA : CoreHandle
+	public class HWND : CoreHandle
 	{
-		public DALBEVIA(IntPtr InHandle)
+		public HWND(IntPtr InHandle)
 			: base(InHandle)
 		{
 		}

@@ -183,16 +183,16 @@ public sealed class AudioManager : CoreDisposable
         // Only the bytes from the current position to the end are loaded, e.g. Length 1000 and
         // Position 200 give len 800.
         var len = (uint)(InStream.Length - InStream.Position);
-        var h = InStream.ReadToHandle();
-        var h2 = BASS.BASS.MusicLoad(h.AddrOfPinnedObject(), 0, len, InFlags, 0);
+        var pinnedData = InStream.ReadToHandle();
+        var handle = BASS.BASS.MusicLoad(pinnedData.AddrOfPinnedObject(), 0, len, InFlags, 0);
         // The pinned buffer is released right after MusicLoad, so this relies on BASS having taken
         // what it needs during the call.
-        h.Free();
+        pinnedData.Free();
 
-        if (h2 == 0)
+        if (handle == 0)
             return null;
 
-        var result = new Music(this, h2);
+        var result = new Music(this, handle);
         _MusicObjects.Add(result);
 
         return result;
@@ -221,14 +221,14 @@ public sealed class AudioManager : CoreDisposable
     public Sound? LoadSound(Stream InStream, uint InMaxChannels, ESampleLoadFlags InFlags, bool InIsMusic = false)
     {
         var len = (uint)(InStream.Length - InStream.Position);
-        var h = InStream.ReadToHandle();
-        var h2 = BASS.BASS.SampleLoad(h.AddrOfPinnedObject(), 0, len, InMaxChannels, InFlags);
-        h.Free();
+        var pinnedData = InStream.ReadToHandle();
+        var handle = BASS.BASS.SampleLoad(pinnedData.AddrOfPinnedObject(), 0, len, InMaxChannels, InFlags);
+        pinnedData.Free();
 
-        if (h2 == 0)
+        if (handle == 0)
             return null;
 
-        var result = new Sound(this, h2, InMaxChannels, InIsMusic);
+        var result = new Sound(this, handle, InMaxChannels, InIsMusic);
         if (InIsMusic)
             _SoundMusicObjects.Add(result);
         else

@@ -92,8 +92,8 @@ public abstract class ConfigManager<T> : IObjectInitializer, IDisposable where T
         {
             // Only members marked with T are kept, and members whose type is itself a config class
             // are skipped, so nested config classes are not stored inline.
-            if (variable.GetCustomAttribute(typeof(T), true) is ConfigVariableBase var && ConfigHelper.IsValidConfigType(variable))
-                configVariables.Add(new ConfigVariableInfo(variable, var));
+            if (variable.GetCustomAttribute(typeof(T), true) is ConfigVariableBase attribute && ConfigHelper.IsValidConfigType(variable))
+                configVariables.Add(new ConfigVariableInfo(variable, attribute));
         }
 
         _ConfigVariables.Add(InConfigType, configVariables);

@@ -192,11 +192,11 @@ public sealed class XmlConfigManager<T> : ConfigManager<T>
         return result;
     }
 
-    private string GetFileName(string InAssemblyName)
+    private string GetFileName(string InDocumentName)
     {
         // Plain concatenation, so ConfigDir must end with a separator, for example "Configs/" +
         // "Game" + ".xml".
-        return ConfigDir + InAssemblyName + FileExtension;
+        return ConfigDir + InDocumentName + FileExtension;
     }
 
     private string GetTypeName(Type InType)
@@ -334,24 +334,24 @@ public sealed class XmlConfigManager<T> : ConfigManager<T>
             XElement parentGroup = GetGroupElement(InElement, it.CVB.Group);
             Type reflectedType = ConfigHelper.GetReflectedType(variableType);
 
-            foreach (var else_value in array)
+            foreach (var item in array)
             {
-                if (else_value == null)
+                if (item == null)
                     continue;
 
-                var else_to_element = new XElement(it.MI.Name);
-                parentGroup.Add(else_to_element);
+                var itemElement = new XElement(it.MI.Name);
+                parentGroup.Add(itemElement);
 
-                Type actualVariableType = else_value.GetType();
+                Type actualVariableType = item.GetType();
 
                 if (actualVariableType.IsPrimitive || actualVariableType.IsEnum ||
                     actualVariableType == XmlConfigHelper.StringType)
                 {
-                    else_to_element.Add(else_value);
+                    itemElement.Add(item);
                 }
                 else
                 {
-                    WriteConfigVariables(else_value, else_to_element,
+                    WriteConfigVariables(item, itemElement,
                         GetConfigVariables(actualVariableType));
                 }
 
@@ -362,7 +362,7 @@ public sealed class XmlConfigManager<T> : ConfigManager<T>
                 if (actualVariableType != reflectedType)
                     attribute.Value += $", {actualVariableType.Assembly.FullName}";
 
-                else_to_element.Add(attribute);
+                itemElement.Add(attribute);
             }
         }
     }

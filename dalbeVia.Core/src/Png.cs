@@ -123,21 +123,21 @@ namespace dalbeVia.Core
 
 		public override nint LockBits()
 		{
-			byte[] BytesPerPixel = new byte[_HeaderChunk.Width * _HeaderChunk.Height * 4];
+			byte[] PixelBytes = new byte[_HeaderChunk.Width * _HeaderChunk.Height * 4];
 
 			EPngColorType ColorType = (EPngColorType)_HeaderChunk.ColorType;
 
 			if (ColorType == EPngColorType.Color)
 			{
-				ConvertColorsFromRGB8(BytesPerPixel);
+				ConvertColorsFromRGB8(PixelBytes);
 			}
 			else if (ColorType == EPngColorType.ColorAlpha)
 			{
-				ConvertColorsFromRGB8Alpha8(BytesPerPixel);
+				ConvertColorsFromRGB8Alpha8(PixelBytes);
 			}
 
-			IntPtr Pointer = Marshal.AllocHGlobal(BytesPerPixel.Length);
-			Marshal.Copy(BytesPerPixel, 0, Pointer, BytesPerPixel.Length);
+			IntPtr Pointer = Marshal.AllocHGlobal(PixelBytes.Length);
+			Marshal.Copy(PixelBytes, 0, Pointer, PixelBytes.Length);
 
 			return Pointer;
 		}
@@ -387,24 +387,24 @@ namespace dalbeVia.Core
 
 			for (int X = 0; X < InBuffer.Length; X++)
 			{
-				int Up = GetByteAtPosition(InBuffer, X - BytesPerPixel), Left = GetByteAtPosition(InPreviousLine, X), UpLeft = GetByteAtPosition(InPreviousLine, X - BytesPerPixel);
+				int Left = GetByteAtPosition(InBuffer, X - BytesPerPixel), Up = GetByteAtPosition(InPreviousLine, X), UpLeft = GetByteAtPosition(InPreviousLine, X - BytesPerPixel);
 
 				// Paeth predictor: the neighbour closest to left + above - upper-left wins, with
 				// ties resolved in the order checked.
-				int Estimate = Up + Left - UpLeft;
-                int UpEstimate = Math.Abs(Estimate - Up);
+				int Estimate = Left + Up - UpLeft;
                 int LeftEstimate = Math.Abs(Estimate - Left);
+                int UpEstimate = Math.Abs(Estimate - Up);
                 int UpLeftEstimate = Math.Abs(Estimate - UpLeft);
 
                 int Byte = UpLeft;
 
-                if (UpEstimate <= LeftEstimate && UpEstimate <= UpLeftEstimate)
-                {
-                    Byte = Up;
-                }
-                else if (LeftEstimate <= UpLeftEstimate)
+                if (LeftEstimate <= UpEstimate && LeftEstimate <= UpLeftEstimate)
                 {
                     Byte = Left;
+                }
+                else if (UpEstimate <= UpLeftEstimate)
+                {
+                    Byte = Up;
                 }
 
                 InBuffer[X] += (byte)Byte;

@@ -95,11 +95,10 @@ public struct Rectangle : IEquatable<Rectangle> {
     }
     var Left = System.Math.Max(X, InRectangle.X);
     var Top = System.Math.Max(Y, InRectangle.Y);
-    // This holds the width despite its name; for example (0,0,10,10) overlapping (5,5,10,10) gives
-    // width 5, height 5 at (5,5).
-    var Right = System.Math.Min(this.Right, InRectangle.Right) - Left;
-    var Bottom = System.Math.Min(this.Bottom, InRectangle.Bottom) - Top;
-    return new Rectangle(Left, Top, Right, Bottom);
+    // For example (0,0,10,10) overlapping (5,5,10,10) gives width 5, height 5 at (5,5).
+    var OverlapWidth = System.Math.Min(this.Right, InRectangle.Right) - Left;
+    var OverlapHeight = System.Math.Min(this.Bottom, InRectangle.Bottom) - Top;
+    return new Rectangle(Left, Top, OverlapWidth, OverlapHeight);
   }
 
   [Pure]

@@ -90,11 +90,10 @@ public struct RectangleF : IEquatable<RectangleF> {
     }
     var Left = System.Math.Max(X, InRectangle.X);
     var Top = System.Math.Max(Y, InRectangle.Y);
-    // Holds the overlap width, not a right edge; for example (0,0,1.5,1.5) overlapping (1,1,2,2)
-    // gives width 0.5.
-    var Right = System.Math.Min(this.Right, InRectangle.Right) - Left;
-    var Bottom = System.Math.Min(this.Bottom, InRectangle.Bottom) - Top;
-    return new RectangleF(Left, Top, Right, Bottom);
+    // For example (0,0,1.5,1.5) overlapping (1,1,2,2) gives width 0.5.
+    var OverlapWidth = System.Math.Min(this.Right, InRectangle.Right) - Left;
+    var OverlapHeight = System.Math.Min(this.Bottom, InRectangle.Bottom) - Top;
+    return new RectangleF(Left, Top, OverlapWidth, OverlapHeight);
   }
 
   [Pure]

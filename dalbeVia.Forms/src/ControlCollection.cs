@@ -123,12 +123,12 @@ namespace dalbeVia.Forms
             {
                 throw new Exception("Duplicate!");
             }
-            bool flag = false;
-            for (Control control = _Owner; control != null && !flag; control = control.Parent)
+            bool isOwnerOrAncestor = false;
+            for (Control control = _Owner; control != null && !isOwnerOrAncestor; control = control.Parent)
             {
-                flag = (control == InControl);
+                isOwnerOrAncestor = (control == InControl);
             }
-            if (flag)
+            if (isOwnerOrAncestor)
             {
                 throw new Exception("Invalid Control Chain!");
             }
@@ -145,12 +145,12 @@ namespace dalbeVia.Forms
         /// </summary>
         public void Move(Control InControl, int InIndex)
         {
-            int num = this._InnerList.IndexOf(InControl);
-            if (num == -1)
+            int OldIndex = this._InnerList.IndexOf(InControl);
+            if (OldIndex == -1)
             {
                 return;
             }
-            _InnerList.RemoveAt(num);
+            _InnerList.RemoveAt(OldIndex);
             _InnerList.Insert(InIndex, InControl);
         }
         public void Clear()

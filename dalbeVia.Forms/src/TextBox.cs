@@ -499,7 +499,7 @@ namespace dalbeVia.Forms
 
             TextLine CurrentLine = _Lines[_Caret.IndexPosition.Y];
             Point RelativeCaretPos = new Point(_Caret.Location.X - ContentRectangle.Left, _Caret.Location.Y - ContentRectangle.Top);
-            Point NewOffset = _ScrollOffset;
+            Point OldOffset = _ScrollOffset;
 
             int ScrollAmount = CurrentLine.Start - _ScrollOffset.X;
             int MaxVisibleHeight = (_MaxVisibleLines * Font.TextHeight);
@@ -544,7 +544,7 @@ namespace dalbeVia.Forms
                 OffsetY -= Math.Min(MaxVisibleHeight - ((_Lines.Count * Font.TextHeight) - OffsetY), OffsetY);
 
             _ScrollOffset = new Point(OffsetX, OffsetY);
-            if (_ScrollOffset != NewOffset)
+            if (_ScrollOffset != OldOffset)
                 UpdateBox(true);
         }
 
@@ -1251,7 +1251,7 @@ namespace dalbeVia.Forms
         /// <param name="InDelta">[1: Next, -1: Previous]</param>
         protected virtual int GetNextWordIndex(int InDelta)
         {
-            int WordIndex = -1;
+            int PreviousChar = -1;
             int I = _Caret.Index;
             int Index = I;
             bool WasSpace = false;
@@ -1270,11 +1270,11 @@ namespace dalbeVia.Forms
                 char Character = Text[I];
                 bool IsCurrentSpace = IsSpace(Character);
 
-                if (WordIndex != -1 &&
-                    Character != WordIndex &&
+                if (PreviousChar != -1 &&
+                    Character != PreviousChar &&
                     (Character == '\n' ||
-                     WordIndex == '\n' ||
-                     (IsLetterOrNumber(Character) != IsLetterOrNumber(WordIndex) &&
+                     PreviousChar == '\n' ||
+                     (IsLetterOrNumber(Character) != IsLetterOrNumber(PreviousChar) &&
                       !IsCurrentSpace &&
                       !WasSpace) ||
                      (InDelta > 0 &&
@@ -1287,7 +1287,7 @@ namespace dalbeVia.Forms
                 else
                 {
                     Index = I;
-                    WordIndex = Character;
+                    PreviousChar = Character;
                     WasSpace = IsCurrentSpace;
                 }
             }

@@ -66,21 +66,21 @@ internal class SpriteFontLoader : ContentLoader<SpriteFontOptions>
         const byte NUM_INFOS = 5;
         // Blocks must appear in order 1, 2, 3 and so on; this counter holds the type expected
         // next.
-        byte battery = 1;
+        byte expected_block_type = 1;
 
         while (InReader.BaseStream.Position < InReader.BaseStream.Length)
         {
             var block_type = InReader.ReadByte();
             // The first byte that is out of sequence or above the last info type marks the start
             // of the image data, so the read is undone and parsing stops.
-            if (block_type != battery || block_type > NUM_INFOS)
+            if (block_type != expected_block_type || block_type > NUM_INFOS)
             {
                 InReader.BaseStream.Position--;
                 break;
             }
 
             var block_length = InReader.ReadInt32();
-            battery++;
+            expected_block_type++;
 
             if (block_type == 4)
             {

@@ -30,16 +30,16 @@ internal class TextureLoader : ContentLoader<TextureOptions>
         // The minification filter depends on both flags: mipmap with filtered gives
         // LinearMipmapLinear, mipmap alone gives NearestMipmapNearest, otherwise Linear or
         // Nearest.
-        var le_texture_min_filter = actual_options.Flags.HasFlag(ETextureFlags.MipMap) ? actual_options.Flags.HasFlag(ETextureFlags.Filtered) ? ETextureMinFilter.LinearMipmapLinear : ETextureMinFilter.NearestMipmapNearest : actual_options.Flags.HasFlag(ETextureFlags.Filtered) ? ETextureMinFilter.Linear : ETextureMinFilter.Nearest;
-        var le_texture_mag_filter = actual_options.Flags.HasFlag(ETextureFlags.Filtered) ? ETextureMagFilter.Linear : ETextureMagFilter.Nearest;
+        var min_filter = actual_options.Flags.HasFlag(ETextureFlags.MipMap) ? actual_options.Flags.HasFlag(ETextureFlags.Filtered) ? ETextureMinFilter.LinearMipmapLinear : ETextureMinFilter.NearestMipmapNearest : actual_options.Flags.HasFlag(ETextureFlags.Filtered) ? ETextureMinFilter.Linear : ETextureMinFilter.Nearest;
+        var mag_filter = actual_options.Flags.HasFlag(ETextureFlags.Filtered) ? ETextureMagFilter.Linear : ETextureMagFilter.Nearest;
         // The same wrap mode is used for both texture axes.
-        var le_texture_wrap_mode  = actual_options.Flags.HasFlag(ETextureFlags.Clamp) ? ETextureWrapMode.Clamp : ETextureWrapMode.Repeat;
+        var wrap_mode  = actual_options.Flags.HasFlag(ETextureFlags.Clamp) ? ETextureWrapMode.Clamp : ETextureWrapMode.Repeat;
 
         var data = image.LockBits();
         // Pixels are uploaded before mipmaps are generated, since mipmaps are built from the
         // uploaded level.
         texture.SetData(data, 0);
-        texture.SetDefaultParameters(le_texture_min_filter, le_texture_mag_filter, le_texture_wrap_mode, le_texture_wrap_mode);
+        texture.SetDefaultParameters(min_filter, mag_filter, wrap_mode, wrap_mode);
         if (actual_options.Flags.HasFlag(ETextureFlags.MipMap))
         {
             texture.GenerateMipMap();

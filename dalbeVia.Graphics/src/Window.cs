@@ -921,8 +921,8 @@ namespace dalbeVia.Graphics
 		/// <param name="InY"></param>
 		public void SetRelativeCursorPosition(int InX, int InY)
 		{
-			Point MousePos = PlatformPointToScreen(Point.Empty);
-			SetAbsoluteCursorPosition(MousePos.X + InX, MousePos.Y + InY);
+			Point ClientOrigin = PlatformPointToScreen(Point.Empty);
+			SetAbsoluteCursorPosition(ClientOrigin.X + InX, ClientOrigin.Y + InY);
 		}
 
 		/// <summary>

@@ -318,10 +318,10 @@ namespace dalbeVia.Graphics
 				return;
 			}
 
-			Point ClientBounds = PlatformPointToScreen(Point.Empty);
+			Point ClientOrigin = PlatformPointToScreen(Point.Empty);
 			// The clip rectangle is built from edges: left/top at the client origin, right/bottom
 			// at origin plus the graphics size.
-			Rectangle ClipBounds = new Rectangle(ClientBounds.X, ClientBounds.Y, ClientBounds.X + Graphics.Width, ClientBounds.Y + Graphics.Height);
+			Rectangle ClipBounds = new Rectangle(ClientOrigin.X, ClientOrigin.Y, ClientOrigin.X + Graphics.Width, ClientOrigin.Y + Graphics.Height);
 		
 			User32.ClipCursor(ref ClipBounds);
 		}

@@ -15,7 +15,7 @@ namespace dalbeVia.OpenGL
 		private XDisplay _XDisplay;
 		private XWindow _XWindow;
 
-		private IntPtr _GraphicsDevicePtr;
+		private IntPtr _GLContext;
 
 
 		public override IntPtr LoadMethod( LibraryManager InManager, FieldInfo InFieldInfo, String InModuleName )
@@ -25,7 +25,7 @@ namespace dalbeVia.OpenGL
 
 		public override void MakeCurrent()
 		{
-			GLX.MakeCurrent( _XDisplay, _XWindow, _GraphicsDevicePtr );
+			GLX.MakeCurrent( _XDisplay, _XWindow, _GLContext );
 		}
 		public override void SwapBuffers()
 		{
@@ -91,7 +91,7 @@ namespace dalbeVia.OpenGL
 			}
 			IntPtr[] framebufferPtrs = new IntPtr[ framebufferSize ];
 			Int32 selectedIndex = -1;
-			Int32 nwSamples = -1;
+			Int32 selectedSamples = -1;
 			Marshal.Copy( framebuffers, framebufferPtrs, 0, framebufferSize );
 			for( Int32 i = 0; i < framebufferSize; ++i )
 			{
@@ -104,10 +104,10 @@ namespace dalbeVia.OpenGL
 					GLX.GetFBConfigAttrib( _XDisplay, framebufferPtrs[ i ], (Int32)GLXAttribute.Samples, out attrSamples );
 					// The first config with a visual is kept unless a later one without sample
 					// buffers has fewer samples.
-					if( selectedIndex < 0 || ( attrSampleBuffers == 0 && attrSamples < nwSamples ) )
+					if( selectedIndex < 0 || ( attrSampleBuffers == 0 && attrSamples < selectedSamples ) )
 					{
 						selectedIndex = i;
-						nwSamples = attrSamples;
+						selectedSamples = attrSamples;
 					}
 				}
 
@@ -120,15 +120,15 @@ namespace dalbeVia.OpenGL
 			// The config array is freed here, but the selected config handle is still used below.
 			X11.Free( framebuffers );
 			
-			IntPtr vl = GLX.GetVisualFromFBConfig( _XDisplay, framebuffer );
+			IntPtr visualInfo = GLX.GetVisualFromFBConfig( _XDisplay, framebuffer );
 			// On Linux the window is created only after choosing a config, because it has to use
 			// that config's visual.
-			if( !InWindow.PlatformCreate( InOptions, vl ) )
+			if( !InWindow.PlatformCreate( InOptions, visualInfo ) )
 			{
 				Log.Default.WriteLine( CreateWinFailed, ELogType.Error );
 				return false;
 			}
-			X11.Free( vl );
+			X11.Free( visualInfo );
 
 			_XWindow = new XWindow( InWindow.Handle );
 						
@@ -148,7 +148,7 @@ namespace dalbeVia.OpenGL
 				0
 			 };
 			// The 1 asks for direct rendering; no context is shared.
-			if( ( _GraphicsDevicePtr = GLX.CreateContextAttribsARB( _XDisplay, framebuffer, IntPtr.Zero, 1, versionAttributes ) ) == IntPtr.Zero )
+			if( ( _GLContext = GLX.CreateContextAttribsARB( _XDisplay, framebuffer, IntPtr.Zero, 1, versionAttributes ) ) == IntPtr.Zero )
 			{
 				Log.Default.WriteLine( CreateContextFailed, ELogType.Error );
 				return false;
@@ -166,13 +166,13 @@ namespace dalbeVia.OpenGL
 				// The context is released from the thread before it is destroyed.
 				GLX.MakeCurrent( _XDisplay, new XWindow( IntPtr.Zero ), IntPtr.Zero );
 
-				if( _GraphicsDevicePtr != IntPtr.Zero )
-					GLX.DestroyContext( _XDisplay, _GraphicsDevicePtr );
+				if( _GLContext != IntPtr.Zero )
+					GLX.DestroyContext( _XDisplay, _GLContext );
 			}
 
 			_XDisplay = null;
 			_XWindow = null;
-			_GraphicsDevicePtr = IntPtr.Zero;
+			_GLContext = IntPtr.Zero;
 		}
 	}
 }

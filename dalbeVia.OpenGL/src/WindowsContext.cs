@@ -13,7 +13,7 @@ namespace dalbeVia.OpenGL
 	internal sealed class WindowsContext : OGLContext
 	{
 		private IntPtr _WindowDeviceContext;
-		private IntPtr _GraphicsDevicePtr;
+		private IntPtr _GLContext;
 
 
 		public override IntPtr LoadMethod( LibraryManager InManager, FieldInfo InFieldInfo, String InModuleName )
@@ -32,7 +32,7 @@ namespace dalbeVia.OpenGL
 
 		public override void MakeCurrent()
 		{
-			WGL.MakeCurrent( _WindowDeviceContext, _GraphicsDevicePtr );
+			WGL.MakeCurrent( _WindowDeviceContext, _GLContext );
 		}
 
 		public override void SwapBuffers()
@@ -89,13 +89,13 @@ namespace dalbeVia.OpenGL
 
 			// Legacy context, needed only so the extension entry points, including
 			// CreateContextAttribsARB, can be loaded.
-			if( ( _GraphicsDevicePtr = WGL.CreateContext( _WindowDeviceContext ) ) == IntPtr.Zero )
+			if( ( _GLContext = WGL.CreateContext( _WindowDeviceContext ) ) == IntPtr.Zero )
 			{
 				Log.Default.WriteLine( CreateDummyContextFailed, ELogType.Error );
 				return false;
 			}
 			
-			WGL.MakeCurrent( _WindowDeviceContext, _GraphicsDevicePtr );
+			WGL.MakeCurrent( _WindowDeviceContext, _GLContext );
 
 			if( !LibraryManager.Default.Load<WGL.Extensions>( IntPtr.Zero, LoadMethod ) )
 			{
@@ -106,8 +106,8 @@ namespace dalbeVia.OpenGL
 			// The temporary context is dropped; the pixel format set on the window remains and is
 			// used by the real context.
 			WGL.MakeCurrent( _WindowDeviceContext, IntPtr.Zero );
-			WGL.DeleteContext( _GraphicsDevicePtr );
-			_GraphicsDevicePtr = IntPtr.Zero;
+			WGL.DeleteContext( _GLContext );
+			_GLContext = IntPtr.Zero;
 
 			// No profile mask is given here, unlike on Linux.
 			Int32[] attributes =
@@ -116,7 +116,7 @@ namespace dalbeVia.OpenGL
 				(Int32)WGLAttribute.ContextMinorVersion, OGLContextFactory.VersionMinor,
 				0
 			};
-			if( ( _GraphicsDevicePtr = WGL.CreateContextAttribsARB( _WindowDeviceContext, IntPtr.Zero, attributes ) ) == IntPtr.Zero )
+			if( ( _GLContext = WGL.CreateContextAttribsARB( _WindowDeviceContext, IntPtr.Zero, attributes ) ) == IntPtr.Zero )
 			{
 				Log.Default.WriteLine( CreateContextFailed, ELogType.Error );
 				return false;
@@ -130,9 +130,9 @@ namespace dalbeVia.OpenGL
 		protected override void DestroyContext()
 		{
 			WGL.MakeCurrent( _WindowDeviceContext, IntPtr.Zero );
-			WGL.DeleteContext( _GraphicsDevicePtr );
+			WGL.DeleteContext( _GLContext );
 
-			_WindowDeviceContext = _GraphicsDevicePtr = IntPtr.Zero;
+			_WindowDeviceContext = _GLContext = IntPtr.Zero;
 		}
 	}
 }

@@ -542,17 +542,17 @@ namespace dalbeVia.Net.Replication
 			if (InObject == null)
 				return false;
 
-			string fullName = InObject.GetType().Name;
+			string typeName = InObject.GetType().Name;
 
 			if (InRemote != null)
 			{
-				InRemote.OpenChannel(InObject.ChannelHandle, fullName);
+				InRemote.OpenChannel(InObject.ChannelHandle, typeName);
 			}
 			else
 			{
 				foreach (NetConnection conn in NetController.Connections)
 				{
-					conn.OpenChannel(InObject.ChannelHandle, fullName);
+					conn.OpenChannel(InObject.ChannelHandle, typeName);
 				}
 			}
 

@@ -214,13 +214,13 @@ namespace dalbeVia.Audio.Platform.BASS
             }
             // ANSI marshalling means file names with characters outside the system code page are
             // lost; the Unicode flag is never set here.
-            IntPtr I = Marshal.StringToHGlobalAnsi(InFileName);
+            IntPtr FileNamePtr = Marshal.StringToHGlobalAnsi(InFileName);
             // The native side only reads the name during the call, so the buffer can be freed
             // right after.
-            uint Out = BASS.Methods.BASS_SampleLoad.Invoke(false, I, InOffset, InLength, InMax, InFlags);
+            uint Handle = BASS.Methods.BASS_SampleLoad.Invoke(false, FileNamePtr, InOffset, InLength, InMax, InFlags);
             // Not wrapped in try/finally; if Invoke throws, this buffer leaks.
-            Marshal.FreeHGlobal(I);
-            return Out;
+            Marshal.FreeHGlobal(FileNamePtr);
+            return Handle;
         }
         /// <summary>
         /// The caller owns InDataPtr, and the memory must hold at least InOffset + InLength bytes.
@@ -248,10 +248,10 @@ namespace dalbeVia.Audio.Platform.BASS
                 return 0;
             }
             // Same ANSI and buffer-lifetime rules as loading a sample from a file.
-            IntPtr I = Marshal.StringToHGlobalAnsi(InFileName);
-            uint Out = BASS.Methods.BASS_MusicLoad.Invoke(false, I, InOffset, InLength, InFlags, InFrequency);
-            Marshal.FreeHGlobal(I);
-            return Out;
+            IntPtr FileNamePtr = Marshal.StringToHGlobalAnsi(InFileName);
+            uint Handle = BASS.Methods.BASS_MusicLoad.Invoke(false, FileNamePtr, InOffset, InLength, InFlags, InFrequency);
+            Marshal.FreeHGlobal(FileNamePtr);
+            return Handle;
         }
         public static uint MusicLoad(IntPtr InDataPtr, ulong InOffset, uint InLength, EMusicLoadFlags InFlags, uint InFrequency)
         {

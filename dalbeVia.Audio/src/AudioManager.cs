@@ -320,13 +320,13 @@ public sealed class AudioManager : CoreDisposable
         // IntPtr.Size picks the 32- or 64-bit build to match the running process.
         if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             return IntPtr.Size == 4
-                ? "BASS_x86.dll"
-                : "BASS_x64.dll";
+                ? BASS.BASS.WINDOWS_X86
+                : BASS.BASS.WINDOWS_X64;
 
         if (Environment.OSVersion.Platform == PlatformID.Unix)
             return IntPtr.Size == 4
-                ? "BASS_x86.so"
-                : "BASS_x64.so";
+                ? BASS.BASS.UNIX_X86
+                : BASS.BASS.UNIX_X64;
 
         return null;
     }

@@ -165,7 +165,7 @@ public abstract class ConfigManager<T> : IObjectInitializer, IDisposable where T
 
     #region Constructors and Destructor
 
-    protected ConfigManager() : this(@"Configs/") { }
+    protected ConfigManager() : this(ConfigHelper.DEFAULT_CONFIG_DIR) { }
 
     protected ConfigManager(string InConfigDir)
     {

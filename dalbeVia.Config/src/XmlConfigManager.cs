@@ -35,7 +35,7 @@ public sealed class XmlConfigManager<T> : ConfigManager<T>
 
     #region Constructors
 
-    public XmlConfigManager() : this(@"Configs/") { }
+    public XmlConfigManager() : this(ConfigHelper.DEFAULT_CONFIG_DIR) { }
 
     public XmlConfigManager(string InConfigDir) : base(InConfigDir)
     {

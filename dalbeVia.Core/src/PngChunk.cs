@@ -50,7 +50,7 @@ namespace dalbeVia.Core
 					DataStream.CopyTo(InWriter.BaseStream);
 
 					// Rewinds over the type and data so the CRC covers both but not the length.
-					InWriter.BaseStream.Position -= DataStream.Length + 4;
+					InWriter.BaseStream.Position -= DataStream.Length + IDENTIFIER_SIZE;
 
 					if (InWriter.BaseStream.Length - InWriter.BaseStream.Position <= 0)
 					{

@@ -47,7 +47,7 @@ namespace dalbeVia.Core
 		protected void ParseBasicChunk(BinaryReader InReader, out int OutLength, out string OutIdentifier, out byte[] OutData, out int OutCRC)
 		{
 			OutLength = InReader.ReadBigEndianInt32();
-			OutIdentifier = Encoding.Default.GetString(InReader.ReadBytes(4));
+			OutIdentifier = Encoding.Default.GetString(InReader.ReadBytes(PngChunk.IDENTIFIER_SIZE));
 
 			// The four trailing bytes are reserved for the CRC, so the payload cannot exceed what
 			// remains before them.

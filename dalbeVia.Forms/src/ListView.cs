@@ -173,7 +173,7 @@ namespace dalbeVia.Forms
                 _Header.MinimumSize = new Size(4, _Header.MinimumSize.Height);
                 _Header.ResizeArea = new Padding(0, 0, 4, 0);
                 _Header.Border = new Padding(0, 0, 1, 0);
-                _Header.Padding = new Padding(4);
+                _Header.Padding = new Padding(HEADER_PADDING);
                 // Using the inactive color for the active border keeps a focused header from
                 // looking different.
                 _Header.ActiveBorderColor = _Header.InactiveBorderColor;
@@ -741,7 +741,7 @@ namespace dalbeVia.Forms
                 Rectangle _Rect = GetItemRectangle(Owner._SelectorIndex);
                 // Shrinking by one pixel on each side keeps the frame inside the row; rows too
                 // small for that draw no frame.
-                _Rect.Inflate(-1, -1);
+                _Rect.Inflate(-SELECTOR_MARGIN, -SELECTOR_MARGIN);
 
                 if (_Rect.Size.Width <= 0)
                 {

@@ -1303,8 +1303,8 @@ namespace dalbeVia.Forms
 
         protected virtual bool IsSpace(int InValue)
         {
-            return InValue == 9 ||
-                InValue == 32;
+            return InValue == TextRenderer.TAB_BYTE ||
+                InValue == TextRenderer.SPACE_BYTE;
         }
 
         protected virtual bool IsLetter(int InValue)
@@ -1728,7 +1728,7 @@ namespace dalbeVia.Forms
                     // empty lines are never indented.
                     if (InArgs.Shift &&
                         !string.IsNullOrEmpty(Line.Text) &&
-                        (byte)Line.Text[0] == 9)
+                        (byte)Line.Text[0] == TextRenderer.TAB_BYTE)
                         Line.Text = Line.Text.Substring(1, Line.Text.Length - 1);
                     else if (!InArgs.Shift)
                         Line.Text = '\t' + Line.Text;

@@ -55,7 +55,7 @@ public class ObjFaceParser : ObjTextComponentParser
 		// Save every vertex from the file
 		for (int i = 1; i < InValues.Length; ++i)
 		{
-			string[] vertexValues = InValues[i].Split('/');
+			string[] vertexValues = InValues[i].Split(INDEX_SPLIT_CHAR);
 
 			int[] vertexIndices = new int[NUM_INDEX_TYPES];
 			for (int index = 0; index < vertexValues.Length; index++)

@@ -82,11 +82,11 @@ internal class SpriteFontLoader : ContentLoader<SpriteFontOptions>
             var block_length = InReader.ReadInt32();
             expected_block_type++;
 
-            if (block_type == 4)
+            if (block_type == (byte)EFontBlockType.CharacterInfos)
             {
                 ParseCharacterInfos(InReader, block_length, InCharacterInfos, ref text_height);
             }
-            else if (block_type == 5)
+            else if (block_type == (byte)EFontBlockType.KerningPairs)
             {
                 ParseKerningPairs(InReader, block_length, InKerningPairs);
             }

@@ -22,11 +22,11 @@ internal sealed class UnixNativeWindow : NativeWindow {
   private const int SCANCODE_MODIFIER = 8;
  
   /// <summary>
-  /// 0x180000 is 0x100000 | 0x80000, the two substructure masks above, which is what the window
-  /// manager listens on for root-window state requests.
+  /// The two substructure masks above, which is what the window manager listens on for
+  /// root-window state requests.
   /// </summary>
-  private static readonly IntPtr WMStateEventMask = new IntPtr(0x180000); // SubstructureRedirectMask | SubstructureNotifyMask
-  private static readonly IntPtr ExposeEventMask = new IntPtr(0x8000); // ExposureMask
+  private static readonly IntPtr WMStateEventMask = new IntPtr(SUBSTRUCTURE_REDIRECT_MASK | SUBSTRUCTURE_NOTIFY_MASK);
+  private static readonly IntPtr ExposeEventMask = new IntPtr((int)EXEventMask.Exposure);
 
   /////
 
@@ -199,8 +199,7 @@ internal sealed class UnixNativeWindow : NativeWindow {
 
   protected override void PlatformClipCursor(bool InClip) {
     if (InClip) {
-      // 64 = PointerMotionMask
-      X11.GrabPointer(_XDisplay, _XWindow, 1, 64u, EXGrabMode.Async, EXGrabMode.Async, _XWindow, new XCursor(IntPtr.Zero), IntPtr.Zero);
+      X11.GrabPointer(_XDisplay, _XWindow, 1, (uint)EXEventMask.PointerMotion, EXGrabMode.Async, EXGrabMode.Async, _XWindow, new XCursor(IntPtr.Zero), IntPtr.Zero);
     }
     else {
       // revert
@@ -317,7 +316,7 @@ internal sealed class UnixNativeWindow : NativeWindow {
   }
 
   private bool SetupInput() {
-    if (!X11.QueryExtension(_XDisplay, "XInputExtension", out int xiOpCode, out int xiEvent, out int xiError)) {
+    if (!X11.QueryExtension(_XDisplay, XInput.EXTENSION_NAME, out int xiOpCode, out int xiEvent, out int xiError)) {
       Log.Default.WriteLine("QueryExtension (XInputExtension) failed!");
       return false;
     }
@@ -334,7 +333,7 @@ internal sealed class UnixNativeWindow : NativeWindow {
     // Device 1 selects all master devices, so raw motion from every pointer is reported on the
     // root window.
     var xiMask = new XIEventMask() {
-      DeviceId = 1, // XIAllMasterDevices
+      DeviceId = XInput.ALL_MASTER_DEVICES,
       MaskLength = XIEventMask_RawMotion,
       MaskPtr = Marshal.AllocHGlobal(XIEventMask_RawMotion)
     };
@@ -513,7 +512,7 @@ internal sealed class UnixNativeWindow : NativeWindow {
       // Wheel steps are buttons 4 and 5 on press; each gives a delta of plus or minus 120 and
       // their release falls through to the button mapping below.
       if (InButton == EUnixMouseButton.MouseWheelUp || InButton == EUnixMouseButton.MouseWheelDown) {
-        var delta = InButton == EUnixMouseButton.MouseWheelUp ? 120 : -120;
+        var delta = InButton == EUnixMouseButton.MouseWheelUp ? WHEEL_DELTA : -WHEEL_DELTA;
         OnMouseWheel(new MouseEventArgs(0, KeyModifiers, delta, MouseX, MouseY));
         return;
       }

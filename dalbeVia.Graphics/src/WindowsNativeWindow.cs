@@ -491,7 +491,7 @@ namespace dalbeVia.Graphics
 		{
 			// 40 is the byte size of MONITORINFO, which GetMonitorInfo requires in cbSize before
 			// it fills the struct.
-			MONITORINFO Monitor = new MONITORINFO(40);
+			MONITORINFO Monitor = new MONITORINFO(MONITORINFO.SIZE);
 
 			User32.GetMonitorInfo(InMonitorPtr, ref Monitor);
 

@@ -157,7 +157,7 @@ namespace dalbeVia.Net
 
 			// Add Fragmentation if needed.
 			if (this.SendType == ENetSendType.ReliableSequenced)
-				this.SendData[4] = this.FragmentsLeft;
+				this.SendData[MIN_HEADER_SIZE] = this.FragmentsLeft;
 
 			// Set packet Sequence Number
 			if (this.SendType != ENetSendType.Unreliable)

@@ -34,7 +34,7 @@ namespace dalbeVia.Net
 			ReadTimer	= new Stopwatch();
 			// 508 bytes is the largest payload a single receive can hold; a datagram longer than
 			// this will not fit in one read.
-			Buffer		= new byte[508];
+			Buffer		= new byte[NetConnection.BUFFER_SIZE];
 		}
 	}
 

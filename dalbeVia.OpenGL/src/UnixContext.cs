@@ -71,7 +71,7 @@ namespace dalbeVia.OpenGL
 			 {
 				(Int32)GLXAttribute.XRenderable, 1,
 				(Int32)GLXAttribute.DrawableType, (Int32)GLXDrawableTypeFlag.WindowBit,
-				(Int32)GLXAttribute.RenderType, 1,
+				(Int32)GLXAttribute.RenderType, (Int32)GLXRenderTypeFlag.RgbaBit,
 				(Int32)GLXAttribute.XVisualType, (Int32)GLXVisualType.TrueColor,
 				(Int32)GLXAttribute.RedSize, attrColorBits,
 				(Int32)GLXAttribute.GreenSize, attrColorBits,

@@ -156,7 +156,7 @@ public class CrashForm : Form
     {
         // Runs on a thread-pool thread. Past 10 seconds the pending request is cancelled, and the
         // awaiting click handler then reports the error.
-        if (_SendTimer.Elapsed.TotalSeconds >= 10.0f)
+        if (_SendTimer.Elapsed.TotalSeconds >= SEND_TIME)
         {
             _HttpClient?.CancelPendingRequests();
             return;

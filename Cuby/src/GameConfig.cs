@@ -85,13 +85,13 @@ namespace Cuby
             StartGame = "Cuby.CreativeGame";
             Mutators = "";
             StartMap = "Default";
-            ServerPort = 24250;
+            ServerPort = SharedCore.DEFAULT_SERVER_PORT;
             TickRate = 60;
 
             // A fresh object replaces any loaded launcher state, so the ten slots and select
             // distance always start from these values.
             BlockLauncherSettings = new BlockLauncherSettings();
-            BlockLauncherSettings.ClientBlockTypes = new ushort[10];
+            BlockLauncherSettings.ClientBlockTypes = new ushort[BlockLauncher.NUM_BLOCK_SELECTION];
             
             for (int i = 0; i < BlockLauncherSettings.ClientBlockTypes.Length; i++)
             {
@@ -99,7 +99,7 @@ namespace Cuby
                 BlockLauncherSettings.ClientBlockTypes[i] = 2;
             }
 
-            BlockLauncherSettings.SelectDistance = 768;
+            BlockLauncherSettings.SelectDistance = BlockLauncher.MAX_SELECT_DISTANCE;
         }
 
         /// <summary>
@@ -116,11 +116,11 @@ namespace Cuby
 
             // Forces exactly ten slots, truncating longer arrays and padding shorter ones with
             // zero; a null array becomes ten zeros.
-            Array.Resize(ref BlockLauncherSettings.ClientBlockTypes, 10);
+            Array.Resize(ref BlockLauncherSettings.ClientBlockTypes, BlockLauncher.NUM_BLOCK_SELECTION);
             // Selection indexes the ten slots, so 0 to 9.
-            BlockLauncherSettings.ClientSelection = MathHelper.Clamp(BlockLauncherSettings.ClientSelection, 0, 9);
+            BlockLauncherSettings.ClientSelection = MathHelper.Clamp(BlockLauncherSettings.ClientSelection, 0, BlockLauncher.NUM_BLOCK_SELECTION - 1);
             // Keeps the pick range within 128 to 768.
-            BlockLauncherSettings.SelectDistance = MathHelper.Clamp(BlockLauncherSettings.SelectDistance, 128, 768);
+            BlockLauncherSettings.SelectDistance = MathHelper.Clamp(BlockLauncherSettings.SelectDistance, BlockLauncher.MIN_SELECT_DISTANCE, BlockLauncher.MAX_SELECT_DISTANCE);
         }
 
         private int _LogHistoryCount;

@@ -297,8 +297,7 @@ namespace Cuby
 			{
 				return;
 			}
-			// The literal 3 is the GameMessage switch that is broadcast, the same as 0 in TryJoin.
-			TryJoinSpectate(InPlayer, 3);
+			TryJoinSpectate(InPlayer, (int)GameMessage.ID.BecameSpectator);
 			RemoveKickVotes(InPlayer);
 			CheckKickVotes();
 			CheckMapVotes();
@@ -309,7 +308,7 @@ namespace Cuby
 			{
 				return;
 			}
-			TryJoinSpectate(InPlayer, 0);
+			TryJoinSpectate(InPlayer, (int)GameMessage.ID.JoinedPlayer);
 		}
 		public virtual void TryChangeTeam(Player InPlayer, byte InTeamIndex)
 		{
@@ -327,7 +326,7 @@ namespace Cuby
 			InPlayer.Pawn?.Die<NoDamage>(InPlayer, false);
 			var tempMessageBuffer = new NetBuffer();
 			tempMessageBuffer.AppendByte(InTeamIndex);
-			this.BroadCastLocalizedMessage<GameMessage>(4, InPlayer.PlayerState, InExtraData: tempMessageBuffer);
+			this.BroadCastLocalizedMessage<GameMessage>((int)GameMessage.ID.ChangedTeam, InPlayer.PlayerState, InExtraData: tempMessageBuffer);
 		}
 		public virtual void PlayerJoined(Player InPlayer)
 		{
@@ -348,7 +347,7 @@ namespace Cuby
 			{
 				InPlayer.PawnClass = DefaultPawnClass;
 			}
-			ServerCore.Game.BroadCastLocalizedMessage<GameMessage>(InPlayer.PlayerState.IsSpectator ? 1 : 0, InPlayer.PlayerState);
+			ServerCore.Game.BroadCastLocalizedMessage<GameMessage>(InPlayer.PlayerState.IsSpectator ? (int)GameMessage.ID.JoinedSpectator : (int)GameMessage.ID.JoinedPlayer, InPlayer.PlayerState);
 			ServerCore.Game.SpawnPawn(InPlayer);
 
 			foreach (var tempMutator in MutatorList)
@@ -362,7 +361,7 @@ namespace Cuby
 			{
 				InPlayer.Pawn.Die<NoDamage>(InPlayer, false);
 			}
-			ServerCore.Game.BroadCastLocalizedMessage<GameMessage>(2, InPlayer.PlayerState);
+			ServerCore.Game.BroadCastLocalizedMessage<GameMessage>((int)GameMessage.ID.Left, InPlayer.PlayerState);
 
 			// The counters must mirror PlayerJoined. Kick votes and the mutator PlayerLeaving hook
 			// apply only to non-spectators.
@@ -413,7 +412,7 @@ namespace Cuby
 			ScoreKill(InDamageType, InKilled, InKiller);
 			// Switch 0 means a kill by another player. Switch 1 covers suicides and deaths with no
 			// killer.
-			this.BroadCastLocalizedMessage<DeathMessage>((InKiller != null && InKiller != InKilled) ? 0 : 1, InKilled.PlayerState, InKiller?.PlayerState, InDamageType.GetType());
+			this.BroadCastLocalizedMessage<DeathMessage>((InKiller != null && InKiller != InKilled) ? (int)DeathMessage.ID.Killed : (int)DeathMessage.ID.Suicide, InKilled.PlayerState, InKiller?.PlayerState, InDamageType.GetType());
 		}
 
 		public virtual void OnGoalScoreReached()
@@ -636,7 +635,7 @@ namespace Cuby
 			InServerInfo.MaxPlayers = MaxPlayers;
 			InServerInfo.NumSpectators = NumSpectators;
 			InServerInfo.MaxSpectators = MaxSpectators;
-			InServerInfo.Settings.Add(new SettingInfo { Name = "Version", Value = "R24" });
+			InServerInfo.Settings.Add(new SettingInfo { Name = "Version", Value = SharedCore.VERSION });
 			InServerInfo.Settings.Add(new SettingInfo { Name = "Platform", Value = Environment.OSVersion.Platform.ToString() });
 			if (SharedCore.Config != null)
 			{
@@ -850,7 +849,7 @@ namespace Cuby
 			var tempMessageBuffer = new NetBuffer();
 			tempMessageBuffer.AppendByte((byte)InPlayer.ReceivedKickVotes.Count);
 			tempMessageBuffer.AppendByte(NumPlayers);
-			this.BroadCastLocalizedMessage<GameMessage>(7, InPlayer.PlayerState, InExtraData: tempMessageBuffer);
+			this.BroadCastLocalizedMessage<GameMessage>((int)GameMessage.ID.Kicked, InPlayer.PlayerState, InExtraData: tempMessageBuffer);
 			ServerCore.Game.DisconnectClient(InPlayer.NetOwner, EDisconnectReason.Kicked);
 		}
 		private byte[] GetServerInfoData()

@@ -306,9 +306,8 @@ namespace Cuby
 
 			this._CommandBox.Anchor		= EAnchorStyles.Left | EAnchorStyles.Bottom;
 			this._CommandBox.Size			= new Size( 384, 32 );
-			// 128 px matches COMMAND_BOX_OFFSET. The bottom anchor keeps the gap when the window
-			// resizes.
-			this._CommandBox.Location	= new Point( 4, this.Height - 128 );
+			// The bottom anchor keeps the gap when the window resizes.
+			this._CommandBox.Location	= new Point( 4, this.Height - COMMAND_BOX_OFFSET );
 			this._CommandBox.Font			= GameCore.Instance.ChatFont;
 			this._CommandBox.MaxLength	= 512;
 			this._CommandBox.Visible		= false;

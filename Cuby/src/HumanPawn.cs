@@ -389,23 +389,23 @@
 		protected virtual void Crouch( Single InAmount )
 		{
 			if ( InAmount != 0.0F )
-				Movement?.AddMoveFlags( 0x02 );
+				Movement?.AddMoveFlags( (byte)EHumanMoveFlags.Crouch );
 		}
 
 		protected virtual void Walk( Single InAmount )
 		{
 			if ( InAmount != 0.0F )
-				Movement?.AddMoveFlags( 0x04 );
+				Movement?.AddMoveFlags( (byte)EHumanMoveFlags.Walk );
 		}
 
 		protected virtual void Haste( Single InAmount )
 		{
 			if ( InAmount != 0.0F )
-				Movement?.AddMoveFlags( 0x08 );
+				Movement?.AddMoveFlags( (byte)EHumanMoveFlags.Haste );
 		}
 		
 		protected virtual void Jump()
-			=> Movement?.AddMoveFlags( 0x01 );
+			=> Movement?.AddMoveFlags( (byte)EHumanMoveFlags.Jump );
 		
 		[NetMethod( SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Client )]
 		public void ClientTeleport(Vector3 InPosition, Quaternion InRotation)

@@ -84,8 +84,8 @@ public class HumanPawnMovementComponent : MovementComponent
 
         // The server clock advances one fixed 1/60 s per tick regardless of InDeltaTime, matching
         // the 1/60 s counted per client move.
-        _ServerTime += 0.016666668f;
-        _CorrectionSaveTimer += 0.016666668f;
+        _ServerTime += Actor.PHYSICS_TICK_TIME;
+        _CorrectionSaveTimer += Actor.PHYSICS_TICK_TIME;
         // The correction snapshot is refreshed every 0.5 s. The remainder is kept, so the interval
         // does not drift.
         if (_CorrectionSaveTimer >= MAX_TIME_ERROR)
@@ -129,7 +129,7 @@ public class HumanPawnMovementComponent : MovementComponent
             {
                 // The pawn is lifted 0.01 above the block top and nudged 0.02 into the wall, so
                 // the stepped box rests on the block instead of touching its edge.
-                Vector3 newPos = OwnerPawn.RepPosition + Vector3.UnitY * (diffY + 0.01f) - InHitNormal * 0.01f * 2;
+                Vector3 newPos = OwnerPawn.RepPosition + Vector3.UnitY * (diffY + Actor.SMALL_DISTANCE) - InHitNormal * Actor.SMALL_DISTANCE * 2;
                 BoundingBox rootCompBox = rootComp.GetBoundingBox(newPos);
                 if (!SharedCore.World.IsIntersectingBlocks(rootCompBox))
                 {
@@ -202,7 +202,7 @@ public class HumanPawnMovementComponent : MovementComponent
 
         // Leaving ghost is refused while the pawn is inside blocks, or collision would come back
         // with the pawn embedded.
-        if (TryChangeMode(Mode == GhostMode, 11))
+        if (TryChangeMode(Mode == GhostMode, (int)GameMessage.ID.Walk))
             Mode = FallMode;
         else
             // correct the mode in case the client thinks he is flying/ghosting
@@ -218,7 +218,7 @@ public class HumanPawnMovementComponent : MovementComponent
             return false;
 
         // Entering fly from ghost is refused inside blocks. Entering ghost is always allowed.
-        if (TryChangeMode(!InGhost, InGhost ? 13 : 12))
+        if (TryChangeMode(!InGhost, InGhost ? (int)GameMessage.ID.Ghost : (int)GameMessage.ID.Fly))
             Mode = InGhost ? GhostMode : FlyMode;
         else
             // correct the mode in case the client thinks he is flying/ghosting
@@ -272,7 +272,7 @@ public class HumanPawnMovementComponent : MovementComponent
             BoundingBox rootBox = OwnerPawn.RootComponent.GetBoundingBox();
             if (SharedCore.World.IsIntersectingBlocks(rootBox))
             {
-                if (IsServer) OwnerPawn.Controller?.ClientLocalizedMessage(typeof(GameMessage), 8);
+                if (IsServer) OwnerPawn.Controller?.ClientLocalizedMessage(typeof(GameMessage), (int)GameMessage.ID.NoSpawn);
                 return false;
             }
         }
@@ -387,7 +387,7 @@ public class HumanPawnMovementComponent : MovementComponent
 
         // Each client move counts as one fixed 1/60 s tick, the same amount the server adds per
         // physics tick.
-        _ClientTime += 0.016666668f;
+        _ClientTime += Actor.PHYSICS_TICK_TIME;
 
         // If client and server clocks differ by more than half a second, the move is not
         // simulated. The client is sent back to the last saved correction state instead.
@@ -396,7 +396,7 @@ public class HumanPawnMovementComponent : MovementComponent
         OwnerPawn.SetYawPitch(InClientYaw, InClientPitch);
         if (!isTimeCorrectionNeeded)
         {
-            Move(0.016666668f, default, ref InMoveFlags, ref InAccelDir);
+            Move(Actor.PHYSICS_TICK_TIME, default, ref InMoveFlags, ref InAccelDir);
         }
 
         Vector3 posDiff = OwnerPawn.RootComponent!.RepPosition - InClientPos;
@@ -515,7 +515,7 @@ public class HumanPawnMovementComponent : MovementComponent
             }
 
             // With no input, horizontal speed under 10 snaps to zero so the pawn does not creep.
-            if (HumanComponent!.OwnerPawn.Acceleration == Vector3.Zero && vel2D.Length() < 10)
+            if (HumanComponent!.OwnerPawn.Acceleration == Vector3.Zero && vel2D.Length() < Actor.MIN_VELOCITY_2D_TRESHOLD)
                 vel2D = Vector3.Zero;
 
             InOutVelocity = new(vel2D.X, InOutVelocity.Y, vel2D.Z);
@@ -535,10 +535,10 @@ public class HumanPawnMovementComponent : MovementComponent
         {
             // Gravity is 1045 units/s². The total speed, not only the fall speed, is capped at
             // 2256.
-            InOutVelocity -= Vector3.UnitY * 1045 * InDeltaTime;
+            InOutVelocity -= Vector3.UnitY * Actor.GRAVITY * InDeltaTime;
 
-            if (InOutVelocity.Length() > 2256)
-                InOutVelocity = Vector3.Normalize(InOutVelocity) * 2256;
+            if (InOutVelocity.Length() > Actor.MAX_FALL_SPEED)
+                InOutVelocity = Vector3.Normalize(InOutVelocity) * Actor.MAX_FALL_SPEED;
         }
         protected virtual void ApplyFriction(float InDeltaTime, ref Vector3 InOutVelocity)
         {
@@ -784,7 +784,7 @@ public class HumanPawnMovementComponent : MovementComponent
             Vector3 boxCenter = new(pawn.Scale.X, HumanComponent.MaxStepHeight + 0.02f, pawn.Scale.Z);
             // The probe box spans the pawn's footprint and reaches MaxStepHeight + 0.02 below the
             // feet, plus a 0.01 gap, so blocks a step down still count as base.
-            BoundingBox baseBox = new(pawn.RepPosition - pawn.Scale * 0.5f - Vector3.UnitY * (boxCenter.Y + 0.01f), boxCenter);
+            BoundingBox baseBox = new(pawn.RepPosition - pawn.Scale * 0.5f - Vector3.UnitY * (boxCenter.Y + Actor.SMALL_DISTANCE), boxCenter);
             List<NearBlockInfo> nbs = SharedCore.World.GetIntersectingBlocks(baseBox, true, false);
             // Blocks are ordered nearest first, so a new base block is the closest one under the
             // pawn.
@@ -845,8 +845,8 @@ public class HumanPawnMovementComponent : MovementComponent
 
             // The pawn centre is clamped so its footprint keeps at least 0.01 overlap with the
             // blocks under it. This holds walking and crouching pawns back from the edge.
-            pos.X = Math.Max(InXRange.X - pawn.Scale.X * 0.5f + 0.01f, Math.Min(InXRange.Y + pawn.Scale.X * 0.5f - 0.01f, pos.X));
-            pos.Z = Math.Max(InZRange.X - pawn.Scale.Z * 0.5f + 0.01f, Math.Min(InZRange.Y + pawn.Scale.Z * 0.5f - 0.01f, pos.Z));
+            pos.X = Math.Max(InXRange.X - pawn.Scale.X * 0.5f + Actor.SMALL_DISTANCE, Math.Min(InXRange.Y + pawn.Scale.X * 0.5f - Actor.SMALL_DISTANCE, pos.X));
+            pos.Z = Math.Max(InZRange.X - pawn.Scale.Z * 0.5f + Actor.SMALL_DISTANCE, Math.Min(InZRange.Y + pawn.Scale.Z * 0.5f - Actor.SMALL_DISTANCE, pos.Z));
             pawn.RootComponent.SetPosition(pos);
         }
         protected virtual void CheckStep(ref Vector3 InLastPos)
@@ -886,7 +886,7 @@ public class HumanPawnMovementComponent : MovementComponent
             Vector3 pos = HumanComponent.OwnerPawn.RepPosition;
             // The pawn is placed 0.01 above the top of the base block so it does not count as
             // intersecting it.
-            float newPosY = (SharedCore.World.GetBlockPos(HumanComponent.BaseBlock!.Position).Y + 1) * SharedCore.World.BlockSize + HumanComponent.OwnerPawn.Scale.Y * 0.5f + 0.01f; // diff for floating point errors
+            float newPosY = (SharedCore.World.GetBlockPos(HumanComponent.BaseBlock!.Position).Y + 1) * SharedCore.World.BlockSize + HumanComponent.OwnerPawn.Scale.Y * 0.5f + Actor.SMALL_DISTANCE; // diff for floating point errors
 
             Vector3 newPos = new(pos.X, newPosY, pos.Z);
             if (SharedCore.World.IsIntersectingBlocks(comp.GetBoundingBox(newPos))) // prevents flickering

@@ -109,7 +109,7 @@ namespace Cuby
                     return null;
                 }
                 
-                parsedPort = 24250;
+                parsedPort = SharedCore.DEFAULT_SERVER_PORT;
             }
             else
             {
@@ -174,7 +174,7 @@ namespace Cuby
             }
 
             NetBuffer request = new NetBuffer(new byte[0]);
-            request.AppendString("R24");
+            request.AppendString(SharedCore.VERSION);
             request.AppendBytes(GameCore.SessionHash);
             request.AppendString(GameCore.SessionName);
             request.AppendBoolean(_Spectate);

@@ -218,7 +218,7 @@ public class LoginForm : CubyForm
         _VersionButton.Anchor = EAnchorStyles.Bottom | EAnchorStyles.Left;
         _VersionButton.Location = new Point(4, Height - 32 - 4);
         _VersionButton.Size = new Size(192, 32);
-        _VersionButton.Text = "R24";
+        _VersionButton.Text = SharedCore.VERSION;
         _VersionButton.TabIndex = 8;
         _VersionButton.Click += VersionButton_Click;
 
@@ -461,7 +461,7 @@ public class LoginForm : CubyForm
 
     private void SharedCore_MasterConnectionApproved(object InSender, ConnectionApprovalEventArgs InArgs)
     {
-        GameCore.SessionHash = InArgs.Data.ReadBytes(64);
+        GameCore.SessionHash = InArgs.Data.ReadBytes(SharedCore.HASH_SIZE);
         GameCore.SessionName = InArgs.Data.ReadString();
         GameCore.IsGuest = InArgs.Data.ReadBoolean();
         
@@ -506,7 +506,7 @@ public class LoginForm : CubyForm
             SetControls(false, false, false, false, true, true, true);
             CreateMasterClient();
             
-            SharedCore.MasterClient.Connect("game.example", (ushort)24251, buffer);
+            SharedCore.MasterClient.Connect("game.example", SharedCore.DEFAULT_MASTER_PORT, buffer);
             
             _LoginTimer = CONNECTION_TIME;
             _IsConnecting = true;

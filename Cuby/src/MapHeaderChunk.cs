@@ -25,9 +25,9 @@ namespace Cuby
         {
             if (InRevision == 0) throw new ArgumentOutOfRangeException("InRevision");
 
-            if (InSizeX < 1 || InSizeX > 1024) throw new ArgumentOutOfRangeException("InSizeX");
-            if (InSizeY < 1 || InSizeY > 1024) throw new ArgumentOutOfRangeException("InSizeY");
-            if (InSizeZ < 1 || InSizeZ > 1024) throw new ArgumentOutOfRangeException("InSizeZ");
+            if (InSizeX < CubyWorld.MIN_SIZE || InSizeX > CubyWorld.MAX_SIZE) throw new ArgumentOutOfRangeException("InSizeX");
+            if (InSizeY < CubyWorld.MIN_SIZE || InSizeY > CubyWorld.MAX_SIZE) throw new ArgumentOutOfRangeException("InSizeY");
+            if (InSizeZ < CubyWorld.MIN_SIZE || InSizeZ > CubyWorld.MAX_SIZE) throw new ArgumentOutOfRangeException("InSizeZ");
 
             Revision = InRevision;
             BlockSize = InBlockSize;

@@ -124,7 +124,7 @@ namespace Cuby
 				return null;
 
 			// Allocate buffers.
-			VertexPos3Nor3Tan3Tex2[] vertices = new VertexPos3Nor3Tan3Tex2[24];
+			VertexPos3Nor3Tan3Tex2[] vertices = new VertexPos3Nor3Tan3Tex2[Block.MAX_VERTICES_PER_BLOCK];
 			List<uint> indices = new List<uint>();
 
 			Block.CreateLocalModelPart(vertices, indices, true);

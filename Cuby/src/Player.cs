@@ -775,7 +775,7 @@ namespace Cuby
 
             PlayerState.SetAdmin(true);
 
-            ServerCore.Game.BroadCastLocalizedMessage<GameMessage>(18, PlayerState, null, null, null);
+            ServerCore.Game.BroadCastLocalizedMessage<GameMessage>((int)GameMessage.ID.AdminLogin, PlayerState, null, null, null);
         }
 
         [NetMethod(SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Server)]
@@ -794,7 +794,7 @@ namespace Cuby
 
             PlayerState.SetAdmin(false);
 
-            ServerCore.Game.BroadCastLocalizedMessage<GameMessage>(19, PlayerState, null, null, null);
+            ServerCore.Game.BroadCastLocalizedMessage<GameMessage>((int)GameMessage.ID.AdminLogout, PlayerState, null, null, null);
         }
 
         [NetMethod(SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Server)]
@@ -953,14 +953,14 @@ namespace Cuby
             {
                 if (on.ReceivedKickVotes[i] == this)
                 {
-                    ServerCore.Game.BroadCastLocalizedMessage<GameMessage>(6, PlayerState, on.PlayerState, null, null);
+                    ServerCore.Game.BroadCastLocalizedMessage<GameMessage>((int)GameMessage.ID.NoKick, PlayerState, on.PlayerState, null, null);
                     on.ReceivedKickVotes.RemoveAt(i);
                     return;
                 }
             }
 
             on.ReceivedKickVotes.Add(this);
-            ServerCore.Game.BroadCastLocalizedMessage<GameMessage>(5, PlayerState, on.PlayerState, null, null);
+            ServerCore.Game.BroadCastLocalizedMessage<GameMessage>((int)GameMessage.ID.Kick, PlayerState, on.PlayerState, null, null);
 
             // The kick threshold is checked only when a vote is added, never when one is
             // withdrawn.

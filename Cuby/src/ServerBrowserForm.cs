@@ -285,7 +285,7 @@ namespace Cuby
 
 			NetBuffer request = new NetBuffer(new byte[0]);
 			request.AppendString("ServerList");
-			_MasterTransfer = _MasterTransferHelper.DownloadDataAsync(request, "masterserver.example", 24251);
+			_MasterTransfer = _MasterTransferHelper.DownloadDataAsync(request, "masterserver.example", SharedCore.DEFAULT_MASTER_PORT);
 		}
 
 		// IP4 + Port

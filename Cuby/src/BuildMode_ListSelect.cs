@@ -54,7 +54,7 @@ public class BuildMode_ListSelect : BuildMode_Select
 	{
 		// On the server the press is forwarded to the client handler. The local selection is not
 		// touched.
-		if (((Replicator)Launcher).IsServer)
+		if (Launcher.IsServer)
 		{
 			Launcher.ClientBuildBlock();
 			return true;

@@ -111,7 +111,7 @@ public class BuildMode_RangeSelect : BuildMode_Select
 	private void CreateAnchor(uint InPosition)
 	{
 		// Selections exist only on the client, so the server records nothing here.
-		if (((dalbeVia.Net.Replication.Replicator)Launcher).IsServer)
+		if (Launcher.IsServer)
 		{
 			return;
 		}
@@ -127,7 +127,7 @@ public class BuildMode_RangeSelect : BuildMode_Select
 	/// <param name="InPosition"> Target position. </param>
 	private void CreateTarget(uint InPosition)
 	{
-		if (((dalbeVia.Net.Replication.Replicator)Launcher).IsServer)
+		if (Launcher.IsServer)
 		{
 			return;
 		}

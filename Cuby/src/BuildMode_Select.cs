@@ -16,7 +16,7 @@ public abstract class BuildMode_Select : BuildMode_Trace
 	public override bool BuildBlock(Player InPlayer)
 	{
 		// The server forwards the press to the client handler and never builds a selection itself.
-		if (((Replicator)Launcher).IsServer)
+		if (Launcher.IsServer)
 		{
 			Launcher.ClientBuildBlock();
 			return true;
@@ -34,7 +34,7 @@ public abstract class BuildMode_Select : BuildMode_Trace
 	/// <returns> True if block should be destroyed. </returns>
 	public override bool DestroyBlock(Player InPlayer)
 	{
-		if (((Replicator)Launcher).IsServer)
+		if (Launcher.IsServer)
 		{
 			Launcher.ClientDestroyBlock();
 			return true;

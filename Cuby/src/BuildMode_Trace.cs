@@ -217,7 +217,7 @@ public abstract class BuildMode_Trace : BuildMode
 	private void CreateSelectorBlock()
 	{
 		// The marker mesh is only shown on clients.
-		if (!((dalbeVia.Net.Replication.Replicator)Launcher).IsClient || _SelectedBlock == null)
+		if (!Launcher.IsClient || _SelectedBlock == null)
 		{
 			return;
 		}

@@ -31,7 +31,7 @@ namespace Cuby
 
             foreach (var data in DataList)
             {
-                writer.Write((Int32)data.Data.Length);
+                writer.Write(data.Data.Length);
                 writer.Write(data.Data);
             }
             return dataStream;

@@ -106,7 +106,7 @@ namespace Cuby
 
             if (HasFinished == false
              && _CollectedCheckpoints.Count > 0
-             && (InPawn as UT_Pawn) is UT_Pawn Pawn)
+             && InPawn is UT_Pawn Pawn)
             {
                 Pawn.SetHealth(CheckpointHealth);
                 Pawn.SetShield(CheckpointShield);

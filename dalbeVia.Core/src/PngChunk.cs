@@ -54,7 +54,7 @@ namespace dalbeVia.Core
 
 					if (InWriter.BaseStream.Length - InWriter.BaseStream.Position <= 0)
 					{
-						InWriter.Write((int)0);
+						InWriter.Write(0);
 					}
 					else
 					{

@@ -365,7 +365,7 @@ namespace dalbeVia.Graphics
             HCURSOR tCursor = User32.CreateCursor(new HINSTANCE(IntPtr.Zero), 0, 0, InSize.Width, InSize.Height, ANDPlane, XORPlane);
 
             _CustomRegisteredCursors.Add(tCursor);
-            return new CursorType((nint)(CoreHandle)tCursor);
+            return new CursorType(tCursor);
         }
 
         private CursorType RegisterHiddenCursor()
@@ -376,7 +376,7 @@ namespace dalbeVia.Graphics
                 new byte[1]);
 
             _RegisteredCursors.Add(tCursor);
-            return new CursorType((nint)(CoreHandle)tCursor);
+            return new CursorType(tCursor);
         }
 
         private CursorType RegisterStandardCursor(EStandardCursor InCursor)
@@ -385,7 +385,7 @@ namespace dalbeVia.Graphics
             HCURSOR tCursor = User32.LoadCursor(new HINSTANCE(IntPtr.Zero), $"#{(int)InCursor}");
 
             _RegisteredCursors.Add(tCursor);
-            return new CursorType((nint)(CoreHandle)tCursor);
+            return new CursorType(tCursor);
         }
     }
 }

@@ -172,12 +172,12 @@ namespace dalbeVia.Net
 
 		public Single PeekSingle()
 		{
-			return (Single) ((BytesToRead >= 4) ? BitConverter.ToSingle(_Data, _Position) : 0);
+			return (BytesToRead >= 4) ? BitConverter.ToSingle(_Data, _Position) : 0;
 		}
 
 		public Double PeekDouble()
 		{
-			return (Double) ((BytesToRead >= 8) ? BitConverter.ToDouble(_Data, _Position) : 0);
+			return (BytesToRead >= 8) ? BitConverter.ToDouble(_Data, _Position) : 0;
 		}
 
 		public Char PeekChar()
@@ -399,14 +399,14 @@ namespace dalbeVia.Net
 
 		public Single ReadSingle()
 		{
-			Single RetVal = (Single) ((BytesToRead >= 4) ? BitConverter.ToSingle(_Data, _Position) : 0);
+			Single RetVal = (BytesToRead >= 4) ? BitConverter.ToSingle(_Data, _Position) : 0;
 			_Position += 4;
 			return RetVal;
 		}
 
 		public Double ReadDouble()
 		{
-			Double RetVal = (Double) ((BytesToRead >= 8) ? BitConverter.ToDouble(_Data, _Position) : 0);
+			Double RetVal = (BytesToRead >= 8) ? BitConverter.ToDouble(_Data, _Position) : 0;
 			_Position += 8;
 			return RetVal;
 		}

@@ -215,11 +215,10 @@ namespace dalbeVia.Net
 
 		protected virtual void SetupSocket()
 		{
-			var c = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)
+			Socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)
 			{
 				ExclusiveAddressUse = true // Another application cannot use the localEndPoint that is specified
 			};
-			Socket = c;
 		}
 
 		protected virtual void BindSocket(ushort InPort)

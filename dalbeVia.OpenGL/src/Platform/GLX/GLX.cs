@@ -86,19 +86,19 @@ namespace dalbeVia.OpenGL.Platform.GLX
 
 		public static nint ChooseFBConfig (XDisplay InDeviceContext, int InScreen, int[] InAttribs, out int OutNumConfigs)
 		
-			=> Methods.glXChooseFBConfig( (nint)(CoreHandle)InDeviceContext, InScreen, InAttribs, out OutNumConfigs );
+			=> Methods.glXChooseFBConfig( InDeviceContext, InScreen, InAttribs, out OutNumConfigs );
 
 		public static nint GetVisualFromFBConfig (XDisplay InDeviceContext, nint InFBConfig)
 		
-			=> Methods.glXGetVisualFromFBConfig( (nint)(CoreHandle)InDeviceContext, InFBConfig );
+			=> Methods.glXGetVisualFromFBConfig( InDeviceContext, InFBConfig );
 
 		public static int GetFBConfigAttrib (XDisplay InDeviceContext, nint InFBConfig, int InAttrib, out int OutValue)
 		
-			=> Methods.glXGetFBConfigAttrib( (nint)(CoreHandle)InDeviceContext, InFBConfig, InAttrib, out OutValue );
+			=> Methods.glXGetFBConfigAttrib( InDeviceContext, InFBConfig, InAttrib, out OutValue );
 
 		public static bool QueryVersion (XDisplay InDeviceContext, out int OutMajor, out int OutMinor)
 		
-			=> Methods.glXQueryVersion( (nint)(CoreHandle)InDeviceContext, out OutMajor, out OutMinor );
+			=> Methods.glXQueryVersion( InDeviceContext, out OutMajor, out OutMinor );
 
 		/// <summary>
 		/// The window must have been created with the visual from GetVisualFromFBConfig of the
@@ -106,15 +106,15 @@ namespace dalbeVia.OpenGL.Platform.GLX
 		/// </summary>
 		public static bool MakeCurrent (XDisplay InDeviceContext, XWindow InWindow, nint InGraphicsContext)
 		
-			=> Methods.glXMakeCurrent( (nint)(CoreHandle)InDeviceContext, (nint)(CoreHandle)InWindow, InGraphicsContext );
+			=> Methods.glXMakeCurrent( InDeviceContext, InWindow, InGraphicsContext );
 
 		public static void SwapBuffers (XDisplay InDeviceContext, XWindow InWindow)
 
-			=> Methods.glXSwapBuffers( (nint)(CoreHandle)InDeviceContext, (nint)(CoreHandle)InWindow );
+			=> Methods.glXSwapBuffers( InDeviceContext, InWindow );
 
 		public static void DestroyContext (XDisplay InDeviceContext, nint InGraphicsContext)
 		
-			=> Methods.glXDestroyContext( (nint)(CoreHandle)InDeviceContext, InGraphicsContext );
+			=> Methods.glXDestroyContext( InDeviceContext, InGraphicsContext );
 
 		public static nint CreateContextAttribsARB (nint InDeviceContext, nint InFBConfig, nint InShareContext, int InDirect, int[] InAttribList)
 

@@ -91,15 +91,15 @@ namespace Cuby
 		{
 			int blockSize = (int)SharedCore.World.BlockSize;
 			// A zero direction component counts as negative, so that axis steps toward 0.
-			int vctToInt = InRay.Direction.X > 0.0f ? 1 : -1;
-			int vctToInt2 = InRay.Direction.Y > 0.0f ? 1 : -1;
-			int vctToInt3 = InRay.Direction.Z > 0.0f ? 1 : -1;
-			int vctEndInt = InRay.Direction.X > 0.0f ? SharedCore.World.Size[0] - 1 : 0;
-			int vctEndInt2 = InRay.Direction.Y > 0.0f ? SharedCore.World.Size[1] - 1 : 0;
-			int vctEndInt3 = InRay.Direction.Z > 0.0f ? SharedCore.World.Size[2] - 1 : 0;
-			int vctCurInt = (int)(InRay.Position.X / SharedCore.World.BlockSize);
-			int vctCurInt2 = (int)(InRay.Position.Y / SharedCore.World.BlockSize);
-			int vctCurInt3 = (int)(InRay.Position.Z / SharedCore.World.BlockSize);
+			int stepX = InRay.Direction.X > 0.0f ? 1 : -1;
+			int stepY = InRay.Direction.Y > 0.0f ? 1 : -1;
+			int stepZ = InRay.Direction.Z > 0.0f ? 1 : -1;
+			int endCellX = InRay.Direction.X > 0.0f ? SharedCore.World.Size[0] - 1 : 0;
+			int endCellY = InRay.Direction.Y > 0.0f ? SharedCore.World.Size[1] - 1 : 0;
+			int endCellZ = InRay.Direction.Z > 0.0f ? SharedCore.World.Size[2] - 1 : 0;
+			int cellX = (int)(InRay.Position.X / SharedCore.World.BlockSize);
+			int cellY = (int)(InRay.Position.Y / SharedCore.World.BlockSize);
+			int cellZ = (int)(InRay.Position.Z / SharedCore.World.BlockSize);
 			float distance = 0.0f;
 			Vector3 invDirection = InRay.InvDirection;
 			bool onlyColliders = InFlags.HasFlag(ETraceFlags.OnlyColliders);
@@ -109,39 +109,39 @@ namespace Cuby
 			{
 				// For positive steps this is the far face of the current cell, and for negative
 				// steps the near face. For example, cell 3 with block size 16 gives 64 or 48.
-				float planeX = ((float)vctCurInt + 0.5f + (float)vctToInt * 0.5f) * blockSize;
-				float planeY = ((float)vctCurInt2 + 0.5f + (float)vctToInt2 * 0.5f) * blockSize;
-				float planeZ = ((float)vctCurInt3 + 0.5f + (float)vctToInt3 * 0.5f) * blockSize;
+				float planeX = ((float)cellX + 0.5f + (float)stepX * 0.5f) * blockSize;
+				float planeY = ((float)cellY + 0.5f + (float)stepY * 0.5f) * blockSize;
+				float planeZ = ((float)cellZ + 0.5f + (float)stepZ * 0.5f) * blockSize;
 				float distanceX = Math.Abs((planeX - InRay.Position.X) * invDirection.X);
 				float distanceY = Math.Abs((planeY - InRay.Position.Y) * invDirection.Y);
 				float distanceZ = Math.Abs((planeZ - InRay.Position.Z) * invDirection.Z);
 				if (distanceX < distanceY && distanceX < distanceZ)
 				{
 					// Reaching the world edge ends the loop before stepping past it.
-					if (vctCurInt == vctEndInt)
+					if (cellX == endCellX)
 					{
 						break;
 					}
 					distance = distanceX;
-					vctCurInt += vctToInt;
+					cellX += stepX;
 				}
 				else if (distanceY < distanceZ)
 				{
-					if (vctCurInt2 == vctEndInt2)
+					if (cellY == endCellY)
 					{
 						break;
 					}
 					distance = distanceY;
-					vctCurInt2 += vctToInt2;
+					cellY += stepY;
 				}
 				else
 				{
-					if (vctCurInt3 == vctEndInt3)
+					if (cellZ == endCellZ)
 					{
 						break;
 					}
 					distance = distanceZ;
-					vctCurInt3 += vctToInt3;
+					cellZ += stepZ;
 				}
 				if (distance > InRange)
 				{
@@ -149,7 +149,7 @@ namespace Cuby
 				}
 				// GetPositionIndex takes ushort casts, so cell indices must stay between 0 and the
 				// world size.
-				uint blockIndex = SharedCore.World.GetPositionIndex((ushort)vctCurInt, (ushort)vctCurInt2, (ushort)vctCurInt3);
+				uint blockIndex = SharedCore.World.GetPositionIndex((ushort)cellX, (ushort)cellY, (ushort)cellZ);
 				Block block;
 				SharedCore.World.FindBlock(blockIndex, out block);
 				if (block == null)

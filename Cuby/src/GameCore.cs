@@ -577,10 +577,10 @@ namespace Cuby
                 if (InArgs.LastStatus == ENetStatus.Connected)
                     OpenLoginForm();
 
-                string disonnectReason = SharedCore.GetDisconnectReason(InArgs);
+                string disconnectReason = SharedCore.GetDisconnectReason(InArgs);
 
-                if (!string.IsNullOrEmpty(disonnectReason))
-                    ObjectManager.CreateInstance<MessageForm>(Desktop, disonnectReason).Show();
+                if (!string.IsNullOrEmpty(disconnectReason))
+                    ObjectManager.CreateInstance<MessageForm>(Desktop, disconnectReason).Show();
             }
         }
 

@@ -17,9 +17,9 @@ namespace Cuby
 
 		public static List<GameOption> ListFromText(string InText)
 		{
-			var temSections = InText.Split(OPTION_SEPARATOR);
+			var tempSections = InText.Split(OPTION_SEPARATOR);
 			var tempList = new List<GameOption>();
-			foreach (var tempSection in temSections)
+			foreach (var tempSection in tempSections)
 			{
 				// A section without exactly one '=' is dropped, so "a=b=c" and "flag" yield
 				// nothing.

@@ -150,8 +150,8 @@ public class HumanPawnMovementComponent : MovementComponent
         {
             // Landing caps the total speed, falling speed included, at GroundSpeed, so a long fall
             // cannot carry into fast ground movement.
-            float speed2D = OwnerPawn!.GroundSpeed * OwnerPawn.GroundSpeed;
-            if (OwnerPawn.Velocity.LengthSquared() > speed2D)
+            float maxSpeedSquared = OwnerPawn!.GroundSpeed * OwnerPawn.GroundSpeed;
+            if (OwnerPawn.Velocity.LengthSquared() > maxSpeedSquared)
                 OwnerPawn.Velocity = Vector3.Normalize(OwnerPawn.Velocity) * OwnerPawn.GroundSpeed;
 
             CubyMaterial? material = SharedCore.World.BlockTypeList[InBlock.TypeId].Material;
@@ -709,23 +709,23 @@ public class HumanPawnMovementComponent : MovementComponent
                 Vector3 velSave2D = new(InOutVelocity.X, 0, InOutVelocity.Z);
                 if (velSave2D != Vector3.Zero)
                 {
-                    float inDeltaTime = InDeltaTime;
+                    float remainingTime = InDeltaTime;
                     Vector3 velSave = InOutVelocity;
 
                     Vector3 stopVel = Vector3.Zero;
                     // Friction runs in slices of at most 1/33 s so a long frame cannot push the
                     // velocity past zero in one step. Example: a 0.05 s frame runs as 0.0303 s and
                     // then 0.0197 s.
-                    while (inDeltaTime > 0)
+                    while (remainingTime > 0)
                     {
-                        float deltaTime = inDeltaTime > MAX_FRICTION_TIME_STEP ? MAX_FRICTION_TIME_STEP : inDeltaTime;
+                        float deltaTime = remainingTime > MAX_FRICTION_TIME_STEP ? MAX_FRICTION_TIME_STEP : remainingTime;
                         // Each slice scales velocity by (1 - 2 * dt * friction). If that factor
                         // goes negative the slice reverses direction, and the dot test below keeps
                         // it out of the sum.
                         InOutVelocity -= 2 * InOutVelocity * deltaTime * blockFriction;
                         if (Vector3.Dot(InOutVelocity, velSave) > 0)
                             stopVel += deltaTime * InOutVelocity / InDeltaTime;
-                        inDeltaTime -= deltaTime;
+                        remainingTime -= deltaTime;
                     }
 
                     InOutVelocity = stopVel;
@@ -781,10 +781,10 @@ public class HumanPawnMovementComponent : MovementComponent
                 return retVal;
 
             HumanPawn pawn = HumanComponent!.OwnerPawn;
-            Vector3 boxCenter = new(pawn.Scale.X, HumanComponent.MaxStepHeight + 0.02f, pawn.Scale.Z);
+            Vector3 boxSize = new(pawn.Scale.X, HumanComponent.MaxStepHeight + 0.02f, pawn.Scale.Z);
             // The probe box spans the pawn's footprint and reaches MaxStepHeight + 0.02 below the
             // feet, plus a 0.01 gap, so blocks a step down still count as base.
-            BoundingBox baseBox = new(pawn.RepPosition - pawn.Scale * 0.5f - Vector3.UnitY * (boxCenter.Y + Actor.SMALL_DISTANCE), boxCenter);
+            BoundingBox baseBox = new(pawn.RepPosition - pawn.Scale * 0.5f - Vector3.UnitY * (boxSize.Y + Actor.SMALL_DISTANCE), boxSize);
             List<NearBlockInfo> nbs = SharedCore.World.GetIntersectingBlocks(baseBox, true, false);
             // Blocks are ordered nearest first, so a new base block is the closest one under the
             // pawn.

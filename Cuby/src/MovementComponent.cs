@@ -140,8 +140,7 @@
 		[NetMethod( SendType = ENetSendType.ReliableSequenced, Target = ENetMode.Server )]
 		protected void ServerSetupMovement()
 		{
-			// Sent to the server when not on it, as every NetMethod does (the server's movement
-			// was never set up, so it corrected each client move back to the spawn).
+			// Sent to the server when not on it, as every NetMethod does.
 			if ( RepManager.NetMode != ENetMode.Server )
 				NetCall( 0, new Object[ 0 ] );
 			else

@@ -15,7 +15,7 @@ public abstract class NoticeForm : CubyForm
     private static NoticeForm? Instance;
     private static int NoticeCounter;
 
-    private Label _ScreenShotLabel;
+    private Label _NoticeLabel;
     private float _FadeTimer;
     
     protected abstract Color LabelColor { get; }
@@ -59,12 +59,12 @@ public abstract class NoticeForm : CubyForm
         CanBeActive = false;
         TopMost = true;
 
-        _ScreenShotLabel = new Label();
-        _ScreenShotLabel.TextAlign = EContentAlignment.MiddleCenter;
-        _ScreenShotLabel.Font = GameCore.Instance.ChatFont;
-        _ScreenShotLabel.ForeColor = CubyColor.OrangeRed;
+        _NoticeLabel = new Label();
+        _NoticeLabel.TextAlign = EContentAlignment.MiddleCenter;
+        _NoticeLabel.Font = GameCore.Instance.ChatFont;
+        _NoticeLabel.ForeColor = CubyColor.OrangeRed;
 
-        Controls.Add(_ScreenShotLabel);
+        Controls.Add(_NoticeLabel);
     }
     protected override void OnFormClosed(FormClosedEventArgs InArgs)
     {
@@ -84,7 +84,7 @@ public abstract class NoticeForm : CubyForm
         // Alpha goes linearly from 255 to 0 over FADE_TIME; at half a second it is about 127.
         byte alpha = (byte)(255.0f - (_FadeTimer / FADE_TIME) * 255.0f);
 
-        _ScreenShotLabel.ForeColor = Color.FromArgb(alpha, LabelColor.R, LabelColor.G, LabelColor.B);
+        _NoticeLabel.ForeColor = Color.FromArgb(alpha, LabelColor.R, LabelColor.G, LabelColor.B);
 
         // Closing when the timer reaches FADE_TIME stops the alpha from going past zero.
         if(_FadeTimer >= FADE_TIME)
@@ -104,8 +104,8 @@ public abstract class NoticeForm : CubyForm
     {
         base.UpdateContent();
 
-        _ScreenShotLabel.Size = ClientSize;
+        _NoticeLabel.Size = ClientSize;
         // For example a third notice shows "text (3)".
-        _ScreenShotLabel.Text = NoticeCounter <= 1 ? LabelText : $"{LabelText} ({NoticeCounter})";
+        _NoticeLabel.Text = NoticeCounter <= 1 ? LabelText : $"{LabelText} ({NoticeCounter})";
     }
 }

@@ -706,16 +706,16 @@ namespace Cuby
             Chat chat = new Chat();
             // Chat type: 0 is a system message, 1 is the local player's own line, 2 is another
             // player's line. The HUD maps this to a colour.
-            byte index = (byte)(InPS == null ? 0 : InPS == PlayerState ? 1 : 2);
+            byte chatType = (byte)(InPS == null ? 0 : InPS == PlayerState ? 1 : 2);
             
-            string player = HUD.GetChatColor(index);
+            string chatColor = HUD.GetChatColor(chatType);
             string teamsay = InIsTeamSay ? "(TeamSay)" : string.Empty;
-            string prefix = InPS == null ? string.Empty : $"{InPS.PlayerName}{CubyColor.Yellow.ToString("C")}{teamsay}: {player}";
+            string prefix = InPS == null ? string.Empty : $"{InPS.PlayerName}{CubyColor.Yellow.ToString("C")}{teamsay}: {chatColor}";
             InText = prefix + InText;
             // The timestamp uses local time and the configured format. The colour markup comes
             // after the timestamp and before the name prefix.
-            chat.Text = string.Format(SharedCore.Config.TimeStampFormat, DateTime.Now) + " " + player + InText;
-            chat.Type = index;
+            chat.Text = string.Format(SharedCore.Config.TimeStampFormat, DateTime.Now) + " " + chatColor + InText;
+            chat.Type = chatType;
             Chat.Add(chat);
 
             // Only one line is added per call, so removing a single line keeps the count at

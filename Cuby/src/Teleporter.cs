@@ -82,12 +82,12 @@ namespace Cuby {
       if(SharedCore.RepManager.NetMode != ENetMode.Client || InActor == null || !InActor.CanUseTeleporter || InWasTeleported == true) {
         return true;
       }
-      var Target = SharedCore.World.GetTargetTeleporter(this);
-      if(Target == null) {
+      var TargetTeleporter = SharedCore.World.GetTargetTeleporter(this);
+      if(TargetTeleporter == null) {
         return true;
       }
-      var NewPosition = Target.GetTeleportPosition(SharedCore.World);
-      var NewRotation = Target.GetTeleportRotation();
+      var NewPosition = TargetTeleporter.GetTeleportPosition(SharedCore.World);
+      var NewRotation = TargetTeleporter.GetTeleportRotation();
       // The target's rotation is applied on top of the actor's current rotation, not in place of
       // it.
       NewRotation = InActor.Rotation * NewRotation;
@@ -97,7 +97,7 @@ namespace Cuby {
         return true;
       }
       // Either end of the link can ask for the velocity reset.
-      if(this.ResetVelocity || Target.ResetVelocity) {
+      if(this.ResetVelocity || TargetTeleporter.ResetVelocity) {
         InActor.AddImpact(Vector3.Zero, true);
       }
       InActor.Teleport(NewPosition, NewRotation);

@@ -62,24 +62,22 @@ namespace Cuby
         private static readonly string WhiteText = CubyColor.White.ToString("C");
         private object[] ParsePlayerFinished(PlayerState InPS1, NetBuffer InExtraData)
         {
-            // Reads in the order BroadcastMapRecord writes: course name, then time, then rank. The
-            // first string is the course name, even though the local variable is called
-            // PlayerName.
-            var PlayerName = InExtraData.ReadString();
+            // Reads in the order BroadcastMapRecord writes: course name, then time, then rank.
+            var CourseName = InExtraData.ReadString();
             var Time       = InExtraData.ReadInt64();
             var Rank       = InExtraData.ReadInt32();
 
-            string PlayerColor = TimeTrialsGame.GetRankColor(Rank);
+            string RankColor = TimeTrialsGame.GetRankColor(Rank);
             // Each coloured part ends with the white code, so the text after it goes back to
             // white.
-            string ColoredPlayerName = PlayerColor + PlayerName + WhiteText;
-            string TimeString  = PlayerColor + string.Format(TimeTrialsGame.TimeFormat, new TimeSpan(Time)) + WhiteText;
-            string RankString  = $"{PlayerColor}{Rank}{WhiteText}";
+            string ColoredCourseName = RankColor + CourseName + WhiteText;
+            string TimeString  = RankColor + string.Format(TimeTrialsGame.TimeFormat, new TimeSpan(Time)) + WhiteText;
+            string RankString  = $"{RankColor}{Rank}{WhiteText}";
 
             return new object[]
             {
                 InPS1?.PlayerName ?? DefaultName,
-                ColoredPlayerName,
+                ColoredCourseName,
                 TimeString,
                 RankString
             };

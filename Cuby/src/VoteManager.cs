@@ -123,12 +123,12 @@ namespace Cuby
 
 		protected virtual void CheckVote(Vote InVote)
 		{
-			int requiredVotesFor, reqiuredVotesAgainst;
-			GetRequiredVotes(out requiredVotesFor, out reqiuredVotesAgainst);
+			int requiredVotesFor, requiredVotesAgainst;
+			GetRequiredVotes(out requiredVotesFor, out requiredVotesAgainst);
 
 			if(InVote.ProCount >= requiredVotesFor)
 				VotePassed(InVote);
-			else if(InVote.ConCount >= reqiuredVotesAgainst)
+			else if(InVote.ConCount >= requiredVotesAgainst)
 				VoteFailed(InVote);
 			else
 				return;

@@ -286,19 +286,19 @@ public abstract class World: NetObject {
 	private void RenderMeshes(float InDeltaTime, bool InOverrideTechnique) {
 		PBR_ModelRenderer Renderer = GameCore.ModelRenderer;
 		Renderer.Begin();
-		int Size = 0;
-		int Count = 0;
+		int NumTriangles = 0;
+		int NumMeshes = 0;
 		foreach (var Actor in SharedCore.Actors) {
 			foreach (var Component in Actor.Components) {
 				if (Component is MeshComponent MC) {
-					MC.Render(InDeltaTime, InOverrideTechnique, ref Size, ref Count);
+					MC.Render(InDeltaTime, InOverrideTechnique, ref NumTriangles, ref NumMeshes);
 				}
 			}
 		}
 		Renderer.End();
-		// Stats come from the last frame rendered; Size counts what MeshComponent reports.
+		// Stats come from the last frame rendered; NumTriangles counts what MeshComponent reports.
 		MeshSortTime = Renderer.SortTime;
-		NumMeshTriangles = Size;
-		NumMeshesRendered = Count;
+		NumMeshTriangles = NumTriangles;
+		NumMeshesRendered = NumMeshes;
 	}
 }

@@ -21,7 +21,7 @@ namespace dalbeVia.Graphics
 		/// With CW_USEDEFAULT as x, the system picks the position and ignores the y passed
 		/// alongside it.
 		/// </summary>
-		private const int CW_USEDDEFAULT = unchecked((int)0x80000000);
+		private const int CW_USEDEFAULT = unchecked((int)0x80000000);
 
 		private HDC _DeviceContext;
 		private HWND _Window;
@@ -147,7 +147,7 @@ namespace dalbeVia.Graphics
 				Class,
 				string.Empty,
 				WindowStyle,
-				CW_USEDDEFAULT,
+				CW_USEDEFAULT,
 				0,
 				WindowWidth,
 				WindowHeight,

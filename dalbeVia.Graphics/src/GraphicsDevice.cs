@@ -430,22 +430,22 @@ namespace dalbeVia.Graphics
 		/// <returns></returns>
 		protected abstract Type GetEffectParameter_Single_Type();
 		/// <summary>
-		/// Get the platform-dependent type for the <see cref="NVector2"/> effect parameter.
+		/// Get the platform-dependent type for the <see cref="System.Numerics.Vector2"/> effect parameter.
 		/// </summary>
 		/// <returns></returns>
 		protected abstract Type GetEffectParameter_Vec2_Type();
 		/// <summary>
-		/// Get the platform-dependent type for the <see cref="NVector3"/> effect parameter.
+		/// Get the platform-dependent type for the <see cref="System.Numerics.Vector3"/> effect parameter.
 		/// </summary>
 		/// <returns></returns>
 		protected abstract Type GetEffectParameter_Vec3_Type();
 		/// <summary>
-		/// Get the platform-dependent type for the <see cref="NVector4"/> effect parameter.
+		/// Get the platform-dependent type for the <see cref="System.Numerics.Vector4"/> effect parameter.
 		/// </summary>
 		/// <returns></returns>
 		protected abstract Type GetEffectParameter_Vec4_Type();
 		/// <summary>
-		/// Get the platform-dependent type for the <see cref="NMatrix"/> effect parameter.
+		/// Get the platform-dependent type for the <see cref="System.Numerics.Matrix4x4"/> effect parameter.
 		/// </summary>
 		/// <returns></returns>
 		protected abstract Type GetEffectParameter_Mat4_Type();

@@ -285,7 +285,7 @@ internal sealed class UnixNativeWindow : NativeWindow {
     var attributes = new XSetWindowAttributes();
     attributes.Colormap = _XColormap = X11.CreateColormap(_XDisplay, rootWindow, visual, 0);
     // This event mask is replaced by SelectInput after creation.
-    attributes.EventMask = new IntPtr(0x20000); // ColormapChangeMask
+    attributes.EventMask = new IntPtr((int)EXEventMask.StructureNotify);
     // The colormap result is checked only after being stored, so a zero colormap is still held in
     // _XColormap on failure.
     if (_XColormap == IntPtr.Zero) {

@@ -17,7 +17,7 @@ internal static class OGL
     #region Methods
 
     /// <summary>
-    /// Specify clear values for the <see cref="EOGLAvailableApiTypes.ColorBuffer"/>
+    /// Specify clear values for the <see cref="EOGLClearFlags.Color"/>
     /// </summary>
     /// <param name="InColor">New clear color.</param>
     public static void ClearColor(Color InColor)
@@ -40,7 +40,7 @@ internal static class OGL
     }
 
     /// <summary>
-    /// Specify clear value for the <see cref="EOGLAvailableApiTypes.DepthBuffer"/>
+    /// Specify clear value for the <see cref="EOGLClearFlags.Depth"/>
     /// </summary>
     /// <param name="InS">New clear value.</param>
     public static void ClearDepth(double InS)
@@ -50,7 +50,7 @@ internal static class OGL
     }
 
     /// <summary>
-    /// Specify clear value for the <see cref="EOGLAvailableApiTypes.StencilBuffer"/>
+    /// Specify clear value for the <see cref="EOGLClearFlags.Stencil"/>
     /// </summary>
     /// <param name="InS">New clear value.</param>
     public static void ClearStencil(int InS)
@@ -1514,18 +1514,18 @@ internal static class OGL
         public delegate void glBufferSubData_Delegate(EOGLBufferTarget InTarget, nint InOffset, nint InSize, nint InData);
 
         /// <summary>
-        /// Specify clear values for the <see cref="EOGLAvailableApiTypes.ColorBuffer"/>
+        /// Specify clear values for the <see cref="EOGLClearFlags.Color"/>
         /// </summary>
         public delegate void glClearColor_Delegate(float InRed, float InGreen, float InBlue, float InAlpha);
 
         /// <summary>
-        /// Specify clear value for the <see cref="EOGLAvailableApiTypes.DepthBuffer"/>
+        /// Specify clear value for the <see cref="EOGLClearFlags.Depth"/>
         /// </summary>
         /// <param name="InS">New clear value.</param>
         public delegate void glClearDepth_Delegate(double InS);
 
         /// <summary>
-        /// Specify clear value for the <see cref="EOGLAvailableApiTypes.StencilBuffer"/>
+        /// Specify clear value for the <see cref="EOGLClearFlags.Stencil"/>
         /// </summary>
         /// <param name="InS">New clear value.</param>
         public delegate void glClearStencil_Delegate(int InS);
@@ -2311,19 +2311,19 @@ internal static class OGL
         public static glBufferSubData_Delegate glBufferSubData;
 
         /// <summary>
-        /// Specify clear values for the <see cref="EOGLAvailableApiTypes.ColorBuffer"/>
+        /// Specify clear values for the <see cref="EOGLClearFlags.Color"/>
         /// </summary>
         /// <seealso cref="glClearColor_Delegate" />
         public static glClearColor_Delegate glClearColor;
 
         /// <summary>
-        /// Specify clear value for the <see cref="EOGLAvailableApiTypes.DepthBuffer"/>
+        /// Specify clear value for the <see cref="EOGLClearFlags.Depth"/>
         /// </summary>
         /// <seealso cref="glClearDepth_Delegate" />
         public static glClearDepth_Delegate glClearDepth;
 
         /// <summary>
-        /// Specify clear value for the <see cref="EOGLAvailableApiTypes.StencilBuffer"/>
+        /// Specify clear value for the <see cref="EOGLClearFlags.Stencil"/>
         /// </summary>
         /// <seealso cref="glClearStencil_Delegate" />
         public static glClearStencil_Delegate glClearStencil;

@@ -101,25 +101,25 @@ namespace Cuby
             if (!IsClient)
                 return;
 
-            var df = OwnerPawn.ConsumeDodgeFlags();
-            var dt = GetDodgeType(df);
+            var dodgeFlags = OwnerPawn.ConsumeDodgeFlags();
+            var dodgeType = GetDodgeType(dodgeFlags);
 
             // Stored after GetDodgeType so the next call compares against this frame's keys.
-            _LastDodgeFlags = df;
+            _LastDodgeFlags = dodgeFlags;
 
-            if (dt != EDodgeType.None)
+            if (dodgeType != EDodgeType.None)
             {
                 // A second press of the same direction inside the double-click window triggers the
                 // dodge; the first press only arms it.
-                if (dt == _TempDodgeType)
+                if (dodgeType == _TempDodgeType)
                 {
                     // The dodge type rides in the upper four bits of the move flags, which
                     // TryDodge reads back with a shift of 4.
-                    OutMoveFlags |= (byte)((byte)dt << 4);
+                    OutMoveFlags |= (byte)((byte)dodgeType << 4);
                     ResetDodgeDoubleClick(EDodgeType.None);
                 }
                 else
-                    ResetDodgeDoubleClick(dt);
+                    ResetDodgeDoubleClick(dodgeType);
             }
             else
             {

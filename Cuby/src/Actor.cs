@@ -104,8 +104,7 @@ namespace Cuby
 			Vector3 invDirection = InRay.InvDirection;
 			bool onlyColliders = InFlags.HasFlag(ETraceFlags.OnlyColliders);
 			bool onlyVisible = InFlags.HasFlag(ETraceFlags.OnlyVisible);
-			bool traceNext = true;
-			while (traceNext)
+			while (true)
 			{
 				// For positive steps this is the far face of the current cell, and for negative
 				// steps the near face. For example, cell 3 with block size 16 gives 64 or 48.

@@ -186,12 +186,10 @@ namespace Cuby
 			}
 			_MapVoteTimer += InDeltaTime;
 
-			// MapVoteTime is in the same units as the summed InDeltaTime. The flag is cleared
-			// before PerformMapVote so the vote is not run again on the next tick.
+			// MapVoteTime is in the same units as the summed InDeltaTime. PerformMapVote clears the
+			// countdown, so the vote is not run again on the next tick.
 			if (_MapVoteTimer >= MapVoteTime)
 			{
-				_MapVoteSetup = false;
-				_MapVoteTimer = 0.0f;
 				PerformMapVote();
 			}
 		}
@@ -821,8 +819,6 @@ namespace Cuby
 			// countdown once. With NumPlayers 0, no votes still counts as everyone voting.
 			if (tempHasVoted == NumPlayers)
 			{
-				_MapVoteSetup = false;
-				_MapVoteTimer = 0.0f;
 				PerformMapVote();
 			}
 			else if (_MapVoteSetup == false && tempHasVoted > NumPlayers * 0.5f)
@@ -872,8 +868,10 @@ namespace Cuby
 
 			CountMapVotes(tempMapVotes);
 			GetMostVoted(tempMapVotes, tempMostVoted);
-			// The votes are spent, so a later CheckMapVotes (a player leaving) does not perform them
-			// again.
+			// The votes and the countdown are spent, so neither a later CheckMapVotes (a player
+			// leaving) nor the countdown's end performs them again.
+			_MapVoteSetup = false;
+			_MapVoteTimer = 0.0f;
 			foreach (var tempPlayer in SharedCore.Players)
 				tempPlayer.MapVote = null;
 			if (tempMostVoted.Count > 0)

@@ -52,7 +52,8 @@ internal abstract class DefaultModelLoader : ContentLoader<ModelOptions>
 		List<IndexGroup> indexGroups = new List<IndexGroup>();                                                            // Group of indexes per mesh
 
 		// Setup small structures that will be used to populate complexer vertex structure
-		int uniqueVertexCount = 0;
+		// Slot 0 of every key sits at its position index, so the base covers all positions, referenced or not.
+		int uniqueVertexCount = objModel.VertexPositions.Count;
 		// Counts only the extra variants beyond slot 0, so uniqueVertexCount + vertexCount is the
 		// final vertex array length.
 		int vertexCount = 0;
@@ -129,7 +130,6 @@ internal abstract class DefaultModelLoader : ContentLoader<ModelOptions>
 
 						// Add new indexing data
 						indexGroup.IndexPairs.Add(new IndexPair(objVertex.PositionIndex, 0));
-						uniqueVertexCount++;
 					}
 				}
 			}
@@ -151,8 +151,6 @@ internal abstract class DefaultModelLoader : ContentLoader<ModelOptions>
 
 		// Process mesh data - 2
 		// Create real mesh-file and indexing data
-		// Slot 0 of every key sits at its position index, so the base must cover all positions, referenced or not.
-		uniqueVertexCount = objModel.VertexPositions.Count;
 		VertexPos3Nor3Tan3Tex2[] meshVertices = new VertexPos3Nor3Tan3Tex2[uniqueVertexCount + vertexCount];
 
 		// Running count of extra variants already placed; it gives each key the start of its block

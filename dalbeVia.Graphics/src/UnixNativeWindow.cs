@@ -40,6 +40,7 @@ internal sealed class UnixNativeWindow : NativeWindow {
   private Atom _FullscreenAtom;
   private XEvent _NormalEvent;
   private XEvent _MaximizeEvent;
+  private XEvent _UnmaximizeEvent;
   private XEvent _FullscreenEvent;
   private XEvent _ExposeEvent;
 
@@ -189,9 +190,7 @@ internal sealed class UnixNativeWindow : NativeWindow {
     var xevent = InMaximized ? _MaximizeEvent : _NormalEvent;
     X11.SendEvent(_XDisplay, _XRootWindow, 0, WMStateEventMask, ref xevent);
     if (!InMaximized) {
-      var unmaximize = GetWMStateRemoveEvent(
-        X11.InternAtom(_XDisplay, "_NET_WM_STATE_MAXIMIZED_HORZ", 0),
-        X11.InternAtom(_XDisplay, "_NET_WM_STATE_MAXIMIZED_VERT", 0));
+      var unmaximize = _UnmaximizeEvent;
       X11.SendEvent(_XDisplay, _XRootWindow, 0, WMStateEventMask, ref unmaximize);
     }
     X11.Flush(_XDisplay);
@@ -375,6 +374,7 @@ internal sealed class UnixNativeWindow : NativeWindow {
     var horz = X11.InternAtom(_XDisplay, "_NET_WM_STATE_MAXIMIZED_HORZ", 0);
     var vert = X11.InternAtom(_XDisplay, "_NET_WM_STATE_MAXIMIZED_VERT", 0);
     _MaximizeEvent = GetWMStateAddEvent(horz, vert);
+    _UnmaximizeEvent = GetWMStateRemoveEvent(horz, vert);
   }
 
   private void CreateFullscreenEvent() {

@@ -128,15 +128,7 @@ namespace dalbeVia.Forms
                     // Headers always take the list's header height; their width is kept.
                     _Header.Size = new Size(_Header.Width, _Owner.HeaderHeight);
                 }
-                int _Pos = _Owner._Columns.IndexOf(this);
-                if (_Pos >= 0 && _Pos <= _Owner._ItemPanel.Controls.Count)
-                {
-                    _Owner._ItemPanel.Controls.Insert(_Pos, Panel);
-                }
-                else
-                {
-                    _Owner._ItemPanel.Controls.Add(Panel);
-                }
+                InsertAtColumnPosition(_Owner._ItemPanel.Controls, Panel);
                 // SetHeader returns early when the value is unchanged, so the field is cleared
                 // first to force the header to be styled and added to the new owner's header
                 // panel.
@@ -183,14 +175,23 @@ namespace dalbeVia.Forms
                 _Header.SizeChanged += Header_SizeChanged;
                 UpdatePanel();
                 
+                InsertAtColumnPosition(_Owner._HeaderPanel.Controls, _Header);
+            }
+
+            /// <summary>
+            /// Puts the control at this column's position among the owner's columns, so panels and
+            /// headers keep the column order; past the end of the collection it is appended.
+            /// </summary>
+            private void InsertAtColumnPosition(ControlCollection InControls, Control InControl)
+            {
                 int _Pos = _Owner._Columns.IndexOf(this);
-                if (_Pos >= 0 && _Pos <= _Owner._HeaderPanel.Controls.Count)
+                if (_Pos >= 0 && _Pos <= InControls.Count)
                 {
-                    _Owner._HeaderPanel.Controls.Insert(_Pos, _Header);
+                    InControls.Insert(_Pos, InControl);
                 }
                 else
                 {
-                    _Owner._HeaderPanel.Controls.Add(_Header);
+                    InControls.Add(InControl);
                 }
             }
 

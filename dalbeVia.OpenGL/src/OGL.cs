@@ -149,7 +149,9 @@ internal static class OGL
     /// <param name="InAlpha">Stencil alpha mask.</param>
     public static void StencilMask(bool InRed, bool InGreen, bool InBlue, bool InAlpha)
     {
-        Methods.glStencilMask(InRed, InGreen, InBlue, InAlpha);
+        // The native entry point takes one bit mask, of which only the first flag ever reached
+        // GL, as bit 0.
+        Methods.glStencilMask(InRed ? 1u : 0u);
         ApiCallsCounter++;
     }
 
@@ -159,18 +161,10 @@ internal static class OGL
     /// <param name="InAll">All channels.</param>
     public static void StencilMask(bool InAll)
     {
-        // The native entry point takes one unsigned bit mask, so the flag becomes all bits set or none.
-        var Native = Marshal.GetDelegateForFunctionPointer<glStencilMaskBits_Delegate>(
-            Marshal.GetFunctionPointerForDelegate(Methods.glStencilMask));
-        Native(InAll ? uint.MaxValue : 0u);
+        // The native entry point takes one bit mask, so the flag becomes all bits set or none.
+        Methods.glStencilMask(InAll ? uint.MaxValue : 0u);
         ApiCallsCounter++;
     }
-
-    /// <summary>
-    /// Native stencil mask entry point taking a single bit mask.
-    /// </summary>
-    /// <param name="InMask">Stencil write bit mask.</param>
-    private delegate void glStencilMaskBits_Delegate(uint InMask);
 
     /// <summary>
     /// Define fron- and back-facing polygons.
@@ -2053,11 +2047,8 @@ internal static class OGL
         /// <summary>
         /// Control the front and back writing of individual stencil bits.
         /// </summary>
-        /// <param name="InRed">Stencil red mask.</param>
-        /// <param name="InGreen">Stencil green mask.</param>
-        /// <param name="InBlue">Stencil blue mask.</param>
-        /// <param name="InAlpha">Stencil alpha mask.</param>
-        public delegate void glStencilMask_Delegate(bool InRed, bool InGreen, bool InBlue, bool InAlpha);
+        /// <param name="InMask">Stencil write bit mask.</param>
+        public delegate void glStencilMask_Delegate(uint InMask);
 
         /// <summary>
         /// Specify a two-dimensional texture image.

@@ -314,6 +314,13 @@ namespace dalbeVia.Forms
 			// Handler edits to text and size take effect here, after the Popup event.
 			this.Text = InArgs.Text;
 
+			// Determine content size
+			Size MaximumClientSize = this.Desktop.Graphics.Size - this.Padding.Size - this.ActualBorder.Size;
+			Size ContentSize = TextRenderer.MeasureText(this.Text, this.Font, this._ProposedSize - this.Padding.Size - this.ActualBorder.Size, this.GetTextFormatFlags());
+			// The measured text is clamped so the tip never grows beyond the surface size minus
+			// padding and border.
+			this.ContentSize = new Size(MathHelper.Clamp(ContentSize.Width, 0, MaximumClientSize.Width), MathHelper.Clamp(ContentSize.Height, 0, MaximumClientSize.Height));
+
 			// Check for location
 			if (this._AssociatedControl != null)
 			{
@@ -370,13 +377,6 @@ namespace dalbeVia.Forms
 				// tip.
 				this._Timer.Reset();
 			}
-
-			// Determine content size
-			Size MaximumClientSize = this.Desktop.Graphics.Size - this.Padding.Size - this.ActualBorder.Size;
-			Size ContentSize = TextRenderer.MeasureText(this.Text, this.Font, this._ProposedSize - this.Padding.Size - this.ActualBorder.Size, this.GetTextFormatFlags());
-			// The measured text is clamped so the tip never grows beyond the surface size minus
-			// padding and border.
-			this.ContentSize = new Size(MathHelper.Clamp(ContentSize.Width, 0, MaximumClientSize.Width), MathHelper.Clamp(ContentSize.Height, 0, MaximumClientSize.Height));
 
 			// Invalidate
 			this.Invalidate();

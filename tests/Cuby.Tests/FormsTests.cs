@@ -227,14 +227,19 @@ namespace Cuby.Tests
         /// </summary>
         private void ClickAt(Point InPoint)
         {
-            WithDisplay(InDisplay => X11.WarpPointer(InDisplay, new XWindow(IntPtr.Zero), new XWindow(_Fixture.Window.Handle), 0, 0, 0, 0, InPoint.X, InPoint.Y));
-            _Fixture.WaitUntil(() => _Fixture.Window.MouseX == InPoint.X && _Fixture.Window.MouseY == InPoint.Y,
-                () => $"{_Fixture.Window.MouseX},{_Fixture.Window.MouseY}");
+            MoveTo(InPoint);
             WithDisplay(InDisplay =>
             {
                 Send(InDisplay, EXEventType.ButtonPress, 1);
                 Send(InDisplay, EXEventType.ButtonRelease, 1);
             });
+        }
+
+        private void MoveTo(Point InPoint)
+        {
+            WithDisplay(InDisplay => X11.WarpPointer(InDisplay, new XWindow(IntPtr.Zero), new XWindow(_Fixture.Window.Handle), 0, 0, 0, 0, InPoint.X, InPoint.Y));
+            _Fixture.WaitUntil(() => _Fixture.Window.MouseX == InPoint.X && _Fixture.Window.MouseY == InPoint.Y,
+                () => $"{_Fixture.Window.MouseX},{_Fixture.Window.MouseY}");
         }
 
         private static Point Center(Rectangle InBounds) => new Point(InBounds.X + InBounds.Width / 2, InBounds.Y + InBounds.Height / 2);
@@ -376,6 +381,32 @@ namespace Cuby.Tests
             finally
             {
                 _Fixture.OnWindow(() => { _Fixture.Form.Controls.Remove(Bar); return 0; });
+            }
+        }
+
+        [Fact]
+        public void ToolTipShownOnHoverSitsAboveThePointer()
+        {
+            ToolTip Tip = _Fixture.OnWindow(() =>
+            {
+                var NewTip = new ToolTip { ShowAlways = true };
+                NewTip.SetToolTip(_Fixture.CancelButton, "https://game.example/");
+                return NewTip;
+            });
+
+            try
+            {
+                Point Pointer = Center(_Fixture.OnWindow(() => _Fixture.CancelButton.ClippedBounds));
+                MoveTo(new Point(5, 5));
+                MoveTo(Pointer);
+                _Fixture.WaitUntil(() => Tip.Visible, () => "hidden");
+                // Placed from its own size on the first show, the tip ends at the pointer.
+                Rectangle Bounds = _Fixture.OnWindow(() => Tip.Bounds);
+                Assert.True(Bounds.Height > 0 && Bounds.Bottom <= Pointer.Y, $"{Bounds} over the pointer at {Pointer}");
+            }
+            finally
+            {
+                _Fixture.OnWindow(() => { Tip.RemoveAll(); Tip.Hide(); return 0; });
             }
         }
 

@@ -204,8 +204,8 @@ namespace Cuby
 
         /// <summary>
         /// A checkpoint is reachable if it belongs to the current course and is either the next
-        /// index, or the current index when not grouped. It must also not be collected yet.
-        /// Checkpoints of the same index can therefore be taken in any order.
+        /// index, or the current index when grouped. It must also not be collected yet.
+        /// Grouped checkpoints of the same index can therefore all be taken, in any order.
         /// </summary>
         public bool CanReachCheckpoint(CourseCheckpoint InCheckpoint)
         {
@@ -216,7 +216,7 @@ namespace Cuby
             if (InCheckpoint.CourseName == CourseName)
             {
                 if (InCheckpoint.Index == CheckpointIndex + 1
-                 || (InCheckpoint.IsGrouped == false && InCheckpoint.Index == CheckpointIndex))
+                 || (InCheckpoint.IsGrouped && InCheckpoint.Index == CheckpointIndex))
                 {
                     return _CollectedCheckpoints.Contains(InCheckpoint) == false;
                 }

@@ -71,10 +71,10 @@ namespace Cuby
                 return true;
             }
 
-            // The course names must match exactly, so an empty CourseName here matches only a
-            // player state whose course name is also empty. With CheckpointsNeeded at 0, any
-            // player on the course stops the timer.
-            if(((InActor as Pawn)?.PlayerState is TimeTrialsPlayerState PlayerState) && PlayerState.CourseName == CourseName && PlayerState.NumCheckpoints >= CheckpointsNeeded)
+            // An empty CourseName falls back to the world name, as on the start block. With
+            // CheckpointsNeeded at 0, any player on the course stops the timer.
+            string FinalCourseName = string.IsNullOrEmpty(CourseName) ? SharedCore.World?.Name : CourseName;
+            if(((InActor as Pawn)?.PlayerState is TimeTrialsPlayerState PlayerState) && PlayerState.CourseName == FinalCourseName && PlayerState.NumCheckpoints >= CheckpointsNeeded)
             {
                 PlayerState.StopTimer(false);
             }

@@ -484,6 +484,13 @@ namespace Cuby.Tests
             Assert.True(ps.IsRunning);
             checkpoint.Touch(alice.Pawn, false);
             Assert.Equal(1, ps.NumCheckpoints);
+            // A grouped checkpoint of the same index counts as well; the taken one not twice.
+            var sibling = MakeBlock<CourseCheckpoint>(BlockIds.CourseCheckpoint, 7);
+            sibling.CourseName = "Run";
+            sibling.Index = 1;
+            sibling.Touch(alice.Pawn, false);
+            checkpoint.Touch(alice.Pawn, false);
+            Assert.Equal(2, ps.NumCheckpoints);
 
             // A fall after the checkpoint respawns at the course start chained to it.
             CubyWorld world = SharedCore.World;
@@ -544,6 +551,13 @@ namespace Cuby.Tests
             Assert.Equal(1, reply.ReadInt32());
             TimeTrialsMapRecord sent = TimeTrialsMapRecord.FromBuffer(reply);
             Assert.Equal(("Alice", time - 1), (sent.PlayerName, sent.Time));
+
+            // Unnamed start and stop blocks both take the map's name, so the stop ends the run.
+            var visitorState = (TimeTrialsPlayerState)visitor.PlayerState;
+            MakeBlock<CourseTimerStart>(BlockIds.CourseTimerStart, 12).UnTouch(visitor.Pawn, false);
+            Assert.Equal(SharedCore.World.Name, visitorState.CourseName);
+            MakeBlock<CourseTimerStop>(BlockIds.CourseTimerStop, 15).Touch(visitor.Pawn, false);
+            Assert.False(visitorState.IsRunning);
 
             // Turning spectator mid-run cancels the run: it stops, and nothing finishes or is stored.
             start.UnTouch(alice.Pawn, false);

@@ -135,8 +135,8 @@ namespace Cuby
 		public static readonly Vector3[] Tangents = {
 			Vector3.UnitZ,
 			-Vector3.UnitZ,
-			-Vector3.UnitX,
 			Vector3.UnitX,
+			-Vector3.UnitX,
 			-Vector3.UnitX,
 			Vector3.UnitX
 		};

@@ -109,6 +109,16 @@ namespace Cuby.Tests
 		}
 
 		[Fact]
+		public void BlockFaceTangentsPointWhereTheTextureUGrows()
+		{
+			var Vertices = new dalbeVia.Graphics.VertexPos3Nor3Tan3Tex2[24];
+			Block.CreateLocalModelPart(Vertices, new List<uint>(), false);
+			// On every face corner 1 has U = 0 and corner 0 has U = 1, at the same V.
+			for (int Face = 0; Face < 6; Face++)
+				Assert.Equal(Vertices[Face * 4].Position - Vertices[Face * 4 + 1].Position, Vertices[Face * 4].Tangent);
+		}
+
+		[Fact]
 		public void MapImporterSkipsAnUnknownChunkAndRefusesABadHeaderOrLength()
 		{
 			var Types = new List<MapBlockType> { new MapBlockType { Identifier = BlockIds.Stone, Revision = 1 } };

@@ -110,9 +110,9 @@ namespace dalbeVia.Graphics
 				throw new ArgumentNullException();
 			}
 
-			// InCount is checked against the array only; the platform code decides how many
-			// elements the level actually reads.
-			if ( InStart < 0 || InCount <= 0 || InStart + InCount > InData.Length || InLevel < 0 || InLevel >= NumLevels )
+			// The platform code reads a whole level from the array, so InCount must cover it.
+			if ( InStart < 0 || InCount <= 0 || InStart + InCount > InData.Length || InLevel < 0 || InLevel >= NumLevels
+				|| (long)InCount * Marshal.SizeOf( typeof( T ) ) < GetLevelByteSize( InLevel ) )
 			{
 				throw new ArgumentOutOfRangeException();
 			}
@@ -186,6 +186,12 @@ namespace dalbeVia.Graphics
 
 			handle.Free();
         }
+
+        /// <summary>
+        /// The number of bytes the platform code reads for one level.
+        /// </summary>
+        /// <param name="InLevel">The level.</param>
+        protected abstract long GetLevelByteSize( int InLevel );
 
         /// <summary>
         /// Paste texture level data.

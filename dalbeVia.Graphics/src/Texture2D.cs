@@ -67,6 +67,14 @@ namespace dalbeVia.Graphics
 		}
 
 		/// <summary>
+		/// Four bytes a pixel, as the Color format holds them; each level halves down to 1.
+		/// </summary>
+		protected override long GetLevelByteSize( int InLevel )
+		{
+			return (long)Math.Max( 1, Width >> InLevel ) * Math.Max( 1, Height >> InLevel ) * 4;
+		}
+
+		/// <summary>
 		/// Read the texture content into local memory.
 		/// </summary>
 		/// <param name="InDataPtr">The content.</param>

@@ -264,6 +264,15 @@ namespace Cuby.Tests
             });
 
             Assert.Equal(2, Width);
+
+            // Pixels set from an array must cover the level, which the device reads whole.
+            _Fixture.InRender(() =>
+            {
+                using Texture2D Texture = _Fixture.Graphics.CreateTexture2D(ESurfaceFormat.Color, 2, 2, false);
+                Assert.Throws<ArgumentOutOfRangeException>(() => Texture.SetData(new Color[3]));
+                Texture.SetData(new Color[4]);
+                return 0;
+            });
         }
 
         [Fact]

@@ -4,6 +4,7 @@
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
+#include <iconv.h>
 
 typedef int BOOL;
 typedef uint32_t DWORD;
@@ -24,6 +25,7 @@ enum { ST_STOPPED = 0, ST_PLAYING = 1, ST_PAUSED = 3 };
 #define F_OVER_VOL 0x10000u
 #define F_OVER_POS 0x20000u
 #define F_OVER_DIST 0x30000u
+#define F_UNICODE 0x80000000u
 
 enum { K_SAMPLE, K_MUSIC, K_CHANNEL };
 
@@ -175,12 +177,32 @@ static int Parse(const unsigned char *d, QWORD n, DWORD InFlags, DWORD InFreq, O
 	return 1;
 }
 
+/* A name given with F_UNICODE is UTF-16, which becomes UTF-8 for fopen; others are already UTF-8. */
+static const char *FileName(const void *InFile, DWORD InFlags, char *OutName, size_t InSize)
+{
+	if (!InFile || !(InFlags & F_UNICODE))
+		return InFile;
+	size_t in = 0, out = InSize - 1;
+	while (((const uint16_t *)InFile)[in / 2])
+		in += 2;
+	char *src = (char *)InFile, *dst = OutName;
+	iconv_t cd = iconv_open("UTF-8", "UTF-16LE");
+	size_t r = iconv(cd, &src, &in, &dst, &out);
+	iconv_close(cd);
+	if (r == (size_t)-1)
+		return NULL;
+	*dst = 0;
+	return OutName;
+}
+
 /* Loads a file (by name) or memory block into the format of o; the bytes are not kept. */
 static int Load(BOOL InMem, const void *InFile, QWORD InOffset, DWORD InLength, DWORD InFlags, DWORD InFreq, Obj *o)
 {
 	if (InMem)
 		return InFile && InLength ? Parse((const unsigned char *)InFile + InOffset, InLength, InFlags, InFreq, o) : Fail(E_ILLPARAM);
-	FILE *f = InFile ? fopen((const char *)InFile, "rb") : NULL;
+	char name[4096];
+	const char *path = FileName(InFile, InFlags, name, sizeof name);
+	FILE *f = path ? fopen(path, "rb") : NULL;
 	if (!f)
 		return Fail(E_FILEOPEN);
 	fseek(f, 0, SEEK_END);

@@ -98,6 +98,10 @@ namespace Cuby.Tests
                 Assert.Equal(EChannelStatus.Playing, Channel.Status);
                 Channel.Stop();
                 Assert.Equal(EChannelStatus.Stopped, Channel.Status);
+
+                // A name beyond ASCII goes to the library as UTF-16 when the Unicode flag is set.
+                Assert.NotNull(Manager.LoadSound(WriteWav("Sprünge.wav", 1), 32, ESampleLoadFlags.Unicode));
+                Assert.NotNull(Manager.LoadMusic(WriteWav("Thème.ogg", 1), EMusicLoadFlags.Unicode));
             }
         }
 

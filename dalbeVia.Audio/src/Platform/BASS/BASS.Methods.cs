@@ -212,12 +212,13 @@ namespace dalbeVia.Audio.Platform.BASS
             {
                 return 0;
             }
-            // ANSI marshalling means file names with characters outside the system code page are
-            // lost; the Unicode flag is never set here.
-            IntPtr FileNamePtr = Marshal.StringToHGlobalAnsi(InFileName);
+            // On Windows, ANSI marshalling would lose characters outside the system code page, so
+            // the name goes as UTF-16 with the Unicode flag there, and whenever the caller sets it.
+            bool Unicode = OperatingSystem.IsWindows() || InFlags.HasFlag(ESampleLoadFlags.Unicode);
+            IntPtr FileNamePtr = Unicode ? Marshal.StringToHGlobalUni(InFileName) : Marshal.StringToHGlobalAnsi(InFileName);
             // The native side only reads the name during the call, so the buffer can be freed
             // right after.
-            uint Handle = BASS.Methods.BASS_SampleLoad.Invoke(false, FileNamePtr, InOffset, InLength, InMax, InFlags);
+            uint Handle = BASS.Methods.BASS_SampleLoad.Invoke(false, FileNamePtr, InOffset, InLength, InMax, Unicode ? InFlags | ESampleLoadFlags.Unicode : InFlags);
             // Not wrapped in try/finally; if Invoke throws, this buffer leaks.
             Marshal.FreeHGlobal(FileNamePtr);
             return Handle;
@@ -247,9 +248,10 @@ namespace dalbeVia.Audio.Platform.BASS
             {
                 return 0;
             }
-            // Same ANSI and buffer-lifetime rules as loading a sample from a file.
-            IntPtr FileNamePtr = Marshal.StringToHGlobalAnsi(InFileName);
-            uint Handle = BASS.Methods.BASS_MusicLoad.Invoke(false, FileNamePtr, InOffset, InLength, InFlags, InFrequency);
+            // Same name encoding and buffer-lifetime rules as loading a sample from a file.
+            bool Unicode = OperatingSystem.IsWindows() || InFlags.HasFlag(EMusicLoadFlags.Unicode);
+            IntPtr FileNamePtr = Unicode ? Marshal.StringToHGlobalUni(InFileName) : Marshal.StringToHGlobalAnsi(InFileName);
+            uint Handle = BASS.Methods.BASS_MusicLoad.Invoke(false, FileNamePtr, InOffset, InLength, Unicode ? InFlags | EMusicLoadFlags.Unicode : InFlags, InFrequency);
             Marshal.FreeHGlobal(FileNamePtr);
             return Handle;
         }

@@ -75,7 +75,8 @@ internal static class OGL
     /// <param name="InFunc">Comparison function.</param>
     public static void StencilFunc(EOGLCompareFunction InFunc)
     {
-        Methods.glStencilFunc(InFunc);
+        // GL's initial reference value and mask: reference 0, all bits compared.
+        Methods.glStencilFunc(InFunc, 0, uint.MaxValue);
         ApiCallsCounter++;
     }
 
@@ -2042,7 +2043,9 @@ internal static class OGL
         /// Set the function used for stencil testing.
         /// </summary>
         /// <param name="InFunc">Comparison function.</param>
-        public delegate void glStencilFunc_Delegate(EOGLCompareFunction InFunc);
+        /// <param name="InRef">Reference value for the test.</param>
+        /// <param name="InMask">Mask ANDed with the reference and the stored value.</param>
+        public delegate void glStencilFunc_Delegate(EOGLCompareFunction InFunc, int InRef, uint InMask);
 
         /// <summary>
         /// Control the front and back writing of individual stencil bits.
